@@ -1,0 +1,76 @@
+namespace TrackingEffects.EffectBehaviors {
+    using System.Collections;
+    using UnityEngine;
+    using Data;
+
+    public class ParticleEffect : EffectBehavior<EffectBehaviorData> {
+
+        private ParticleSystem emmiter;
+        [SerializeField]
+        private float startFadingTime = 1.0f;
+        [SerializeField]
+        private float fadeLength = 1.0f;
+
+        public float size {
+            get { return emmiter.startSize;  }
+
+            set {
+                if (emmiter.startSize != value) {
+                    emmiter.startSize = value;
+
+                    //update existing particles
+                    ParticleSystem.Particle[] particles = new ParticleSystem.Particle[emmiter.particleCount];
+                    // Updated particles are written back using the count GetParticles returns, not
+                    // the array length.
+                    int particleCount = emmiter.GetParticles(particles);
+                    for (int i = 0; i < particles.Length; i++) {
+                        particles[i].size = value;
+                    }
+                    emmiter.SetParticles(particles, particleCount);
+                }
+            }
+        }
+
+        protected override bool DoActivate() {
+            StartCoroutine("UpdateParticle");            
+            emmiter.Play();
+            return true;
+        }
+
+        protected override void DoDeActivate() {
+            StopAllCoroutines();
+            emmiter.Clear();
+        }
+
+        /// <summary>
+        /// Particles emit for startFadingTime seconds, then emission stops and the material's
+        /// _Alpha falls from 1 to 0 over fadeLength. For example, with both at 1.0 the effect is
+        /// gone and destroyed about 2 seconds after activation.
+        /// </summary>
+        protected virtual IEnumerator UpdateParticle() {
+            // Reading renderer.material gives this renderer its own material instance, so the fade
+            // does not touch other emitters.
+            Material particalMat = emmiter.renderer.material;
+
+            yield return new WaitForSeconds(startFadingTime);
+            emmiter.Stop();
+
+            TimedDelay fadeTime = new TimedDelay(fadeLength);
+            while (!fadeTime.finished) {
+                fadeTime.Update();
+                float delta = fadeTime.delta;
+
+                particalMat.SetFloat("_Alpha", 1.0f - delta);
+
+                yield return new WaitForEndOfFrame();
+            }
+
+            emmiter.Clear();
+            Destroy(this.gameObject);
+        }
+
+        private void Awake() {
+            emmiter = this.GetComponent<ParticleSystem>();
+        }
+    }
+}

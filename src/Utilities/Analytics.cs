@@ -1,0 +1,33 @@
+using UnityEngine;
+using System.Collections.Generic;							// for storing data for flurry in a dictionary
+
+namespace Utilities {
+	public static class Analytics
+	{
+		static IAnalytics plugins = PluginFactory.UtilityPlugins;
+
+		//Log any event by passing a event name and a string, string Dictionary of key-value.
+		public static void FlurryLog (string eventName, Dictionary<string, string> paramsData) {
+
+            // Locals are captured by the queued closure.
+            string localEventName = eventName;
+            Dictionary<string, string> localParamsData = paramsData;
+
+            // The plugin is called directly only on the thread with this exact name; any other
+            // thread queues the call through Loom for the main thread.
+            if (System.Threading.Thread.CurrentThread.Name == "Galdarix Main Thread")
+            {
+                plugins.FlurryLog(localEventName, localParamsData);
+            }
+            else
+            {
+                Loom.QueueOnMainThread(() => 
+                {
+                    plugins.FlurryLog(localEventName, localParamsData);
+                });
+            }
+				
+		}
+
+	}
+}
