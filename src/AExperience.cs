@@ -76,7 +76,7 @@ public abstract class AExperience : ITransitionable
 	#endregion
 	
 	#region GAME OBJECTS
-	public string name {get; private set;}
+	[JsonProperty] public string name {get; private set;}
 
 	protected GameObject gameObject {get; private set;}
 	
@@ -139,9 +139,10 @@ public abstract class AExperience : ITransitionable
 		}
 		else
 		{
-			// With no object, only the subclass hook runs, so no handler, wrapper or callback is
-			// made.
+			// With no object, only the subclass hook runs and no handler or wrapper is made; the
+			// waiting transition still hears of it.
 			DoHandleExperienceCreated(gameObject);
+			PreparationFailed();
 		}
 	}
 	
@@ -330,10 +331,12 @@ public abstract class AExperience : ITransitionable
 		if(targetGameObject == null)
 		{
 			Log.Error("AExperience: DoPrepare: Target Game Object is null");
+			PreparationFailed();
 		}
 		else if(reactor == null)
 		{
 			Log.Error("AExperience: DoPrepare: Reactor is null");
+			PreparationFailed();
 		}
 		else
 		{	
@@ -404,6 +407,19 @@ public abstract class AExperience : ITransitionable
 			{
 				preparationCompleteCallback(this, this.gameObject);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Hands the stored callback no object, so a transition waiting on this experience goes on.
+	/// </summary>
+	private void PreparationFailed()
+	{
+		Action<ITransitionable, GameObject> callback = preparationCompleteCallback;
+		preparationCompleteCallback = null;
+		if(callback != null)
+		{
+			callback(this, null);
 		}
 	}
 

@@ -198,7 +198,7 @@ public class ApplicationManager : MonoBehaviour
       {
         // Entering AR without camera permission shows an alert and leaves the state and listeners
         // untouched. Localization.instance must already exist.
-        if (value == ApplicationState.AR && !Utilities.DeviceData.GetCameraVideoPermission())
+        if (value == ApplicationState.AR && !Utilities.DeviceData.GetCameraVideoPermission(true))
         {
           // need to handle permission and prevent unity asset crash
           PluginFactory.CreateAlertView(Localization.instance.Get("noCameraPermissionTitle"),

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityExtensions;
 using System;
 using System.Timers;
 using System.IO;
@@ -102,7 +101,7 @@ public class ConfigurationManager
 							getConfigurationTimeout.Dispose();
 							try
 							{
-								IOManager.CancelDownload(CurrentIdentity.AppConfigURL);	// Cancel the download for next time
+								IOManager.CancelDownload(IOManager.GetServerConfigurationPath());	// Cancel the download for next time
 							}
 							catch (Exception)
 							{
@@ -177,12 +176,12 @@ public class ConfigurationManager
 
     /// <summary>
     /// A configuration equal to the current one is ignored, so listeners are notified only when
-    /// something changed. Any error raises a hard error and then falls back to the bundled local
-    /// file.
+    /// something changed. Any error, or a configuration that did not parse, raises a hard error and
+    /// then falls back to the bundled local file, unless that file was the one that failed.
     /// </summary>
     private void ConfigurationReturned(Configuration newConfiguration, string url, string error)
     {
-		if (string.IsNullOrEmpty(error))
+		if (string.IsNullOrEmpty(error) && newConfiguration != null)
 		{
 			if (this.configuration == null || !this.configuration.Equals(newConfiguration))
 			{
@@ -209,6 +208,7 @@ public class ConfigurationManager
             // instead we'll try to wait for Unity's www to load it.
             ErrorSystem.RaiseHardError(new IOException("Configuration Manager: Configuration Returned: Fatal Error: " + error), GlobalDataKeys.ErrorKeys.LOCAL_CONFIGURATION_ERROR);
 
+            if (url != localConfigurationPath)
             Loom.QueueOnMainThread(delegate
 				{
 					this.ApplyConfiguration(localConfigurationPath);

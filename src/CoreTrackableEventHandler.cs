@@ -1,9 +1,8 @@
 using UnityEngine;
 using Vuforia;
-using SelvoZa.ORE.Modules.Application.General;
 using SelvoZa.ORE.Modules.CalleNo.Scanners;
 using SelvoZa.ORE.Modules.Targets;
-using SelvoZa.ORE.Modules.Utilities;
+using Utilities;
 
 /// <summary>
 /// A custom handler that implements the ITrackableEventHandler interface.

@@ -6,7 +6,7 @@ using UnityEngine;
 /// One device rule: an optional manufacturer filter, then a match by exact model or by model
 /// pattern.
 /// </summary>
-public class DeviceData
+public class DeviceData : Utilities.DeviceData
 {
     string manufacturer;
     string model;

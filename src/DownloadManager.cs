@@ -370,7 +370,7 @@ public class DownloadManager : IConnectivityResponder
     /// file from the cache afterwards if removeFromCache is set. SetUpWWW throws if the file is not
     /// cached.
     /// </summary>
-    public System.Collections.IEnumerator GetText(string url, IOManager.AssetReturned<string> callback, bool removeFromCache)
+    public System.Collections.IEnumerator GetText(string url, IOManager.AssetReturned<string> callback, bool removeFromCache = false)
     {
         using (var www = SetUpWWW(url, removeFromCache))
         {
@@ -776,7 +776,7 @@ public class DownloadManager : IConnectivityResponder
 
     #region Target Specific Downloads
 
-    public System.Collections.IEnumerator GetTarget(string url, IOManager.AssetReturned<Target> callback, bool removeFromCache)
+    public System.Collections.IEnumerator GetTarget(string url, IOManager.AssetReturned<Target> callback, bool removeFromCache = false)
     {
         using (var www = SetUpWWW(url, removeFromCache))
         {
@@ -796,7 +796,7 @@ public class DownloadManager : IConnectivityResponder
 
     #region Configuration Specific Downloads
 
-    public System.Collections.IEnumerator GetConfiguration(string url, IOManager.AssetReturned<Configuration> callback, bool removeFromCache)
+    public System.Collections.IEnumerator GetConfiguration(string url, IOManager.AssetReturned<Configuration> callback, bool removeFromCache = false)
     {
         using (var www = SetUpWWW(url, removeFromCache))
         {
@@ -1044,7 +1044,7 @@ public class DownloadManager : IConnectivityResponder
             }
             catch (Exception e)
             {
-                ErrorSystem.RaiseHardError(e, Utilities.GlobalDataKeys.ErrorKeys.INTERNAL_ERROR);
+                ErrorSystem.RaiseHardError(e, GlobalDataKeys.ErrorKeys.INTERNAL_ERROR);
             }
         }
         else

@@ -12,6 +12,11 @@ public interface ICertificateValidation
     /// </summary>
     void AddRemoteTrustedCertificates(string remoteTrusted);
 
+    /// <summary>
+    /// Loads the bundled PEM files of root and trusted certificates; validations wait until this is done.
+    /// </summary>
+    void InitializeCertificates(string roots, string localTrusted);
+
     //
     // Summary:
     //     A System.Net.Security.RemoteCertificateValidationCallback delegate responsible

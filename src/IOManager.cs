@@ -74,6 +74,15 @@ public class IOManager : MonoBehaviour
 	public delegate void CacheCheck(bool cached);
 
 	/// <summary>
+	/// Values of LoggingLevel: warnings need more than NONE, debug messages more than ERRORS.
+	/// </summary>
+	public static class LogLevel
+	{
+		public const int NONE = 0;
+		public const int ERRORS = 1;
+	}
+
+	/// <summary>
 	/// DownloadPercentage of the current download. 0.5 is 50% download, 1 is 100% downloaded.
 	/// </summary>
 	public static float DownloadPercent
@@ -276,7 +285,7 @@ public class IOManager : MonoBehaviour
     {
         // Fires callback once, after every path has finished. The error passed is the last one
         // reported, not the first.
-        IORequestsHandler.Create(paths, callback, instance.downloadManager.Download, instance.downloadManager.CancelDownload);
+        IORequestsHandler.Create(paths, callback, (path, done) => instance.downloadManager.Download(path, done), instance.downloadManager.CancelDownload);
     }
 
     /// <summary>
@@ -551,6 +560,7 @@ public class IOManager : MonoBehaviour
                 yield break;
             }
 
+            Directory.CreateDirectory(Path.GetDirectoryName(persistentPath));
             File.WriteAllBytes(persistentPath, readWWW.bytes);
         }
 

@@ -184,6 +184,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
 
                     videoPlayerHelper.SetVideoTextureID(textureID);
                 }
+                videoLength = videoPlayerHelper.GetLength();
                 isLoaded = true;
             }
             return true;

@@ -24,8 +24,7 @@ public class NativeWebViewAndroid : INativeWebView
     }
 
     /// <summary>
-    /// Positions and sizes are forwarded as floats; the pixel variants below only log a warning and
-    /// leave the view unchanged.
+    /// Positions and sizes are forwarded to the plugin, as floats or in pixels.
     /// </summary>
     public void SetPosition(float x, float y, bool animated = false, float animationDuration = 1)
     {
@@ -34,7 +33,7 @@ public class NativeWebViewAndroid : INativeWebView
 
     public void SetPositionPixels(int x, int y, bool animated = false, float animationTime = 1)
     {
-        Utilities.Log.Warning("NativeWebViewAndroid::SetPositionPixels not implemented");
+        PluginBindingsAndroid.SetWebViewPositionPixels(instanceID, x, y, animated, animationTime);
     }
 
 
@@ -45,7 +44,7 @@ public class NativeWebViewAndroid : INativeWebView
 
     public void SetSizePixels(int width, int height, bool animated = false, float animationTime = 1)
     {
-        Utilities.Log.Warning("NativeWebViewAndroid::SetSizePixels not implemented");
+        PluginBindingsAndroid.SetWebViewSizePixels(instanceID, width, height, animated, animationTime);
     }
 
     public void SetURL(string URL)

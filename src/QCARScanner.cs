@@ -6,11 +6,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using Productive.ScreenManagement;
-using Productive.StringManipulation;
-using Productive.IO;
 using Utilities;
 using Targets;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
 
 public class QCARScanner : ScannerBase, IConnectivityResponder
 {
@@ -174,6 +172,7 @@ public class QCARScanner : ScannerBase, IConnectivityResponder
         this.downloadOnly = downloadOnly;
         this.addTarget = addTarget;
         RegisterARStateChanged(register);
+        ARManager.WaitVuforiaInitialized(OnInitialized);
         Setup();
     }
 
@@ -404,7 +403,7 @@ public class QCARScanner : ScannerBase, IConnectivityResponder
             
             var createdTarget = new QCARTargetData(target, trackableBehaviour);
             yield return null;
-            createdTarget.Create(TrackingFound, TrackingLost, TrackingDestroyed, AddTarget, TargetCreationFailed);
+            addTarget(createdTarget);
         }
     }
 

@@ -2,6 +2,8 @@ using System;
 using UnityEngine;
 using Targets;
 using Utilities;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
+using SelvoZa.ORE.Modules.Targets;
 
 /// <summary>
 /// QCAR target data.
@@ -31,7 +33,7 @@ public class QCARTargetData : ScannerTargetData
         this.size = size;
     }
 
-    public override void Create(Targets.TargetManager.TrackingUpdate<IInitializableTarget> trackingFound, Targets.TargetManager.TrackingUpdate<IInitializableTarget> trackingLost, Targets.TargetManager.TrackingUpdate<IInitializableTarget> trackingDestroyed, Action<IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
+    public override void Create(TargetManager.TrackingUpdate<IInitializableTarget> trackingFound, TargetManager.TrackingUpdate<IInitializableTarget> trackingLost, TargetManager.TrackingUpdate<IInitializableTarget> trackingDestroyed, Action<IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
     {
         if (target != null)
         {

@@ -2,6 +2,7 @@ using UnityEngine;
 
 using ZXing;
 using ZXing.QrCode;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
 
 
 /// <summary>

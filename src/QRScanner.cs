@@ -6,8 +6,8 @@ using System.Threading;
 using ZXing;
 using ZXing.QrCode;
 
-using Productive.ScreenManagement;
 using Utilities;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
 
 /// <summary>
 /// <para>
@@ -45,8 +45,8 @@ public class QRScanner : ScannerBase
         Status = ObjectStatus.Init;
         Init(addTarget);
         RegisterARStateChanged(register);
-        this.scanInterval = scanInterval;
-        scanInterval = scanInterval * 1000;
+        // The setting is in seconds; a negative one scans without a pause.
+        this.scanInterval = Math.Max(0, scanInterval * 1000);
         Status = ObjectStatus.Inactive;
     }
 

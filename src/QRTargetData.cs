@@ -1,5 +1,7 @@
 using UnityEngine;
 using System;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
+using SelvoZa.ORE.Modules.Targets;
 
 /// <summary>
 /// This data type holds the URL that a triggered QR code decodes into to be augmented.
@@ -13,9 +15,9 @@ public class QRTargetData : ScannerTargetData
         url = result;
     }
 
-    public override void Create(Targets.TargetManager.TrackingUpdate<Targets.IInitializableTarget> trackingFound, Targets.TargetManager.TrackingUpdate<Targets.IInitializableTarget> trackingLost, Targets.TargetManager.TrackingUpdate<Targets.IInitializableTarget> trackingDestroyed, Action<Targets.IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
+    public override void Create(TargetManager.TrackingUpdate<IInitializableTarget> trackingFound, TargetManager.TrackingUpdate<IInitializableTarget> trackingLost, TargetManager.TrackingUpdate<IInitializableTarget> trackingDestroyed, Action<IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
     {
-        Utilities.Presentations.PresentWebPage(url, string.Empty, Utilities.GlobalDataKeys.ShareType.NONE, true);
+        Utilities.Presentations.PresentWebPage(url, string.Empty, GlobalDataKeys.ShareType.NONE, true);
         targetCreationFailed(this);
     }
 }

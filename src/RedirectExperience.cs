@@ -52,7 +52,7 @@ public class RedirectExperience : AExperience
 	public static void GetRedirectType(string redirect, out string type)
 	{
 		char[] split = "://".ToCharArray();
-		string[] results = redirect.Split(split, System.StringSplitOptions.RemoveEmptyEntries);
+		string[] results = string.IsNullOrEmpty(redirect) ? null : redirect.Split(split, System.StringSplitOptions.RemoveEmptyEntries);
 		
 		type = (results != null && results.Length > 0)? results[0] : null;
 	}

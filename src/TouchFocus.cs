@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Targets;
+using SelvoZa.ORE.Modules.Targets;
 using UnityEngine;
 
 /// <summary>

@@ -317,6 +317,8 @@ public class UIManager : ConfigurationBase
     
 	protected override bool DoDestroy()
 	{
+		// Static calls are dropped until the next Init instead of reaching the destroyed manager.
+		if(instance == this) { instance = null; }
 		DeInit();
 		debugMenu.Destroy();
 		return true;
@@ -406,7 +408,8 @@ public class UIManager : ConfigurationBase
 	private void UpdateView(string[] elements, bool immediately = false)
 	{
 		// A new root transition replaces a running one; the old one is logged through reflection
-		// on its private lists and raised as a soft error, not stopped.
+		// on its private lists, raised as a soft error and ended at once without its callback, so
+		// the new one starts from the view the old one was showing.
 		if(activeUIRootTransition != null)
 		{
 			var to = activeUIRootTransition.GetType().GetField("to_intro", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -420,6 +423,8 @@ public class UIManager : ConfigurationBase
 			foreach (var item in form_list) form_list_outroString += string.Format("\"{0}\";", item.name);
 			UnityEngine.Debug.LogWarning ("UIManager: UpdateView: Already transitioning from views " + form_list_outroString);
 			ErrorSystem.RaiseSoftError(new Exception("UIManager: UpdateView: Was told to update the root view when an active root was transitioning."));
+			activeUIRootTransition.on_finished = null;
+			activeUIRootTransition.End();
 		}
 
 		

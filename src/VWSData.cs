@@ -1,7 +1,5 @@
-using DynamicUnityAsyncOperation;
-using SimpleJSON;
 using Utilities;
-using Productive.ScreenManagement;
+using SelvoZa.ORE.Modules.CalleNo.Scanners;
 
 public class VWSData : ScannerData
 {

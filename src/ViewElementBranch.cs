@@ -29,14 +29,14 @@ public class ViewElementBranch : MonoBehaviour {
         SetBranchElements(branchName, new string[0]);
     }
 
-    public void SetBranchElements(string branchName, string[] elements) {
+    public void SetBranchElements(string branchName, params string[] elements) {
         SetBranchElements(branchName, elements, null);
     }
 
     /// <summary>
     /// Same as SetBranchElements but with Intent.Immediate, and without a finished callback.
     /// </summary>
-    public void SetBranchElementsImmediate(string branchName, string[] elements) {
+    public void SetBranchElementsImmediate(string branchName, params string[] elements) {
         SubBranch branch = GetBranch(branchName);
         branch = ClearSubBranchTransitions(branch);
         branch.SetLeafs(elements, null);

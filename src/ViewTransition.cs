@@ -8,7 +8,7 @@ public class ViewTransition
 	public const string default_element_root_name = "Element Root";
 	public const string experience_element_root_name = "Experience UI Root";
 	
-	public enum Intent { Immediate, Forward, Back, }
+	public enum Intent { Immediate, Forward, Back, Intro, }
 	
 	private bool did_begin;
 	
@@ -63,8 +63,10 @@ public class ViewTransition
 				for(int i = 0; i < to_view.elements.Count; i++)
 				{
 					string element = to_view.elements[i];
-					// Already-instantiated elements of this view are kept and not reintroduced.
-					if(to_view.element_instances.ContainsKey(element)) { continue; }
+					// Already-instantiated elements of this view are kept and not reintroduced; ones
+					// destroyed since (a view shown again after a pop) are loaded anew.
+					if(to_view.element_instances.TryGetValue(element, out element_instance) && element_instance) { continue; }
+					element_instance = null;
 					
 					if(from_view == null || !from_view.element_instances.TryGetValue(element, out element_instance) || !element_instance) {
 						if(!string.IsNullOrEmpty(element)) {
@@ -90,8 +92,9 @@ public class ViewTransition
 				// Anything the new view holds stays on screen; the rest is played out.
 				if(to_view != null && to_view.element_instances.ContainsKey(element)) { continue; }
 				
-				ViewElement old_element = from_view.element_instances[element];
-				this.to_outro.Add(old_element);
+				// Failed loads are recorded as null and destroyed elements are gone: nothing to play out.
+				ViewElement old_element;
+				if(from_view.element_instances.TryGetValue(element, out old_element) && old_element) { this.to_outro.Add(old_element); }
 			}
 		}
 	}

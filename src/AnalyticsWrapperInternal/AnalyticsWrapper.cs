@@ -340,6 +340,8 @@ public class AnalyticsReporter : IAnalyticsApp, IAnalyticsAudio, IAnalyticsError
 		videoAnalytics = new VideoAnalyticsReporter( EnqueueEvent, ForceFlush );
 		audioAnalytics = new AudioAnalyticsReporter( EnqueueEvent, ForceFlush );
 		errorAnalytics = new ErrorAnalyticsReporter( EnqueueEvent, ForceFlush );
+		AnalyticsDefaultTargetParameters.targetCounter = new AnalyticsWrapperInternal.Counter( targetAcquisitionCounterKey );
+		AnalyticsDefaultExperienceParameters.experienceCounter = new AnalyticsWrapperInternal.Counter( GlobalDataKeys.AnalyticKeys.EXPERIENCE_COUNTER_KEY );
 		
 		// View elements already in the scene get loggers now; ones loaded later get them through
 		// OnElementLoaded.
@@ -351,6 +353,19 @@ public class AnalyticsReporter : IAnalyticsApp, IAnalyticsAudio, IAnalyticsError
 		ApplicationManager.DoOnApplicationWillPause += LogSessionEnded;
 		ApplicationManager.DoOnApplicationPause += DoOnApplicationPause;
 		ApplicationManager.DoOnApplicationQuit += LogSessionEnded;
+		ApplicationManager.DoOnApplicationQuit += Quit;
+	}
+	/// <summary>
+	/// Runs after LogSessionEnded on quit: the worker stops waiting and hands its events on, then
+	/// everything is flushed.
+	/// </summary>
+	private void Quit()
+	{
+		quitting = true;
+		Thread worker = queueThread;
+		if ( worker != null )
+			worker.Join();
+		forceFlush();
 	}
 	/// <summary>
 	/// Runs on the finalizer thread. The quitting flag lets a waiting worker stop waiting for IP

@@ -73,4 +73,32 @@ namespace GlobalDataKeys
         /// </summary>
         public static readonly string FILE_CACHE_DIRTY_BIT = "fileCacheDirty";
     }
+
+    /// <summary>
+    /// Share channels offered by the share panels and web views; the native side reads the same bits.
+    /// </summary>
+    [System.Flags]
+    public enum ShareType
+    {
+        NONE = 0,
+        None = NONE,
+        FACEBOOK = 1,
+        Facebook = FACEBOOK,
+        TWITTER = 2,
+        EMAIL = 4,
+        PINTEREST = 8,
+        ALL = FACEBOOK | TWITTER | EMAIL | PINTEREST
+    }
+
+    /// <summary>
+    /// Level of a message handed to the native log, lowest first.
+    /// </summary>
+    public enum LogLevel
+    {
+        VERBOSE,
+        DEBUG,
+        WARNING,
+        ERROR,
+        Error = ERROR
+    }
 }

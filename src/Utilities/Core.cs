@@ -340,6 +340,8 @@ namespace Utilities
             }
             else
             {
+                // Out of retries: reported as failed so nothing waits for a position.
+                currentCoordinates.failed = true;
                 if(!currentCoordinates.enabled)
                     Log.Debug("Location: !currerrentCoordinates.enabled", null);
                 if(coordinateRetryCount >= coordinateRetries)

@@ -67,7 +67,7 @@ namespace Utilities
 			return plugins.GetCameraVideoPermission(ask);
 		}
 		
-		public static void RequestLocationPermission(bool alwaysOn)
+		public static void RequestLocationPermission(bool alwaysOn = false)
 		{
 			plugins.RequestLocationPermission(alwaysOn);
 		}

@@ -87,7 +87,7 @@ namespace Utilities
 			}
 		}
 
-		public static void ReportEvent(string eventType, string eventData)
+		public static void ReportEvent(string eventType, string eventData = null)
 		{
 			plugins.ReportEvent(eventType, eventData);
 		}

@@ -106,14 +106,8 @@ namespace Utilities
                 }, request);
             });
 
-            // Runs the request start on a thread-pool delegate; EndInvoke in the completion
-            // callback releases the async call's resources.
-            process.BeginInvoke(iar =>
-            {
-                var clientMethod = (Action) iar.AsyncState;
-                clientMethod.EndInvoke(iar);
-
-            }, process);
+            // Runs the request start on the thread pool.
+            System.Threading.Tasks.Task.Run(process);
         }
     }
 }

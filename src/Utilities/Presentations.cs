@@ -23,7 +23,7 @@ namespace Utilities
 			Presentations.notifyApplicationWillPause = notifyApplicationWillPause;
 		}
 		
-		public static void PresentWebPage(string url, string shareMessage, GlobalDataKeys.ShareType shareTypes, bool showExtendedControls, string experienceId, string targetId, string projectId, string contentId)
+		public static void PresentWebPage(string url, string shareMessage, GlobalDataKeys.ShareType shareTypes, bool showExtendedControls = false, string experienceId = "", string targetId = "", string projectId = "", string contentId = "")
 		{
 			// Always sends -1 as the sharing event id; no share event is tracked for these views.
 			int sharingEventId = -1;

@@ -31,7 +31,7 @@ namespace Utilities
 			plugins.ShowSharePanelForMessage(shareMessage, subject, shareMethods, sharingEventId);
 		}
 
-        public static void ShowSharePanelForURL(string shareURL, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience, int cardId = -1, string mediaURL = null)
+        public static void ShowSharePanelForURL(string shareURL, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience = null, int cardId = -1, string mediaURL = null)
 		{
             int sharingEventId;
             var cardType = ShareCardType.app;
@@ -39,12 +39,12 @@ namespace Utilities
             plugins.ShowSharePanelForURL(shareURL, shareMessage, subject, mediaURL, shareMethods, sharingEventId);
 		}
 
-		public static void ShowSharePanelForImage(string imagePath, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience, int cardId = -1, string mediaURL = null)
+		public static void ShowSharePanelForImage(string imagePath, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience = null, int cardId = -1, string mediaURL = null)
 		{
             int sharingEventId;
             var cardType = ShareCardType.app;
             Core.StartTrackingShareEvent(cardType, experience, out sharingEventId, cardId);
-            plugins.ShowSharePanelForImage(imagePath, shareMessage, subject, mediaURL, shareMethods, sharingEventId);
+            plugins.ShowSharePanelForImage(imagePath, mediaURL, shareMessage, subject, shareMethods, sharingEventId);
 		}
 
 		public static IEnumerator ShowSharePanelForScreenshot(string shareMessage, string subject, 

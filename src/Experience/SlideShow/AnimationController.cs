@@ -101,10 +101,14 @@ namespace Experience.SlideShow
         {
             get
             {
-                return this.states[this.index].normalizedSpeed == 0;
+                return this.index < 0 || this.states[this.index].normalizedSpeed == 0;
             }
             set
             {
+                if(this.index < 0)
+                {
+                    return;
+                }
                 if(!this.states[this.index].enabled)
                 {
                     this.states[this.index].enabled = true;
@@ -176,6 +180,11 @@ namespace Experience.SlideShow
         /// </summary>
         private void ProcessAnimationState(float newVelocity)
         {
+            // With no clips (one slide, neither replay nor redirect) there is nothing to play.
+            if(this.index < 0)
+            {
+                return;
+            }
             var playDirection = newVelocity > 0 ? PlayDirection.Forward : newVelocity < 0 ? PlayDirection.Reverse : PlayDirection.None;
             // Example: forward with time 2 of length 3 continues this clip; at 3 it advances.
             if(playDirection != PlayDirection.Reverse && this.states[this.index].time < this.states[this.index].length || playDirection == PlayDirection.Reverse && this.states[this.index].time > 0f)

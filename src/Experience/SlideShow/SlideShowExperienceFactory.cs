@@ -74,6 +74,7 @@ namespace Experience.SlideShow
 			if (data.imageURLs == null || data.imageURLs.Length < 1)
 			{
 				Utilities.Log.Error("SlideshowExperienceFactory: CreateExperience: The image urls where not defined.");
+				creationFinished(null);
 				return;
 			}
 			// One null or empty entry rejects the whole set, because every URL becomes a
@@ -81,6 +82,7 @@ namespace Experience.SlideShow
 			if (Array.FindIndex(data.imageURLs, (s) => string.IsNullOrEmpty(s)) != -1)
 			{
 				Utilities.Log.Error("SlideshowExperienceFactory: CreateExperience: The image urls had a value that was null or empty.");
+				creationFinished(null);
 				return;
 			}
 
@@ -97,6 +99,7 @@ namespace Experience.SlideShow
 			if (!string.IsNullOrEmpty(error))
 			{
 				Utilities.Log.Error($"SlideshowExperienceFactory: DownloadRequestComplete: The image urls download failed, error=\"{error}\".");
+				creationFinished(null);
 				return;
 			}
 
@@ -261,7 +264,7 @@ namespace Experience.SlideShow
 
 			// Passing the behaviour sets up touch pause/resume and swipe handling on each slide;
 			// passing null leaves that handling off.
-			SlideshowExperienceFactory.InstantiateSlides(slideShow, size, slideContainer, data, textures, size.x, data.touchPauseResumeDisabled ? slideShow : null, data.allowSwipe ? slideShow : null);
+			SlideshowExperienceFactory.InstantiateSlides(slideShow, size, slideContainer, data, textures, size.x, data.touchPauseResumeDisabled ? null : slideShow, data.allowSwipe ? slideShow : null);
 
 			// The animation curves address slides by a path relative to the Animation component,
 			// so root and container names have to match the prefab hierarchy.

@@ -111,7 +111,7 @@ namespace Targets.Chapters
             }
 
 
-            IEnumerable<ITransitionable> transitionOuts = null;
+            IEnumerable<ITransitionable> transitionOuts = new ITransitionable[0];
             string[] chapterKeys = index != -1 ?  chapterData.Chapters[index].experienceKeys : null;
             if (chapterKeys != null)
             {
@@ -394,7 +394,8 @@ namespace Targets.Chapters
             }
 
             // Any error, including a cancel, ends the download chain and leaves the chapter marked
-            // as not downloaded. Cancels are logged only at debug level.
+            // as not downloaded; a change waiting on it is dropped and the queue goes on. Cancels
+            // are logged only at debug level.
             if (!string.IsNullOrEmpty(error))
             {
                 string errorString = "ChapterController: ChapterDownloadsFinished: Just finished downloading #" + justDownloadedIndex + " and Received error " + error + ".";
@@ -406,6 +407,12 @@ namespace Targets.Chapters
                 else
                 {
                     Utilities.Log.Debug(errorString);
+                }
+
+                if (justDownloadedIndex == transitionToIndex)
+                {
+                    transitionToIndex = -1;
+                    UpdateChapterQueue();
                 }
 
                 return;

@@ -12,8 +12,8 @@ namespace UI.AppMenu {
 
 	    /// <summary>
 	    /// Clicks do nothing when this layer's UICamera is disabled or a transition is running.
-	    /// From the intro it goes to Splash, from the AR states it goes to the Menu application
-	    /// state, and from anything else it goes to StandardMenu.
+	    /// From the intro it goes to Splash (when enabled), from the AR states it goes to the Menu
+	    /// application state, and from anything else it goes to StandardMenu.
 	    /// </summary>
 	    public void OnClick() {
             if (uiCamera != null && !uiCamera.enabled) {
@@ -25,7 +25,7 @@ namespace UI.AppMenu {
             }
 
             switch (UIManager.CurrentState) {
-                case "Intro": {
+                case "Intro" when UIManager.splashEnabled: {
                         UIManager.ChangeMenuState("Splash");
                         break;
                     }

@@ -148,7 +148,7 @@ namespace UI.Cards {
 				// A cancelled request raises only a soft error, while anything else raises a hard
 				// download error. Both register to retry once full connectivity returns.
 				if( string.Compare( error, GlobalDataKeys.IO.CANCELED, StringComparison.OrdinalIgnoreCase ) != 0 ) {
-					ErrorSystem.RaiseHardError( new UnityException( "Card Manager: Cards Returned: " + error ), Utilities.GlobalDataKeys.ErrorKeys.DOWNLOAD_ERROR );
+					ErrorSystem.RaiseHardError( new UnityException( "Card Manager: Cards Returned: " + error ), GlobalDataKeys.ErrorKeys.DOWNLOAD_ERROR );
 				} else {
 					ErrorSystem.RaiseSoftError( new UnityException( "Card Manager: Cards Returned: " + error ) );
 				}
@@ -158,6 +158,8 @@ namespace UI.Cards {
 			}
 			// Sorted by ID so ListsAreEqual can compare element by element and repeat downloads
 			// leave the columns untouched.
+			// Cards of an unknown kind come back null and are left out.
+			newCards = newCards.Where( ( c ) => c != null ).ToArray();
 			Array.Sort( newCards, ( cb1, cb2 ) => cb1.ID.CompareTo( cb2.ID ) );
 			CardBase[] newDiscoverCards = HasCardColumn( CardColumnType.Discover ) ? newCards.Where( ( c ) => c.GetType() != typeof( OfferCard ) ).ToArray() : new CardBase[ 0 ];
 			OfferCard[] newOfferCards = HasCardColumn( CardColumnType.Offers ) ? Array.ConvertAll< CardBase, OfferCard >( newCards.Where( ( c ) => c.GetType() == typeof( OfferCard ) ).ToArray(), ( card ) => (OfferCard)card ) : new OfferCard[ 0 ];

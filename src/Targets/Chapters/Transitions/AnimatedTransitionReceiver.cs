@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Targets.Utilities;
+using Utilities;
 
 namespace Targets.Chapters.Transitions
 {

@@ -1,5 +1,5 @@
 using System;
-using Targets.Utilities;
+using Utilities;
 
 /// <summary>
 /// Consolidated information about a transition.
@@ -15,6 +15,11 @@ namespace Targets.Chapters.Transitions
 		private readonly TransitionConstant constant;
 		private readonly ITransitionable transitionable;
 		private readonly ITransition transition;
+		/// <summary>
+		/// Set when the experience came back without an object; such an item is neither shown nor
+		/// animated, it only reports finished when its turn comes.
+		/// </summary>
+		private bool failed;
 		
 		private Transition(TransitionConstant constant, ITransitionable transitionable, ITransition transition)
 		{
@@ -56,6 +61,11 @@ namespace Targets.Chapters.Transitions
 		}
 		public void Activate()
 		{
+			if (failed)
+			{
+				constant.transitionIsFinishedCallback(transitionable);
+				return;
+			}
 			// An entering experience has to be switched on before its animation starts, or it
 			// would play on hidden content.
 			if (constant.direction == Direction.In)
@@ -70,10 +80,10 @@ namespace Targets.Chapters.Transitions
 		private void ExperienceReady(ITransitionable experience, UnityEngine.GameObject experienceGameObject)
 		{
 			UnityEngine.GameObject transitionableGameObject = experience.transitionGameObject;
-			if (transitionableGameObject == null)
+			failed = transitionableGameObject == null;
+			if (failed)
 				Log.Error(string.Format("Targets.Chapters.Transitions.Transition: ExperienceReady: Failed to locate the transioning gameobject for the transition for the experience \"{0}\".", (experience == null) ? "null" : ((AExperience)experience).name));
-
-			if (!transition.PrepareTransition(transitionableGameObject, experienceGameObject, constant.direction))
+			else if (!transition.PrepareTransition(transitionableGameObject, experienceGameObject, constant.direction))
 				Log.Error (string.Format("Targets.Chapters.Transitions.Transition: ExperienceReady: Failed to prepare the transition for the experience \"{0}\".", (experience == null)? "null" : ((AExperience)experience).name));
 
 			constant.transitionIsReadyCallback(experience);

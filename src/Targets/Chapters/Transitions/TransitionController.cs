@@ -4,7 +4,7 @@ using Targets.Chapters.Data;
 using Targets.Chapters.Transitions.Animations;
 using Targets.Chapters.Transitions.Generic;
 using Targets.Chapters.Transitions.Procedural;
-using Targets.Utilities;
+using Utilities;
 using TrackingEffects;
 using System.Threading;
 
@@ -186,7 +186,7 @@ namespace Targets.Chapters.Transitions
 			case TransitionType.None:
 				return new GenericTransition();
 			case TransitionType.Slide:
-				return new ProceduralTransition(new SlideTransition());
+				return new ProceduralTransition(new Procedural.SlideTransition());
 			case TransitionType.Scale:
 				return new AnimatedTransition(new ScaleTransition());
 			case TransitionType.Flip:
@@ -267,8 +267,9 @@ namespace Targets.Chapters.Transitions
 				return;
 			}
 
-			// When the last leaving item finishes, the entering animations start.
-			RemoveTranstion(transitionable, transitionablesLeaving, playEntering);
+			// When the last leaving item finishes, the entering animations start, or the
+			// transition ends when nothing enters.
+			RemoveTranstion(transitionable, transitionablesLeaving, transitionablesEntering.Count > 0 ? playEntering : finishedTransitionAction);
 		}
 
 		/// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Targets.Chapters.Transitions.Animations;
-using Targets.Utilities;
+using Utilities;
 using UnityEngine;
 
 namespace Targets.Chapters.Transitions {

@@ -9,7 +9,7 @@ namespace UI.AppMenu.ArMenu {
         private Action<string> finishedEvent;
 
         /// <summary>
-        /// Creates its own GameObject to run the capture. That object is not destroyed after the
+        /// Creates its own GameObject to run the capture; the object is destroyed after the
         /// callback.
         /// </summary>
         public static void TakeScreenShot(bool deactivateGUICamera, Action<string> finishedEvent) {
@@ -34,6 +34,7 @@ namespace UI.AppMenu.ArMenu {
 
             Log.Debug("screenshot with filename: " + filename);
             yield return StartCoroutine(Utilities.Core.TakeScreenShot(filename));
+            TakeScreenshotReactorImpl.lastScreenshotPath = System.IO.Path.Combine(Application.persistentDataPath, filename);
 
             if (guiCamera != null) {
                 guiCamera.gameObject.SetActive(true);
@@ -42,6 +43,7 @@ namespace UI.AppMenu.ArMenu {
             if (this.finishedEvent != null) {
                 this.finishedEvent(filename);
             }
+            Destroy(gameObject);
         }
     }
 

@@ -46,7 +46,9 @@ namespace UI.AppMenu.ArMenu {
 			}
 
 			StopCoroutine( "PostActivate" );
-			StartCoroutine( "PostActivate" );
+			if ( CardManager.DontAllowSharing == false ) {
+				StartCoroutine( "PostActivate" );
+			}
 		}
 
 		protected override void CardAdded( CardBase cardBase ) {
@@ -71,7 +73,7 @@ namespace UI.AppMenu.ArMenu {
 
 		/// <summary>
 		/// The photo button component is added in TierButton.Start, after this frame. Polls until
-		/// it exists, which never ends if Photo was not added.
+		/// it exists; started only when Photo was added.
 		/// </summary>
 		IEnumerator PostActivate() {
 			TierButtonPhoto photoButton = null;

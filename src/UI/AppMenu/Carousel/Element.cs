@@ -1,6 +1,5 @@
 using System;
 
-using Thumbnail;
 
 using UI.Cards.Element.Header;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Digit;
-using I2.Loc;
 using UnityEngine;
 
 namespace UI.AppMenu.ImageReview
@@ -82,6 +80,7 @@ namespace UI.AppMenu.ImageReview
 			if (reviewBehavior == null)
 			{
 				Utilities.Log.Error("PhotoButtonShare: StartUpload: Could not locate the photo review.");
+				siblingButtons = true;
 				return;
 			}
 			siblingButtons = false;

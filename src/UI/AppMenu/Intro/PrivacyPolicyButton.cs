@@ -1,4 +1,3 @@
-using Digit;
 using UnityEngine;
 
 namespace UI.AppMenu.Intro

@@ -71,7 +71,7 @@ namespace UI.Cards.Lists
             {
                 if (gesture.Phase == ContinuousGesturePhase.Updated)
                 {
-                    if (gesture.DeltaMove.x < gesture.DeltaMove.y)
+                    if (Mathf.Abs(gesture.DeltaMove.x) < Mathf.Abs(gesture.DeltaMove.y))
                     {
                         enabled = false;
                     }

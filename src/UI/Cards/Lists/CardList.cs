@@ -314,9 +314,6 @@ namespace UI.Cards.Lists
 				}
 			}
 		}
-		/// <summary>
-		/// Favorites does not unsubscribe from cardRemovedEvent here.
-		/// </summary>
 		private void OnDestroy()
 		{
 			switch (this.listType)
@@ -338,6 +335,7 @@ namespace UI.Cards.Lists
 					if (CardManager.HasCardColumn(CardColumnType.Favorites) == true)
 					{
 						CardManager.favorites.cardAddedEvent -= this.AddToList;
+						CardManager.favorites.cardRemovedEvent -= this.CardStartingToBeRemovedFromList;
 					}
 					break;
 				}
@@ -472,7 +470,7 @@ namespace UI.Cards.Lists
 		}
 		/// <summary>
 		/// Cards already in the list are not queued again, because AddCards only spawns branches
-		/// that do not exist yet.
+		/// that do not exist yet; cards no longer in the column are closed.
 		/// </summary>
 		private void ShowAllCards()
 		{
@@ -489,6 +487,11 @@ namespace UI.Cards.Lists
 				{
 					allCards.RemoveAll(cB => { return CardManager.favorites.Contains(cB); });
 				}
+			}
+			// Cards that left the column (a new stream) leave the list.
+			foreach (CardBase stale in this.cardsInList.Values.Where(cB => !allCards.Contains(cB)).ToArray())
+			{
+				this.CardRemovedFromList(stale);
 			}
 			this.AddToList(allCards.ToArray());
 		}
@@ -567,8 +570,10 @@ namespace UI.Cards.Lists
 				this.rotator.preventDrag = false;
 			}
 
-			// this.rotator is not null-checked here, unlike the line above.
-			this.rotator.SwitchToIndex(startingIndex);
+			if (this.rotator)
+			{
+				this.rotator.SwitchToIndex(startingIndex);
+			}
 
 			List<CardBase> cards = CardManager.favorites.cards.Where(x => x.ID == cardId).ToList();
 			if (cards.Count > 0)

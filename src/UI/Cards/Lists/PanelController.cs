@@ -1,5 +1,4 @@
 using UI.Cards.Element;
-using UI.Cards.Element.Position;
 
 using UnityEngine;
 

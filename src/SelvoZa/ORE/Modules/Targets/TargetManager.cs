@@ -1,17 +1,8 @@
-using SelvoZa.ORE.Modules.Analytics.Abstract;
-using SelvoZa.ORE.Modules.Analytics.General;
-using SelvoZa.ORE.Modules.Analytics.Targets;
-using SelvoZa.ORE.Modules.Application.Abstract;
-using SelvoZa.ORE.Modules.Application.General;
-using SelvoZa.ORE.Modules.Application.UI;
 using SelvoZa.ORE.Modules.CalleNo.Scanners;
-using SelvoZa.ORE.Modules.Utilities;
 using UnityEngine;
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using UnityEngine.UI;
-using SelvoZa.ORE.Modules.TrackingEffects;
 using Vuforia;
 
 namespace SelvoZa.ORE.Modules.Targets
@@ -150,14 +141,15 @@ namespace SelvoZa.ORE.Modules.Targets
                 // has side effects.
                 if (RoomForTarget() && TypeAcceptable(foundData.GetType()))
                 {
-                    SelvoZa.ORE.Modules.Utilities.Log.Debug("Target Manager: IARTarget Found: Creating");
-                    foundData.Create(TrackingFound, TrackingLost, TrackingDestroyed, AddTarget, TargetCreationFailed);
-                    // Stays pending until creation calls AddTarget or TargetCreationFailed.
+                    Utilities.Log.Debug("Target Manager: IARTarget Found: Creating");
+                    // Stays pending until creation calls AddTarget or TargetCreationFailed, which
+                    // may happen within Create.
                     pendingTargetData.Add(foundData);
+                    foundData.Create(TrackingFound, TrackingLost, TrackingDestroyed, AddTarget, TargetCreationFailed);
                 }
                 else
                 {
-                    SelvoZa.ORE.Modules.Utilities.Log.Debug("Target Manager: IARTarget Found: Ignoring");
+                    Utilities.Log.Debug("Target Manager: IARTarget Found: Ignoring");
                 }
             }
         }

@@ -1,5 +1,5 @@
 using System;
-using Targets.Utilities;
+using Utilities;
 using UnityEngine;
 
 namespace Targets.Chapters.Transitions.Animations

@@ -58,12 +58,12 @@ namespace UI.Cards.Element.Buttons
             }
         }
 
-        private static System.Func<global::CardBase, CardState, bool>[] _buttonActivationFunctions;
+        private static System.Func<CardBase, CardState, bool>[] _buttonActivationFunctions;
         /// <summary>
         /// One function per ButtonType index, each testing bit i of the state mask; the array order
         /// must match the ButtonType order.
         /// </summary>
-        private static System.Func<global::CardBase, CardState, bool>[] buttonActivationFunctions
+        private static System.Func<CardBase, CardState, bool>[] buttonActivationFunctions
         {
             get
             {
@@ -72,7 +72,7 @@ namespace UI.Cards.Element.Buttons
                 // AddToFavorites and DeleteFromFavorites also depend on favorites membership, so
                 // at most one of the pair is visible. The last entry is shown only when no bit
                 // other than 0x8000 is set and the state is not None.
-                return _buttonActivationFunctions = new System.Func<global::CardBase, CardState, bool>[]
+                return _buttonActivationFunctions = new System.Func<CardBase, CardState, bool>[]
                 {
                     (card, state) => (card.GetButtonMaskForCardState(state) & 1) == 1,
                     (card, state) => (card.GetButtonMaskForCardState(state) & 2) == 2,
@@ -429,9 +429,12 @@ namespace UI.Cards.Element.Buttons
                             if( cards.Count > 0 )
                             {
                                 // The switch is deferred until the card finishes closing, through
-                                // the parent element's closeMethod.
-                                transform.FindInParents<CardElement>().closeMethod = () =>
+                                // the parent element's closeMethod, which gets its own back then.
+                                CardElement element = transform.FindInParents<CardElement>();
+                                System.Action elementClose = element.closeMethod;
+                                element.closeMethod = () =>
                                 {
+                                    element.closeMethod = elementClose;
                                     switchCard( cardID, CardColumnType.Favorites );
                                 };
                                 closeAction( false );

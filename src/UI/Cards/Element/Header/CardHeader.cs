@@ -50,7 +50,7 @@ namespace UI.Cards.Element.Header
 
             // The thumb image URL is used when set, otherwise the preview URL.
             thumbnail.Initialize(
-                cardBase.ThumbImageUrl != null 
+                !string.IsNullOrEmpty(cardBase.ThumbImageUrl)
                     ? cardBase.ThumbImageUrl 
                     : cardBase.PreviewURL,
                 closeAction,

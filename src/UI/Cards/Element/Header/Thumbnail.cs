@@ -272,7 +272,7 @@ namespace UI.Cards.Element.Header
                 return;
             }
 
-            // A failed download removes the card from every column and closes it. The close is
+            // A failed download removes the card from the streamed columns and closes it. The close is
             // queued on the main thread because this callback may arrive on another thread.
             if (!string.IsNullOrEmpty(error))
             {
@@ -324,7 +324,8 @@ namespace UI.Cards.Element.Header
         }
 
         /// <summary>
-        /// Each column may be absent, so it is checked before its list is touched.
+        /// Each column may be absent, so it is checked before its list is touched. Stored
+        /// favourites are kept: a failed download may be only a passing network fault.
         /// </summary>
         static void ClearCardFromManager(int cardID)
         {
@@ -337,11 +338,6 @@ namespace UI.Cards.Element.Header
                 CardManager.offers.Contains(cardID))
             {
                 CardManager.offers.Remove(cardID);
-            }
-            if (CardManager.HasCardColumn(CardColumnType.Favorites) && 
-                CardManager.favorites.Contains(cardID))
-            {
-                CardManager.favorites.Remove(cardID);
             }
         }
         #endregion

@@ -3,17 +3,7 @@ using UnityEngine;
 
 using Vuforia;
 
-using SelvoZa.ORE.Modules.Analytics;
-using SelvoZa.ORE.Modules.Analytics.Abstract;
-using SelvoZa.ORE.Modules.Analytics.Targets;
-using SelvoZa.ORE.Modules.Application.Abstract;
-using SelvoZa.ORE.Modules.Application.General;
-using SelvoZa.ORE.Modules.Application.UI;
-using SelvoZa.ORE.Modules.Global.DataKeys;
 using SelvoZa.ORE.Modules.Targets;
-using SelvoZa.ORE.Modules.Utilities;
-using SelvoZa.ORE.Modules.TrackingEffects;
-using SelvoZa.ORE.Modules.Configuration.Abstract;
 
 namespace SelvoZa.ORE.Modules.CalleNo.Scanners
 {

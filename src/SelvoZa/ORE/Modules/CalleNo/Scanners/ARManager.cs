@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Vuforia;
-using SelvoZa.ORE.Modules.Analytics.Abstract;
-using SelvoZa.ORE.Modules.Application.Abstract;
-using SelvoZa.ORE.Modules.Application.General;
-using SelvoZa.ORE.Modules.Configuration.Abstract;
-using SelvoZa.ORE.Modules.Global.DataKeys;
-using SelvoZa.ORE.Modules.Utilities;
+using Utilities;
 
 namespace SelvoZa.ORE.Modules.CalleNo.Scanners
 {

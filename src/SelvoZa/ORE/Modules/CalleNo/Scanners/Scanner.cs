@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SelvoZa.ORE.Modules.Configuration.Abstract;
 
 namespace SelvoZa.ORE.Modules.CalleNo.Scanners
 {

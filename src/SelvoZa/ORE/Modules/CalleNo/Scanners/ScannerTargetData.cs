@@ -1,7 +1,5 @@
 using System;
-using SelvoZa.ORE.Modules.Analytics.Abstract;
 using SelvoZa.ORE.Modules.Targets;
-using SelvoZa.ORE.Modules.Configuration.Abstract;
 
 namespace SelvoZa.ORE.Modules.CalleNo.Scanners
 {

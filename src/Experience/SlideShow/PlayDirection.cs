@@ -1,0 +1,9 @@
+namespace Experience.SlideShow
+{
+    public enum PlayDirection
+    {
+        Forward,
+        Reverse,
+        None
+    }
+}

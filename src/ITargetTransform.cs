@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The transform of a target's GameObject.
+/// </summary>
+public interface ITargetTransform
+{
+  Transform Transform { get; }
+}

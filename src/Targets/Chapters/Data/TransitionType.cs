@@ -1,0 +1,10 @@
+namespace Targets.Chapters.Data
+{
+  public enum TransitionType
+  {
+    None,
+    Slide,
+    Scale,
+    Flip
+  }
+}

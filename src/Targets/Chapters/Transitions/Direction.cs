@@ -1,0 +1,8 @@
+namespace Targets.Chapters.Transitions
+{
+  public enum Direction
+  {
+    In,
+    Out
+  }
+}
