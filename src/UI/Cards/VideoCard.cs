@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using UI.Cards.Element.Buttons;
 
 namespace UI.Cards
@@ -55,6 +56,7 @@ namespace UI.Cards
 
 		}
 
+		[JsonIgnore]
 		AExperience IVideoCard.Experience
 		{
 			get{

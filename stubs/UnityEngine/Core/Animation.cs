@@ -23,8 +23,7 @@ namespace UnityEngine
   {
     Keyframe[] k;
     public AnimationCurve(params Keyframe[] keys) { k = (keys ?? new Keyframe[0]).OrderBy(x => x.time).ToArray(); }
-    public Keyframe[] keys { get { return (Keyframe[])k.Clone(); } set { k = value.OrderBy(x => x.time).ToArray(); } }
-    public int length { get { return k.Length; } }
+    internal float end { get { return k.Length > 0 ? k[k.Length - 1].time : 0; } }
 
     public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
     {
@@ -60,12 +59,8 @@ namespace UnityEngine
   {
     public string functionName = "";
     public string stringParameter = "";
-    public float floatParameter;
     public int intParameter;
-    public Object objectReferenceParameter;
     public float time;
-    public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
-    public AnimationState animationState { get; internal set; }
     internal AnimationEvent Copy() { return (AnimationEvent)MemberwiseClone(); }
   }
 
@@ -74,9 +69,7 @@ namespace UnityEngine
     readonly List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
     readonly List<AnimationEvent> events = new List<AnimationEvent>();
     public WrapMode wrapMode { get; set; }
-    public float frameRate { get; set; } = 60;
-    public bool legacy { get; set; } = true;
-    public float length { get { return curves.Select(c => c.curve.keys.LastOrDefault().time).DefaultIfEmpty(0).Max(); } }
+    public float length { get { return curves.Select(c => c.curve.end).DefaultIfEmpty(0).Max(); } }
 
     /// <summary>Only Transform curves are played (localPosition, localRotation, localScale components).</summary>
     public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
@@ -84,7 +77,6 @@ namespace UnityEngine
       curves.RemoveAll(c => c.path == relativePath && c.property == propertyName);
       if (curve != null) curves.Add((relativePath ?? "", propertyName, curve));
     }
-    public void ClearCurves() { curves.Clear(); }
     public void AddEvent(AnimationEvent evt) { events.Add(evt.Copy()); events.Sort((a, b) => a.time.CompareTo(b.time)); }
     internal IEnumerable<AnimationEvent> Events { get { return events; } }
 
@@ -156,7 +148,6 @@ namespace UnityEngine
 
     public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
     public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
-    public int GetClipCount() { return states.Count; }
 
     public void AddClip(AnimationClip clip, string newName)
     {
@@ -164,13 +155,11 @@ namespace UnityEngine
       states.Add(new AnimationState(this, clip, newName));
     }
     public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
-    public void RemoveClip(AnimationClip clip) { states.RemoveAll(s => s.clip == clip); }
 
     public bool isPlaying { get { return states.Any(s => s.enabled); } }
     public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
 
     public bool Play() { return clip != null && Play(states.FirstOrDefault(s => s.clip == clip)?.name ?? clip.name); }
-    public bool Play(PlayMode mode) { return Play(); }
     /// <summary>Stops the others; a state already playing goes on from where it is, as in the engine.</summary>
     public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
     {
@@ -180,10 +169,6 @@ namespace UnityEngine
       if (!s.enabled) { s.enabled = true; s.weight = 1; s.fresh = true; }
       return true;
     }
-    public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }
-    public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0; } }
-    public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
-    public void Rewind() { foreach (var s in states) s.time = 0; }
 
     /// <summary>Sets the values of every enabled state at its current time.</summary>
     public void Sample() { foreach (var s in states.Where(x => x.enabled).ToArray()) s.clip.SampleAt(gameObject, Local(s, s.time)); }
@@ -194,7 +179,6 @@ namespace UnityEngine
       var mode = Mode(s);
       if (len <= 0) return 0;
       if (mode == WrapMode.Loop) return ((time % len) + len) % len;
-      if (mode == WrapMode.PingPong) { float p = ((time % (2 * len)) + 2 * len) % (2 * len); return p > len ? 2 * len - p : p; }
       return Math.Max(0, Math.Min(len, time));
     }
     WrapMode Mode(AnimationState s) { var m = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode; return m == WrapMode.Default ? WrapMode.Once : m; }
@@ -231,7 +215,7 @@ namespace UnityEngine
       foreach (var e in s.clip.Events.ToArray())
       {
         bool hit;
-        if ((mode == WrapMode.Loop || mode == WrapMode.PingPong) && len > 0)
+        if (mode == WrapMode.Loop && len > 0)
         {
           float lo = Math.Min(from, to), hi = Math.Max(from, to);
           double k = Math.Ceiling((lo - e.time) / len);
@@ -244,13 +228,12 @@ namespace UnityEngine
           float t = Math.Min(e.time, len > 0 ? len : e.time);
           hit = to >= from ? (t > from || (includeFrom && t == from)) && t <= to : t < from && t >= to;
         }
-        if (hit) Send(e, s);
+        if (hit) Send(e);
       }
     }
 
-    void Send(AnimationEvent e, AnimationState s)
+    void Send(AnimationEvent e)
     {
-      e.animationState = s;
       bool received = false;
       foreach (var mb in gameObject.GetComponents<MonoBehaviour>())
       {
@@ -259,11 +242,10 @@ namespace UnityEngine
         received = true;
         var p = m.GetParameters();
         var pt = p.Length == 0 ? null : p[0].ParameterType;
-        object arg = pt == null ? null : pt == typeof(AnimationEvent) ? e : pt == typeof(int) ? e.intParameter : pt == typeof(float) ? e.floatParameter
-          : pt == typeof(string) ? e.stringParameter : (object)e.objectReferenceParameter;
+        object arg = pt == null ? null : pt == typeof(AnimationEvent) ? e : pt == typeof(int) ? e.intParameter : (object)e.stringParameter;
         EngineHost.Call(mb, e.functionName, arg);
       }
-      if (!received && e.messageOptions == SendMessageOptions.RequireReceiver)
+      if (!received)
         Debug.LogError("AnimationEvent '" + e.functionName + "' on object '" + name + "' has no receiver!");
     }
   }

@@ -12,23 +12,17 @@ namespace UnityEngine
 
     public GameObject gameObject { get { return go; } }
     public Transform transform { get { return go?.transform; } }
-    public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
     public string tag { get { return go.tag; } set { go.tag = value; } }
     public bool CompareTag(string t) { return go.tag == t; }
+    public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 
     public T GetComponent<T>() { return go.GetComponent<T>(); }
     public Component GetComponent(Type type) { return go.GetComponent(type); }
-    public Component GetComponent(string type) { return go.GetComponent(type); }
     public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-    public Component[] GetComponents(Type type) { return go.GetComponents(type); }
     public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
     public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
-    public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
     public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
     public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
-    public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
 
     public void SendMessage(string methodName) { go.SendMessage(methodName); }
     public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
@@ -38,7 +32,6 @@ namespace UnityEngine
     public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
     public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
     public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
-    public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
 
     #region Legacy shortcuts (Unity 4)
     public Renderer renderer { get { return GetComponent<Renderer>(); } }
@@ -66,7 +59,6 @@ namespace UnityEngine
       get { return enabledRaw; }
       set { if (enabledRaw == value) return; enabledRaw = value; EngineHost.Refresh(this); }
     }
-    public bool isActiveAndEnabled { get { return enabledState; } }
 
     internal override void DestroyNow()
     {
@@ -84,9 +76,6 @@ namespace UnityEngine
     internal bool started;
     internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-    public bool useGUILayout { get; set; } = true;
-    public static void print(object message) { Debug.Log(message); }
-
     #region Coroutines
     public Coroutine StartCoroutine(IEnumerator routine) { return Coroutine.Start(this, routine, null); }
     public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -100,14 +89,11 @@ namespace UnityEngine
     public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.root == routine) c.Stop(); }
     public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
     public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
-    internal void StopAll() { StopAllCoroutines(); CancelInvoke(); }
+    internal void StopAll() { StopAllCoroutines(); EngineHost.invokes.RemoveAll(i => i.target == (object)this); }
     #endregion
 
     #region Invoke
-    public void Invoke(string methodName, float time) { EngineHost.invokes.Add(new EngineHost.Invocation { target = this, method = methodName, due = Time.time + time, repeat = -1 }); }
-    public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.invokes.Add(new EngineHost.Invocation { target = this, method = methodName, due = Time.time + time, repeat = repeatRate }); }
-    public void CancelInvoke() { EngineHost.invokes.RemoveAll(i => i.target == (object)this); }
-    public void CancelInvoke(string methodName) { EngineHost.invokes.RemoveAll(i => i.target == (object)this && i.method == methodName); }
+    public void Invoke(string methodName, float time) { EngineHost.invokes.Add(new EngineHost.Invocation { target = this, method = methodName, due = Time.time + time }); }
     public bool IsInvoking() { return EngineHost.invokes.Exists(i => i.target == (object)this); }
     public bool IsInvoking(string methodName) { return EngineHost.invokes.Exists(i => i.target == (object)this && i.method == methodName); }
     #endregion

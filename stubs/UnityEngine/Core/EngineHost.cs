@@ -32,7 +32,7 @@ namespace UnityEngine
     static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
     static readonly Dictionary<(Type, string), MethodInfo[]> methods = new Dictionary<(Type, string), MethodInfo[]>();
 
-    internal class Invocation { public MonoBehaviour target; public string method; public float due, repeat; }
+    internal class Invocation { public MonoBehaviour target; public string method; public float due; }
 
     public static float FrameStep { get; set; } = 1f / 30f;
     public static bool RealTime { get; set; } = true;
@@ -62,9 +62,8 @@ namespace UnityEngine
 
       foreach (var i in invokes.ToArray())
       {
-        if (i.due > Time.time || !invokes.Contains(i)) continue;
-        if (i.repeat < 0) invokes.Remove(i); else i.due += Math.Max(i.repeat, FrameStep);
-        if (i.target) Message(i.target, i.method); else invokes.Remove(i);
+        if (i.due > Time.time || !invokes.Remove(i)) continue;
+        if (i.target) Message(i.target, i.method);
       }
       foreach (var d in destroys.ToArray())
         if (d.Value <= Time.time) { destroys.Remove(d); d.Key.DestroyNow(); }

@@ -21,7 +21,6 @@ namespace UnityEngine
 
     public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(name, false) { }
-    public GameObject(string name, params Type[] components) : this(name, false) { foreach (var t in components) AddComponent(t); }
     internal GameObject(string name, bool building)
     {
       this.name = name;
@@ -35,7 +34,6 @@ namespace UnityEngine
     public GameObject gameObject { get { return this; } }
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
-    public bool CompareTag(string t) { return tag == t; }
     public bool activeSelf { get { return activeSelfRaw; } }
     public bool activeInHierarchy { get { return !destroyed && !building && !prefab && activeSelfRaw && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
 
@@ -64,9 +62,7 @@ namespace UnityEngine
 
     public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
     public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
-    public Component GetComponent(string type) { return components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type); }
     public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
-    public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
     IEnumerable<GameObject> Below(bool includeInactive)
     {
@@ -75,20 +71,11 @@ namespace UnityEngine
       foreach (var child in tr.children.ToArray())
         foreach (var g in child.gameObject.Below(includeInactive)) yield return g;
     }
-    IEnumerable<GameObject> Above(bool includeInactive)
-    {
-      for (var t = tr; t != null; t = t.parent)
-        if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
-    }
 
     public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
     public T GetComponentInChildren<T>(bool includeInactive) { return Below(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault(); }
-    public Component GetComponentInChildren(Type type) { return Below(false).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null); }
     public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
     public T[] GetComponentsInChildren<T>(bool includeInactive) { return Below(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray(); }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Below(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
-    public T GetComponentInParent<T>() { return Above(false).SelectMany(g => g.GetComponents<T>()).FirstOrDefault(); }
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) { return Above(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray(); }
     #endregion
 
     #region Messages
@@ -100,7 +87,6 @@ namespace UnityEngine
     public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
     public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
     public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Send(Below(false), methodName, parameter, options); }
-    public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Send(Above(false), methodName, value, options); }
 
     void Send(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
     {
@@ -128,9 +114,6 @@ namespace UnityEngine
       }
       return null;
     }
-    public static GameObject FindWithTag(string tag) { return EngineHost.gameObjects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
-    public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-    public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineHost.gameObjects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
     #endregion
 
     public static GameObject CreatePrimitive(PrimitiveType type)

@@ -32,13 +32,9 @@ namespace UnityEngine
 
     #region Destroy
     public static void Destroy(Object obj) { Destroy(obj, 0f); }
-    public static void Destroy(Object obj, float t)
-    {
-      if (IsNull(obj)) return;
-      EngineHost.QueueDestroy(obj, Time.time + t);
-    }
-    public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-    public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (!IsNull(obj)) obj.DestroyNow(); }
+    /// <summary>At the end of the frame in which t seconds of frame time have passed.</summary>
+    public static void Destroy(Object obj, float t) { if (!IsNull(obj)) EngineHost.QueueDestroy(obj, Time.time + t); }
+    public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
     /// <summary>Sends OnDisable/OnDestroy where they apply and marks the object destroyed.</summary>
     internal virtual void DestroyNow() { destroyed = true; }
     /// <summary>No scene is ever unloaded here, so every object already lives on.</summary>

@@ -50,13 +50,6 @@ namespace UnityEngine
     public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
     public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-    public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-    {
-      if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulers);
-      else rotation = Quaternion.Euler(eulers) * rotation;
-    }
-    public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-
     #region Hierarchy
     public Transform parent { get { return parentTr; } set { SetParent(value, true); } }
     public Transform root { get { var t = this; while (t.parentTr != null) t = t.parentTr; return t; } }
@@ -65,7 +58,6 @@ namespace UnityEngine
     public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTr) if (t == p) return true; return false; }
 
-    public void SetParent(Transform p) { SetParent(p, true); }
     public void SetParent(Transform p, bool worldPositionStays)
     {
       if (p == parentTr) return;
