@@ -565,6 +565,8 @@ public class DownloadManager : IConnectivityResponder
 
         new Thread(AssetBundleThread)
         {
+            // Background, so a process that quits without ApplicationManager's quit event still ends.
+            IsBackground = true,
             Priority = System.Threading.ThreadPriority.BelowNormal
         }.Start();
     }

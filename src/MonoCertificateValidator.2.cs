@@ -19,7 +19,7 @@ public partial class MonoCertificateValidator
 
 	/// <summary>
 	/// Loads the two PEM bundles from the streaming assets. The ready event is set even when loading
-	/// fails, since every validation waits on it; a failed bundle only leaves fewer certificates.
+	/// fails, since every validation waits on it; loading stops at the first bundle that fails.
 	/// </summary>
 	public void InitializeCertificates(string roots, string localTrusted)
 	{

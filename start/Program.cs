@@ -58,17 +58,67 @@ public static class Program
   }
 
   /// <summary>Prefabs are engine assets: each view element the shipped configuration names is registered as a
-  /// placeholder holding the components the prefab carries and the code looks up.</summary>
+  /// placeholder holding the components the prefab carries and the code looks up (Parts adds what the start and the
+  /// main menu need beyond the ViewElement, the clip events the code is reached from included).</summary>
   static void RegisterPlaceholders()
   {
     string config = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "appconfig.json"));
-    foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(config, "\"(_(?:AppMenu|ArMenu)/[^\"]+)\""))
-      if (Resources.Load(m.Groups[1].Value) == null)
+    var paths = System.Text.RegularExpressions.Regex.Matches(config, "\"(_(?:AppMenu|ArMenu)/[^\"]+)\"").Select(m => m.Groups[1].Value);
+    foreach (string path in paths.Concat(Parts.Keys).Distinct())
+      if (Resources.Load(path) == null)
       {
-        var placeholder = Placeholder(m.Groups[1].Value);
-        Resources.Register(m.Groups[1].Value, placeholder);
+        var placeholder = Placeholder(path);
+        Action<GameObject> part;
+        if (Parts.TryGetValue(path, out part)) part(placeholder);
+        Resources.Register(path, placeholder);
         placeholder.SetActive(true);
       }
+  }
+
+  static readonly string[] IntroPages = { "_AppMenu/_Intro/Intro Page 1", "_AppMenu/_Intro/Intro Page 2" };
+
+  static readonly Dictionary<string, Action<GameObject>> Parts = new Dictionary<string, Action<GameObject>>
+  {
+    // The intro pages show one at a time under the intro (a disabled queue its page filter enables); each can skip.
+    { "_AppMenu/_Intro/Intro", go => { var q = go.AddComponent<UI.AppMenu.Intro.DraggableViewQueue>(); q.enabled = false;
+      q.views = IntroPages.Select(p => new UI.AppMenu.Intro.ViewQueueEntry { elements = new[] { p } }).ToArray();
+      go.AddComponent<UI.AppMenu.Intro.IntroPageFilter>(); } },
+    { IntroPages[0], go => go.AddComponent(Type.GetType("IntroSkipButton, Assembly-CSharp")) },
+    { IntroPages[1], go => { go.AddComponent(Type.GetType("IntroSkipButton, Assembly-CSharp")); go.AddComponent<UI.AppMenu.Intro.ShownIntroButtonSetter>(); } },
+    // The standard menu builds its headers and buttons from its intro clip's Activate event.
+    { "_AppMenu/_Main/Standard Menu", go => { go.AddComponent<UI.AppMenu.StandardMenu.MenuBehavior>(); Clip(go, "intro", 0.5f, "Activate"); } },
+    { "_StandardMenuElements/Element Header", go => { go.AddComponent<UI.AppMenu.StandardMenu.Elements.Header>(); MenuElement(go); } },
+    { "_StandardMenuElements/Element Button", go => { var button = go.AddComponent<UI.AppMenu.StandardMenu.Elements.Button>();
+      go.AddComponent<UIButtonColor>(); go.AddComponent<BoxCollider>(); Set(button, "_iconTexture", Child(MenuElement(go), "Icon").AddComponent<UITexture>()); } },
+  };
+
+  /// <summary>A standard menu element: its Animation, the "Menu Anchor" and the "Element" widget with a localized
+  /// label; returns the element.</summary>
+  static GameObject MenuElement(GameObject go)
+  {
+    go.AddComponent<Animation>();
+    Child(go, "Menu Anchor").AddComponent<UIWidget>();
+    var element = Child(go, "Element");
+    element.AddComponent<UIWidget>();
+    var label = Child(element, "Label");
+    label.AddComponent<UILabel>();
+    label.AddComponent<UILocalize>();
+    return element;
+  }
+
+  static void Clip(GameObject go, string name, float length, string eventFunction)
+  {
+    var clip = new AnimationClip { name = name };
+    clip.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.EaseInOut(0f, 0f, length, 0f));
+    clip.AddEvent(new AnimationEvent { functionName = eventFunction, time = length / 2 });
+    go.AddComponent<Animation>().AddClip(clip, name);
+  }
+
+  static GameObject Child(GameObject parent, string name)
+  {
+    var go = new GameObject(name);
+    go.transform.parent = parent.transform;
+    return go;
   }
 
   static GameObject Placeholder(string path)

@@ -15,6 +15,14 @@ public class PluginBindingsAndroid : PluginBindingsEditor, INativePluginBindings
 {
   private static uint lastWebViewID;
 
+  /// <summary>Whether the user lets the app use the camera (a setting of the host; granted by default).</summary>
+  public static bool cameraPermission = true;
+
+  public override bool GetCameraVideoPermission(bool ask)
+  {
+    return cameraPermission;
+  }
+
   /// <summary>
   /// The phone registers for charging and battery changes; nothing reads them.
   /// </summary>

@@ -12,7 +12,6 @@ namespace UnityEngine
     public float nearClipPlane { get; set; } = 0.3f;
     public float farClipPlane { get; set; } = 1000f;
     public int cullingMask { get; set; } = -1;
-    public float depth { get; set; }
     /// <summary>The viewport rectangle, 0..1 of the screen.</summary>
     public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
     public bool isOrthoGraphic { get; set; }

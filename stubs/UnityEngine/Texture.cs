@@ -75,7 +75,6 @@ namespace UnityEngine
     /// <summary>New size; the content is undefined afterwards, as in the engine (here: cleared).</summary>
     public bool Resize(int width, int height) { Allocate(width, height); return true; }
     public void Apply() { }
-    public void Apply(bool updateMipmaps) { }
     #endregion
 
     #region Encoding

@@ -14,14 +14,10 @@ namespace UnityEngine
     public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
     public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
     public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-    public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
     public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
     public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).magnitude < 1e-5f; }
     public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
     public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-    public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
     public override bool Equals(object o) { return o is Vector2 && this == (Vector2)o; }
     public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
     public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
@@ -45,12 +41,10 @@ namespace UnityEngine
     public float sqrMagnitude { get { return x * x + y * y + z * z; } }
     public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
     public Vector3 normalized { get { return Normalize(this); } }
-    public void Normalize() { this = Normalize(this); }
     public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
     public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
     public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
     public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-    public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
     public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
     {
@@ -76,10 +70,6 @@ namespace UnityEngine
   {
     public float x, y, z, w;
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-    public static Vector4 zero { get { return new Vector4(0, 0, 0, 0); } }
-    public static Vector4 one { get { return new Vector4(1, 1, 1, 1); } }
-    public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-    public static Vector4 operator /(Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
     public static bool operator ==(Vector4 a, Vector4 b) { return a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w; }
     public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
     public override bool Equals(object o) { return o is Vector4 && this == (Vector4)o; }

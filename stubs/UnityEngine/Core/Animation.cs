@@ -117,7 +117,9 @@ namespace UnityEngine
     internal AnimationState(Animation owner, AnimationClip clip, string name) { this.owner = owner; this.clip = clip; this.name = name; wrapMode = clip.wrapMode; }
     public string name { get; set; }
     public AnimationClip clip { get; }
-    public bool enabled { get; set; }
+    bool on;
+    /// <summary>Switching a state on makes its events at its current time due, as starting a clip does.</summary>
+    public bool enabled { get { return on; } set { if (value && !on) fresh = true; on = value; } }
     public float time { get; set; }
     public float speed { get; set; } = 1;
     public float weight { get; set; }
@@ -133,13 +135,24 @@ namespace UnityEngine
 
   public sealed class Animation : Behaviour, IEnumerable
   {
-    readonly List<AnimationState> states = new List<AnimationState>();
+    // What the engine serializes, the clips by name (copied by Instantiate); the states are made from it.
+    List<AnimationClip> clipList = new List<AnimationClip>();
+    List<string> clipNames = new List<string>();
+    readonly List<AnimationState> made = new List<AnimationState>();
+    List<AnimationState> states
+    {
+      get
+      {
+        if (made.Count != clipNames.Count) { made.Clear(); for (int i = 0; i < clipNames.Count; i++) made.Add(new AnimationState(this, clipList[i], clipNames[i])); }
+        return made;
+      }
+    }
     AnimationClip defaultClip;
     /// <summary>The default clip; setting it gives it a state under its name, as the engine does.</summary>
     public AnimationClip clip
     {
       get { return defaultClip; }
-      set { defaultClip = value; if (value != null && !states.Exists(s => s.clip == value)) states.Add(new AnimationState(this, value, value.name)); }
+      set { defaultClip = value; if (value != null && !states.Exists(s => s.clip == value)) AddClip(value, value.name); }
     }
     public bool playAutomatically { get; set; } = true;
     public WrapMode wrapMode { get; set; }
@@ -153,8 +166,13 @@ namespace UnityEngine
     {
       RemoveClip(newName);
       states.Add(new AnimationState(this, clip, newName));
+      clipList.Add(clip); clipNames.Add(newName);
     }
-    public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
+    public void RemoveClip(string clipName)
+    {
+      states.RemoveAll(s => s.name == clipName);
+      for (int i = clipNames.Count - 1; i >= 0; i--) if (clipNames[i] == clipName) { clipNames.RemoveAt(i); clipList.RemoveAt(i); }
+    }
 
     public bool isPlaying { get { return states.Any(s => s.enabled); } }
     public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }

@@ -7,7 +7,7 @@
 //   event Action FrameStarted            raised at the start of every frame, before Start/Update (e.g. main-thread queues)
 //   event Action Resetting               raised by Reset after the scene is gone, for other stand-ins to clear their state
 //   void RunFrame()                      one frame: Start (not yet started), Update, coroutines, animations,
-//                                        LateUpdate, WaitForEndOfFrame coroutines, Invoke timers, deferred destroys
+//                                        LateUpdate, OnGUI, WaitForEndOfFrame coroutines, Invoke timers, deferred destroys
 //   bool RunUntil(Func<bool> condition, float maxSeconds = inf, int maxFrames = int.MaxValue)
 //                                        frames until condition() is true (checked before each frame) or a limit
 //                                        (frame time) is reached; returns whether the condition was met
@@ -58,6 +58,7 @@ namespace UnityEngine
       foreach (var c in coroutines.ToArray()) if (c.Ready(false)) c.Step();
       Animation.TickAll();
       foreach (var b in Live()) if (b.started && b.enabledState) Message(b, "LateUpdate");
+      foreach (var b in Live()) if (b.started && b.enabledState) Message(b, "OnGUI");
       foreach (var c in coroutines.ToArray()) if (c.Ready(true)) c.Step();
 
       foreach (var i in invokes.ToArray())

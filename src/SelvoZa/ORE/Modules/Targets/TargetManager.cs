@@ -174,8 +174,8 @@ namespace SelvoZa.ORE.Modules.Targets
                 return;
             }
 
-            // activate target
-            if (RoomForTarget())
+            // activate target; one returning from extended tracking already holds its place
+            if (target.CurrentTrackingStatus == TrackingStatus.ExtendedTracking || RoomForTarget())
             {
                 ClearInactiveTargetsToLimit(target);
                 if (target.CurrentTrackingStatus == TrackingStatus.Untracked)
@@ -256,7 +256,7 @@ namespace SelvoZa.ORE.Modules.Targets
 
             // Deactivate existing extended trackers to make enough room
             int overlap = ((extendTracking.Count + tracking.Count) - maximumTargets);
-            while (overlap > 0 && extendTracking.Count() > 0)
+            while (overlap >= 0 && extendTracking.Count() > 0)
             {
                 IARTarget target = extendTracking[0];
                 extendTracking.RemoveAt(0);
