@@ -570,8 +570,14 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
 
         AVideoPlayerHelper.MediaState curState = GetState();
 
-        // Lost tracking only counts while playing. End of chapter and errors send the report,
-        // which also turns further analytics off.
+        // Remembered so OnEnable resumes from the paused position instead of restarting; paused
+        // first so a report gives the position reached.
+        mediaInterrupted = (curState == AVideoPlayerHelper.MediaState.PLAYING);
+        if (mediaInterrupted == true && cachedMedia != null)
+            cachedMedia.Pause();
+
+        // Lost tracking only counts while playing. End of chapter and errors send the report
+        // still due, which also turns further analytics off.
         switch (reason)
         {
             case AExperience.DeactivationReason.TargetTrackingLost:
@@ -579,17 +585,14 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
                     targetLostCount++;
                 break;
             case AExperience.DeactivationReason.EndChapter:
-                SendAnalyticReport(StoppedReason.ReachedEnd, curState);
+                if (sendAnalytics == true)
+                    SendAnalyticReport(StoppedReason.ReachedEnd, curState);
                 break;
             case AExperience.DeactivationReason.Error:
-                SendAnalyticReport(StoppedReason.Error, curState);
+                if (sendAnalytics == true)
+                    SendAnalyticReport(StoppedReason.Error, curState);
                 break;
         }
-
-        // Remembered so OnEnable resumes from the paused position instead of restarting.
-        mediaInterrupted = (curState == AVideoPlayerHelper.MediaState.PLAYING);
-        if (mediaInterrupted == true && cachedMedia != null)
-            cachedMedia.Pause();
 
         StopAllCoroutines();
     }

@@ -15,7 +15,7 @@ public class MixpanelImplementation : AAnalyticsImplementation
   /// </summary>
   public const string TRACK_URL = "http://api.mixpanel.com/track";
 
-  private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+  private readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
   private readonly string token;
   private readonly SerializationDelegate serializer;
 

@@ -32,6 +32,9 @@ public static class Program
     var gui = new GameObject("Camera");
     gui.transform.parent = uiRoot.transform;
     var guiCamera = gui.AddComponent<Camera>();
+    guiCamera.isOrthoGraphic = true;
+    guiCamera.orthographicSize = 1;
+    uiRoot.transform.localScale = Vector3.one * (2f / Screen.height);
     gui.AddComponent<UICamera>();
     new GameObject(ViewTransition.default_element_root_name).transform.parent = uiRoot.transform;
     var splash = new GameObject("Splash UI");
@@ -63,7 +66,7 @@ public static class Program
   static void RegisterPlaceholders()
   {
     string config = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "appconfig.json"));
-    var paths = System.Text.RegularExpressions.Regex.Matches(config, "\"(_(?:AppMenu|ArMenu)/[^\"]+)\"").Select(m => m.Groups[1].Value);
+    var paths = System.Text.RegularExpressions.Regex.Matches(config, "\"(_(?:AppMenu|ArMenu|TrackingEffects)/[^\"]+)\"").Select(m => m.Groups[1].Value);
     foreach (string path in paths.Concat(Parts.Keys).Distinct())
       if (Resources.Load(path) == null)
       {
@@ -90,7 +93,28 @@ public static class Program
     { "_StandardMenuElements/Element Header", go => { go.AddComponent<UI.AppMenu.StandardMenu.Elements.Header>(); MenuElement(go); } },
     { "_StandardMenuElements/Element Button", go => { var button = go.AddComponent<UI.AppMenu.StandardMenu.Elements.Button>();
       go.AddComponent<UIButtonColor>(); go.AddComponent<BoxCollider>(); Set(button, "_iconTexture", Child(MenuElement(go), "Icon").AddComponent<UITexture>()); } },
+    // The tracking effects: the effect, its bars (a bar sprite in its area) and the chapter-change spinner (a logo
+    // that fades in and holds while shown).
+    { "_TrackingEffects/Tracking Effect", go => go.AddComponent<TrackingEffects.Galdarix.GaldarixTrackingEffect>() },
+    { "_TrackingEffects/Scanning Bar", Bar },
+    { "_TrackingEffects/Loading Bar", Bar },
+    { "_TrackingEffects/Chapter Change Spinner", go => {
+      var state = Activator.CreateInstance(typeof(TrackingEffects.EffectBehaviors.LogoEffect).GetNestedType("State", BindingFlags.NonPublic), true);
+      Set(state, "waitForScanEffectFinished", true);
+      Set(state, "duration", 0.2f);
+      var states = Array.CreateInstance(state.GetType(), 1);
+      states.SetValue(state, 0);
+      Set(go.AddComponent<TrackingEffects.EffectBehaviors.LogoEffect>(), "states", states); } },
   };
+
+  static void Bar(GameObject go)
+  {
+    var area = go.AddComponent<UIWidget>();
+    area.width = 200;
+    var effect = go.AddComponent<TrackingEffects.Galdarix.BarEffectBehavior>();
+    Set(effect, "barArea", area);
+    Set(effect, "bar", Child(go, "bar").AddComponent<UISprite>());
+  }
 
   /// <summary>A standard menu element: its Animation, the "Menu Anchor" and the "Element" widget with a localized
   /// label; returns the element.</summary>
@@ -125,7 +149,7 @@ public static class Program
   {
     var go = new GameObject(Path.GetFileName(path));
     go.SetActive(false);
-    go.AddComponent<ViewElement>();
+    if (!path.StartsWith("_TrackingEffects/")) go.AddComponent<ViewElement>();
     return go;
   }
 

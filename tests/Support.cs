@@ -7,14 +7,29 @@ public sealed class TestApp : IDisposable
 {
   public readonly string Folder = Path.Combine(Path.GetTempPath(), "app-tests", Guid.NewGuid().ToString("N"));
   public Server.ContentServer Server;
+  static readonly string Assets = Path.Combine(Path.GetTempPath(), "app-tests", "StreamingAssets-" + Environment.ProcessId);
+
+  /// <summary>One proxy for the process, pointed at each test's server: HttpClients (the stand-ins' static ones too) and
+  /// WebRequest keep the proxy object they saw first, so a new one per test would not reach them.</summary>
+  static readonly System.Net.WebProxy Proxy = new System.Net.WebProxy { BypassProxyOnLocal = true };
+  static TestApp() { System.Net.Http.HttpClient.DefaultProxy = Proxy; }
+
+  /// <summary>The phone's main thread has no name until Core gives it the one the code checks; a runner's thread has one.</summary>
+  readonly string runnerThreadName = System.Threading.Thread.CurrentThread.Name;
 
   public TestApp()
   {
+    System.Threading.Thread.CurrentThread.Name = null;
     EngineHost.Reset();
+    ClearProcessState();
+    System.Net.WebRequest.DefaultWebProxy = Proxy;
     Application.persistentDataPath = Dir("persistent");
     Application.temporaryCachePath = Dir("cache");
     Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-    Application.streamingAssetsPath = Dir("StreamingAssets");
+    // The app works its StreamingAssets paths out once per process, as on the phone: one folder, refilled per test.
+    if (Directory.Exists(Assets)) Directory.Delete(Assets, true);
+    Directory.CreateDirectory(Assets);
+    Application.streamingAssetsPath = Assets;
     foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
       File.Copy(file, Path.Combine(Application.streamingAssetsPath, Path.GetFileName(file)));
   }
@@ -31,7 +46,7 @@ public sealed class TestApp : IDisposable
     Server.Start(root, 0);
     foreach (var file in Directory.GetFiles(Application.streamingAssetsPath, "*.json"))
       File.WriteAllText(file, File.ReadAllText(file).Replace("http://127.0.0.1:8780", Server.BaseUrl));
-    System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(Server.BaseUrl);
+    Proxy.Address = new Uri(Server.BaseUrl);
     return Server;
   }
 
@@ -45,6 +60,70 @@ public sealed class TestApp : IDisposable
 
   static void Assert(bool ok, string what) { if (!ok) throw new Exception("expected: " + what); }
 
+  /// <summary>What the app keeps for the life of its process (singletons, static events, caches, flags), as a
+  /// phone app does: a new process starts without it. Each entry is a static field of the app (Assembly-CSharp) and
+  /// the value it has in a fresh process; Empty empties a collection, a Func gives the value. Not here:
+  /// ConfigurationManager._localConfigurationPath (one StreamingAssets folder per process, refilled per test) and
+  /// PluginFactory.utilityPluginsInstance (the phone binding; Utilities.* keep it; Core points it at each boot's object).</summary>
+  static readonly object Empty = new object();
+  static readonly (string type, string field, object fresh)[] ProcessState =
+  {
+    // Singletons and their global callbacks: handlers of destroyed objects from earlier boots would run on.
+    ("ApplicationManager", "instance", null), ("ApplicationManager", "doOnApplicationQuit", (Action)(() => { })),
+    ("ApplicationManager", "doOnApplicationPause", (Action<bool>)(_ => { })), ("ApplicationManager", "doOnApplicationWillPause", (Action)(() => { })),
+    ("UIManager", "instance", null), ("UIManager", "appRunning", true), ("UIManager", "hasShownSplash", false),
+    ("UIManager", "appMenuTransitionFinished", (Action<string>)(_ => { })), ("UIManager", "doAfterInit", null),
+    ("UIManager", "activeUIRootTransition", null), ("UIManager", "elementRoot", null), ("UIManager", "experienceRoot", null),
+    ("UIManager", "<splashEnabled>k__BackingField", false), ("UIManager", "<introPageFilter>k__BackingField", 0), ("UIManager", "<privacyPolicy>k__BackingField", null),
+    ("IOManager", "instance", null), ("IOManager", "loggingLevel", 0), ("IORequestsHandler", "requestsHandlers", Empty),
+    ("ConfigurationManager", "<CurrentConfiguration>k__BackingField", null), ("ConfigurationManager", "<CurrentIdentity>k__BackingField", null),
+    ("ErrorSystem", "instance", null), ("ErrorSystem", "errors", Empty), ("Identity", "sessionTracker", null),
+    ("BehaviorController", "instance", null), ("UI.Cards.CardManager", "instance", null),
+    ("Scheduler", "killed", false), ("Scheduler", "instance", null),
+    ("Utilities.Core", "instance", null), ("Utilities.Core", "analyticsApp", null), ("Utilities.Core", "loom", null), ("Utilities.Core", "spoofedCoords", null),
+    ("Utilities.Presentations", "notifyApplicationWillPause", (Action)(() => { })),
+    ("Utilities.Log", "logThrottles", Empty), ("Utilities.Log", "log", Empty),
+    ("Utilities.ScreenOrientationWatcher", "instance", null), ("Utilities.DeviceOrientationWatcher", "instance", null),
+    ("AnalyticsDefaultTargetParameters", "targetCounter", null), ("AnalyticsDefaultExperienceParameters", "experienceCounter", null),
+    ("PluginFactory", "validator", null), ("PluginBindingsEditor", "_vendorID", null), ("NativeWebViewAndroid", "instances", Empty),
+    ("PluginBindingsAndroid", "lastWebViewID", 0u), ("PluginBindingsAndroid", "cameraPermission", true),
+    // Views, menus and cards.
+    ("View", "activeViews", Empty), ("ViewStack", "view_stack", Empty), ("ViewElement", "OnElementLoaded", null),
+    ("InputController", "blocks", 0), ("InputController", "disabledCameras", Empty), ("UI.AppMenu.CancelButton", "subscriberQueue", Empty),
+    ("UI.AppMenu.StandardMenu.StandardMenuGenerator", "groups", Empty), ("UI.AppMenu.StandardMenu.StandardMenuGenerator", "iconResourcePath", null),
+    ("UI.AppMenu.StandardMenu.StandardMenuGenerator", "currentElementPosition", 0f), ("UI.AppMenu.StandardMenu.StandardMenuGenerator", "currentElementDelay", 0f),
+    ("UI.AppMenu.WebView.MenuBehavior", "webViewSettings", (Func<object>)(() => UI.AppMenu.WebView.WebViewSettings.GetDefault())),
+    ("UI.AppMenu.Carousel.ElementSpawner", "startingCardColumn", UI.Cards.CardColumnType.Discover),
+    ("UI.AppMenu.ArMenu.TierButtonFlashlight", "state", "Off"), ("UI.AppMenu.ArMenu.TierButtonFlashlight", "_flashLightAvailable", null),
+    ("UI.AppMenu.ImageReview.Button", "buttonCount", 0), ("UI.AppMenu.ImageReview.ButtonRetake", "pressedRetake", false),
+    ("ReviewBehavior", "imagePath", ""), ("ReviewBehavior", "fullImagePath", ""), ("ReviewBehavior", "menuToReturnTo", ""), ("ReviewBehavior", "reviewType", "Photo"),
+    ("TakeScreenshotReactorImpl", "lastScreenshotPath", ""), ("UI.Cards.Lists.ListRoot", "<guiCamera>k__BackingField", null),
+    ("UI.Cards.Element.Buttons.CardSubButtons", "_buttonPrefabs", null), // prefabs of an earlier boot's Resources
+    // Targets, scanners, experiences.
+    ("SelvoZa.ORE.Modules.Targets.TargetManager", "targets", Empty), ("SelvoZa.ORE.Modules.Targets.TargetManager", "foundTargetData", Empty),
+    ("SelvoZa.ORE.Modules.Targets.TargetManager", "pendingTargetData", Empty),
+    ("SelvoZa.ORE.Modules.Targets.TargetManager", "_trackingFoundEvent", (Action<IARTarget>)(_ => { })),
+    ("SelvoZa.ORE.Modules.Targets.TargetManager", "_trackingLostEvent", (Action<IARTarget>)(_ => { })),
+    ("SelvoZa.ORE.Modules.CalleNo.Scanners.ARManager", "inited", false), ("SelvoZa.ORE.Modules.CalleNo.Scanners.ARManager", "initActions", Empty),
+    ("QCARScanner", "nextInstanceID", 1), ("QCARScanner", "trackerActive", false),
+    ("VWSScanner", "queryURL", (Func<object>)(() => typeof(VWSScanner).GetField("DefaultQueryURL", Any).GetRawConstantValue())),
+    ("TrackingEffects.ChapterChangingIndicator", "subscribers", Empty), ("TrackingEffects.ChapterChangingIndicator", "effect", null),
+    ("TrackingEffects.ChapterChangingIndicator", "<MilliSecondDelay>k__BackingField", 0),
+    ("MediaPlayer+MediaPlayerManager", "countAllowedToBeLoaded", 1), ("MediaPlayer+MediaPlayerManager", "mediaCache", Empty),
+  };
+  const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+
+  static void ClearProcessState()
+  {
+    foreach (var (type, name, fresh) in ProcessState)
+    {
+      var field = typeof(ApplicationManager).Assembly.GetType(type, true).GetField(name, Any) ?? throw new MissingFieldException(type, name);
+      object value = fresh is Func<object> make ? make() : fresh;
+      if (value == Empty) { var c = field.GetValue(null); c.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(c, null); }
+      else field.SetValue(null, value is string s && field.FieldType.IsEnum ? Enum.Parse(field.FieldType, s) : value);
+    }
+  }
+
   static void Copy(string from, string to)
   {
     foreach (var dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
@@ -57,8 +136,11 @@ public sealed class TestApp : IDisposable
   {
     EngineHost.Quit();
     EngineHost.Reset();
+    ClearProcessState();
     Server?.Dispose();
-    System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy();
+    Proxy.Address = null;
+    System.Net.WebRequest.DefaultWebProxy = Proxy;
     try { Directory.Delete(Folder, true); } catch (IOException) { }
+    System.Threading.Thread.CurrentThread.Name = runnerThreadName;
   }
 }

@@ -356,11 +356,16 @@ public class AnalyticsReporter : IAnalyticsApp, IAnalyticsAudio, IAnalyticsError
 		ApplicationManager.DoOnApplicationQuit += Quit;
 	}
 	/// <summary>
-	/// Runs after LogSessionEnded on quit: the worker stops waiting and hands its events on, then
-	/// everything is flushed.
+	/// Runs after LogSessionEnded on quit: the static events let go of the reporter, the worker
+	/// stops waiting and hands its events on, then everything is flushed.
 	/// </summary>
 	private void Quit()
 	{
+		ApplicationManager.DoOnApplicationQuit -= Quit;
+		ApplicationManager.DoOnApplicationQuit -= LogSessionEnded;
+		ApplicationManager.DoOnApplicationPause -= DoOnApplicationPause;
+		ApplicationManager.DoOnApplicationWillPause -= LogSessionEnded;
+		ViewElement.OnElementLoaded -= ElementLoaded;
 		quitting = true;
 		Thread worker = queueThread;
 		if ( worker != null )

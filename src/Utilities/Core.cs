@@ -287,9 +287,9 @@ namespace Utilities
                 return;
             }
 
-            // This reads the field, not AllowGPSInternal, so it stays false until the preference
-            // has been read or set.
-            if(!allowGPS) return;
+            // The stored preference is restored once the identity (its brand) is known, and only
+            // where the configuration allows GPS.
+            if(!allowGPS && !(ConfigurationManager.CurrentIdentity != null && IOManager.AllowGPS && AllowGPSInternal)) return;
 
             Log.Debug("UpdateCurrentCoordinates()", "LocationUpdate", 30);
 

@@ -44,6 +44,9 @@ public class Loom : MonoBehaviour
     _current = null;
   }
 
+  // A new run of the engine (EngineHost.Reset) starts without an earlier run's dispatcher or queue.
+  static Loom() { EngineHost.Resetting += () => { lock (_actions) _actions.Clear(); _current = null; }; }
+
   void Awake()
   {
     _current = this;

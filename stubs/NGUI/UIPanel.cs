@@ -87,6 +87,17 @@ public class UIPanel : UIRect
         w.MarkAsChanged();
   }
 
+  /// <summary>Without clipping every widget; with it, those whose rectangle overlaps the clip region.</summary>
+  public bool IsVisible(UIWidget w)
+  {
+    if (mClipping == UIDrawCall.Clipping.None)
+      return true;
+    Vector2 center = new Vector2(mClipRange.x, mClipRange.y) + mClipOffset, half = new Vector2(mClipRange.z, mClipRange.w) * 0.5f;
+    Vector3[] c = w.worldCorners;
+    Vector3 min = transform.InverseTransformPoint(c[0]), max = transform.InverseTransformPoint(c[2]);
+    return max.x > center.x - half.x && min.x < center.x + half.x && max.y > center.y - half.y && min.y < center.y + half.y;
+  }
+
   internal void SetDirty() { mChanged = true; }
 
   /// <summary>The nearest panel at or above t; with createIfMissing, one is added to the root object.</summary>

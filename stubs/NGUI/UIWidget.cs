@@ -67,13 +67,13 @@ public class UIWidget : UIRect
     set { mPanel = value; }
   }
 
-  /// <summary>Seen when enabled, active and not faded out (alpha times the panel's).</summary>
+  /// <summary>Seen when enabled, active, not faded out (alpha times the panel's) and inside its panel's clip region.</summary>
   public bool isVisible
   {
     get
     {
       float finalAlpha = mColor.a * (panel != null ? panel.alpha : 1f);
-      return enabled && gameObject.activeInHierarchy && finalAlpha > 0.001f;
+      return enabled && gameObject.activeInHierarchy && finalAlpha > 0.001f && (panel == null || panel.IsVisible(this));
     }
   }
 

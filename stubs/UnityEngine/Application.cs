@@ -87,7 +87,7 @@ namespace UnityEngine
     }
     static void QuitNow() { EngineHost.FrameStarted -= QuitNow; EngineHost.Quit(); }
 
-    static Application() { EngineHost.Resetting += () => { quitRequested = false; lock (openedURLs) openedURLs.Clear(); }; }
+    static Application() { EngineHost.Resetting += () => { quitRequested = false; EngineHost.FrameStarted -= QuitNow; lock (openedURLs) openedURLs.Clear(); }; }
   }
 
   public static class Screen

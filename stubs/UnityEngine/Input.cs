@@ -14,6 +14,8 @@ namespace UnityEngine
     public static int touchCount { get { return touches.Length; } }
 
     static readonly int[] mouseUpFrame = { -1, -1, -1 };
+    // Frame numbers start again at a reset: a release asked for in an earlier run is forgotten.
+    static Input() { EngineHost.Resetting += () => mouseUpFrame[0] = mouseUpFrame[1] = mouseUpFrame[2] = -1; }
     /// <summary>Host: the given mouse button is released in frame Time.frameCount + 1 (the next frame the loop runs).</summary>
     public static void ReleaseMouseButton(int button) { mouseUpFrame[button] = Time.frameCount + 1; }
     /// <summary>True during the frame in which the button was released.</summary>

@@ -17,6 +17,8 @@ namespace UnityEngine
     internal bool building;
     /// <summary>Registered with Resources as a prefab: out of the scene.</summary>
     internal bool prefab;
+    /// <summary>Being destroyed: out of the hierarchy's activity while OnDisable/OnDestroy run, as in the engine.</summary>
+    bool dying;
     Transform tr;
 
     public GameObject() : this("New Game Object") { }
@@ -35,7 +37,7 @@ namespace UnityEngine
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
     public bool activeSelf { get { return activeSelfRaw; } }
-    public bool activeInHierarchy { get { return !destroyed && !building && !prefab && activeSelfRaw && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
+    public bool activeInHierarchy { get { return !destroyed && !dying && !building && !prefab && activeSelfRaw && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
 
     public void SetActive(bool value)
     {
@@ -129,6 +131,7 @@ namespace UnityEngine
     internal override void DestroyNow()
     {
       if (destroyed) return;
+      dying = true;
       foreach (var child in tr.children.ToArray()) child.gameObject.DestroyNow();
       foreach (var c in components.ToArray()) c.DestroyNow();
       tr.SetParentRaw(null);

@@ -17,12 +17,12 @@ namespace Targets.Chapters.Transitions.Animations {
                 float localValue = transitionGameObject.transform.localScale[axis];
 
                 List<Keyframe> curveSteps = new List<Keyframe>();
-                // Out starts at zero and ends at the current scale; In goes the other way. Only
+                // In starts at zero and ends at the current scale; Out goes the other way. Only
                 // the first key has flat tangents.
-                Keyframe frame = new Keyframe(0, (int)direction == (int)Direction.Out ? 0 : localValue);
+                Keyframe frame = new Keyframe(0, (int)direction == (int)Direction.In ? 0 : localValue);
                 frame.outTangent = frame.inTangent = 0;
                 curveSteps.Add(frame);
-                frame = new Keyframe(MagicNumber, (int)direction == (int)Direction.Out ? localValue : 0);
+                frame = new Keyframe(MagicNumber, (int)direction == (int)Direction.In ? localValue : 0);
                 curveSteps.Add(frame);
 
 

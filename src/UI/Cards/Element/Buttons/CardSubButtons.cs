@@ -288,7 +288,7 @@ namespace UI.Cards.Element.Buttons
         private void SetLabel( int buttonIt, int index, string text )
         {
             GameObject button = buttons[buttonIt][index].gameObject;
-            button.transform.GetComponentInChildren<UILabel>().text = text;
+            button.transform.GetComponentInChildren<UILabel>(true).text = text;
         }
 
         private CardState lastState;
