@@ -49,9 +49,3 @@ public interface IAnalyticsError
 {
   void LogError(AnalyticsDefaultErrorParameters defaultErrorParameters);
 }
-
-// The scanning and target files import these namespaces; the analytics types they use are global.
-namespace SelvoZa.ORE.Modules.Analytics { }
-namespace SelvoZa.ORE.Modules.Analytics.Abstract { }
-namespace SelvoZa.ORE.Modules.Analytics.General { }
-namespace SelvoZa.ORE.Modules.Analytics.Targets { }

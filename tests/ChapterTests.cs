@@ -229,21 +229,6 @@ public class ChapterTests
     }
   }
 
-  /// <summary>An LZMA-alone file (5 property bytes, 8-byte unpacked size, data), as the bundles are served.</summary>
-  static byte[] Lzma(byte[] data)
-  {
-    var output = new MemoryStream();
-    var body = new MemoryStream();
-    using (var lzma = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(), false, body))
-    {
-      lzma.Write(data, 0, data.Length);
-      output.Write(lzma.Properties, 0, 5);
-    }
-    output.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
-    output.Write(body.ToArray(), 0, (int)body.Length);
-    return output.ToArray();
-  }
-
   static BarEffectBehavior Bar(string name)
   {
     return UnityEngine.Object.FindObjectsOfType<BarEffectBehavior>().FirstOrDefault(b => b.name.StartsWith(name) && b.IsActivated);
@@ -295,7 +280,7 @@ public class ChapterTests
       run.Serve("a.mp4", new byte[64]);
       // Unpacking 1 MB of noise takes a few hundred ms.
       var noise = new byte[1 << 20]; new System.Random(1).NextBytes(noise);
-      run.Serve("robot.unity3d", Lzma(noise));
+      run.Serve("robot.unity3d", TestApp.Lzma(noise));
       run.Show("slow", "{'targetID':'slow','chapters':[{'experienceKeys':['a']},{'experienceKeys':['robot']}]," + Experiences("a").TrimEnd('}') + "}}" +
         ",'robot':{'$type':'ARExperience, Assembly-CSharp','id':'robot','name':'Robot','bundleURL':'{base}/robot.unity3d'}}}");
       run.Run(() => run.Idle && run.Shown("a") && run.Target.IsChapterReady(1), "chapter 0 shown, chapter 1 fetched");

@@ -110,7 +110,7 @@ public class DownloadTests
       var server = t.StartServer();
       byte[] bundle = new byte[50000];
       new System.Random(1).NextBytes(bundle);
-      File.WriteAllBytes(Path.Combine(server.Root, "a.unity3d"), Lzma(bundle));
+      File.WriteAllBytes(Path.Combine(server.Root, "a.unity3d"), TestApp.Lzma(bundle));
       string url = server.BaseUrl + "/a.unity3d";
       string config = Path.Combine(Application.streamingAssetsPath, "appconfig.json");
       File.WriteAllText(config, File.ReadAllText(config)
@@ -122,18 +122,6 @@ public class DownloadTests
       var asset = Wait<UnityEngine.Object>(done => IOManager.GetAssetBundle(url, (d, u, e) => done(d), false));
       Assert.NotNull(asset);
     }
-  }
-
-  static byte[] Lzma(byte[] data)
-  {
-    var packed = new MemoryStream();
-    using (var lzma = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(), false, packed))
-    {
-      packed.Write(lzma.Properties, 0, 5);
-      packed.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
-      lzma.Write(data, 0, data.Length);
-    }
-    return packed.ToArray();
   }
 
   [Fact]

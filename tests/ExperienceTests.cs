@@ -18,28 +18,13 @@ public class ExperienceTests
     return posted();
   }
 
-  /// <summary>An LZMA-alone file (5 property bytes, 8-byte unpacked size, data), as the bundles are served.</summary>
-  static byte[] Lzma(byte[] data)
-  {
-    var output = new MemoryStream();
-    var body = new MemoryStream();
-    using (var lzma = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(), false, body))
-    {
-      lzma.Write(data, 0, data.Length);
-      output.Write(lzma.Properties, 0, 5);
-    }
-    output.Write(System.BitConverter.GetBytes((long)data.Length), 0, 8);
-    output.Write(body.ToArray(), 0, (int)body.Length);
-    return output.ToArray();
-  }
-
   [Fact]
   public void AnARExperiencesBundleIsFetchedDecompressedAndPlacedOnTheTarget()
   {
     using (var t = new TestApp())
     {
       var run = new ARRun(t);
-      run.Serve("robot.unity3d", Lzma(new byte[4096]));
+      run.Serve("robot.unity3d", TestApp.Lzma(new byte[4096]));
       run.Show("ar", "{'targetID':'ar','chapters':[{'experienceKeys':['robot']}],'experiences':{'robot':{'$type':'ARExperience, Assembly-CSharp'," +
         "'id':'robot','name':'Robot','bundleURL':'{base}/robot.unity3d','positionOverride':{'x':1,'y':2,'z':3}}}}");
       run.Run(() => run.Idle && run.Shown("robot"), "robot shown");

@@ -124,6 +124,19 @@ public sealed class TestApp : IDisposable
     }
   }
 
+  /// <summary>An LZMA-alone file (5 property bytes, 8-byte unpacked size, data), as the bundles are served.</summary>
+  public static byte[] Lzma(byte[] data)
+  {
+    var packed = new MemoryStream();
+    using (var lzma = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(), false, packed))
+    {
+      packed.Write(lzma.Properties, 0, 5);
+      packed.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
+      lzma.Write(data, 0, data.Length);
+    }
+    return packed.ToArray();
+  }
+
   static void Copy(string from, string to)
   {
     foreach (var dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))

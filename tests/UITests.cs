@@ -15,20 +15,6 @@ public class UITests
     return go.transform.Cast<Transform>().Select(c => c.name).OrderBy(n => n).ToArray();
   }
 
-  /// <summary>Each test is a new launch: the statics an app launch starts with (the splash shown once per launch, the
-  /// UI and the coroutine scheduler running after an earlier test's quit, no input block or root transition left).</summary>
-  static void NewLaunch()
-  {
-    var code = typeof(UIManager).Assembly;
-    Action<Type, string, object> set = (type, field, value) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-    set(typeof(UIManager), "hasShownSplash", false);
-    set(typeof(UIManager), "appRunning", true);
-    set(typeof(UIManager), "activeUIRootTransition", null);
-    set(code.GetType("Scheduler"), "killed", false);
-    set(typeof(InputController), "blocks", 0);
-    View.activeViews.Clear();
-  }
-
   /// <summary>Frames until the UI shows the state and no transition runs (and the destroyed elements are gone).</summary>
   static void Settle(string state)
   {
@@ -42,7 +28,6 @@ public class UITests
     using (var t = new TestApp())
     {
       t.StartServer();
-      NewLaunch();
       t.Boot();
       Settle("Intro");
       Assert.Equal(new[] { "Intro(Clone)" }, Children(Root));
@@ -78,7 +63,6 @@ public class UITests
     using (var t = new TestApp())
     {
       t.StartServer();
-      NewLaunch();
       // "offers" opens a page of the StreamingAssets in the external web view.
       var config = Path.Combine(Application.streamingAssetsPath, "appconfig.json");
       File.WriteAllText(config, File.ReadAllText(config).Replace("\"icon\": \"offers\",", "\"icon\": \"offers\", \"webViewURL\": \"#StreamingAssets/offers.html\", \"externalWebView\": true,"));
@@ -141,7 +125,6 @@ public class UITests
   /// UIManager over these menu states; application state requests are recorded.</summary>
   static UIManager SmallUI(List<ApplicationManager.ApplicationState> requested, bool introEnabled = true, bool forceIntro = false, bool splashEnabled = true, int groups = 0)
   {
-    NewLaunch();
     new GameObject(ViewTransition.default_element_root_name);
     new GameObject("Camera").AddComponent<UICamera>();
     Prefab("A", 0.3f); Prefab("B", 0.3f); Prefab("C");
@@ -298,7 +281,6 @@ public class UITests
     using (var t = new TestApp())
     {
       t.StartServer();
-      NewLaunch();
       var app = t.Boot();
       Settle("Intro");
       UICamera.Click(Button<MenuStateButton>(b => b.menuState = "StandardMenu").gameObject);
@@ -369,7 +351,6 @@ public class UITests
     using (var t = new TestApp())
     {
       t.StartServer();
-      NewLaunch();
       var app = t.Boot();
       Settle("Intro");
       PlayerPrefs.SetInt(GlobalDataKeys.PlayerPrefKeys.DEBUG_KEY, 1);
@@ -451,7 +432,6 @@ public class UITests
   {
     using (new TestApp())
     {
-      NewLaunch();
       new GameObject(ViewTransition.default_element_root_name);
       Prefab("C");
       // The logo element: particles over a mesh, an outline panel, an outro long enough for the implode.
