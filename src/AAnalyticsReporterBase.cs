@@ -7,12 +7,10 @@ using System.Collections.Generic;
 public abstract class AAnalyticsReporterBase
 {
   protected readonly Action<AnalyticEvent> enqueueEvent;
-  protected readonly Action forceFlush;
 
   protected AAnalyticsReporterBase(Action<AnalyticEvent> enqueueEvent, Action forceFlush)
   {
     this.enqueueEvent = enqueueEvent;
-    this.forceFlush = forceFlush;
   }
 
   /// <summary>

@@ -21,7 +21,6 @@ public abstract class AVideoPlayerHelper
   public enum MediaType
   {
     ON_TEXTURE,
-    FULLSCREEN,
-    ON_TEXTURE_FULLSCREEN
+    FULLSCREEN
   }
 }

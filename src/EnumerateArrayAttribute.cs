@@ -2,14 +2,12 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Editor label for the entries of an array field: entry i is named after value i of the enum.
+/// Editor label for the entries of an array field (entry i after value i of the enum); only an
+/// editor drawer would read it, so it carries nothing here.
 /// </summary>
 public class EnumerateArrayAttribute : PropertyAttribute
 {
-	public readonly Type enumType;
-
 	public EnumerateArrayAttribute(Type enumType)
 	{
-		this.enumType = enumType;
 	}
 }

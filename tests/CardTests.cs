@@ -277,6 +277,38 @@ public class CardTests
     }
   }
 
+  /// <summary>A video experience of the target JSON carrying its card.</summary>
+  static string CardExperience(string key, int id)
+  {
+    return "'" + key + "':{'$type':'Targets.Chapters.Experiences.VideoExperience, Assembly-CSharp','name':'" + key + "','url':'{base}/" + key +
+      ".mp4','startOptions':{'option':'TapToPlay'},'card':{'type':'VideoCard','id':" + id + ",'title':'c" + id + "','videoUrl':'{base}/" + key + ".mp4'}}";
+  }
+
+  [Fact]
+  public void TheExperienceColumnHoldsTheCardsOfTheFoundTargetsActiveExperiences()
+  {
+    using (var t = new TestApp())
+    {
+      var run = new ARRun(t);
+      foreach (var k in new[] { "a", "b" }) run.Serve(k + ".mp4", new byte[64]);
+      run.Show("cards", "{'targetID':'cards','chapters':[{'experienceKeys':['a']},{'experienceKeys':['b']}],'experiences':{" +
+        CardExperience("a", 11) + "," + CardExperience("b", 12) + "}}");
+      run.Run(() => run.Idle && run.Shown("a"), "chapter 0 shown");
+      var card = Assert.Single(CardManager.experiences.cards);
+      Assert.True(card is VideoCard && card.ID == 11 && card.Experience == run.Experience("a"));
+
+      run.Target.ChangeChapterIndex(1);
+      run.Run(() => run.Idle && run.Shown("b"), "chapter 1 shown");
+      Assert.Equal(new[] { 12 }, CardManager.experiences.cards.Select(c => c.ID));
+      run.InView(false);
+      run.Run(() => run.Idle && !run.Shown("b"), "lost target's chapter disabled");
+      Assert.Empty(CardManager.experiences.cards);
+      run.InView(true);
+      run.Run(() => run.Idle && run.Shown("b"), "found again");
+      Assert.Equal(new[] { 12 }, CardManager.experiences.cards.Select(c => c.ID));
+    }
+  }
+
   [Fact]
   public void CardListsShowEachColumnRankedWithoutFavouritesAndTheEmptyText()
   {

@@ -1,16 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// Limits a float field to a range in the inspector.
+/// Inspector range of a float field; only an editor drawer would read it, so it carries nothing here.
 /// </summary>
 public class RangePropertyAttribute : PropertyAttribute
 {
-  public readonly float min;
-  public readonly float max;
-
   public RangePropertyAttribute(float min, float max)
   {
-    this.min = min;
-    this.max = max;
   }
 }

@@ -4,7 +4,7 @@
 // a drag on a recognizer with RaiseDrag, naming the selected object.
 using UnityEngine;
 
-public enum ContinuousGesturePhase { None, Started, Updated, Ended }
+public enum ContinuousGesturePhase { Started = 1, Updated = 2, Ended = 3 }
 
 public static class FingerGestures
 {

@@ -4,23 +4,14 @@ using System.IO;
 
 namespace SevenZip.Compression.RangeCoder
 {
-  /// <summary>Reads the coded byte stream: a 32-bit window (Code) inside the current interval (Range).</summary>
+  /// <summary>Reads the coded byte stream: a 32-bit window (Code) inside the current interval (Range). Nothing in
+  /// src opens one on a stream (BitTreeDecoder, its only user, has no caller), so it holds no Init.</summary>
   public class Decoder
   {
     const uint kTopValue = 1u << 24;
     internal uint Range;
     internal uint Code;
     Stream Stream;
-
-    /// <summary>Starts decoding at the stream's position; the coder's first 5 bytes fill Code.</summary>
-    public void Init(Stream stream)
-    {
-      Stream = stream;
-      Code = 0;
-      Range = 0xFFFFFFFF;
-      for (int i = 0; i < 5; i++)
-        Code = (Code << 8) | (byte)Stream.ReadByte();
-    }
 
     /// <summary>Shifts in one more byte while the interval is narrower than 2^24.</summary>
     internal void Normalize()

@@ -29,12 +29,6 @@ public class UIButtonColor : UIWidgetContainer
       mDefaultColor = mWidget.color;
   }
 
-  protected virtual void OnHover(bool isOver)
-  {
-    if (enabled && mWidget != null)
-      mWidget.color = isOver ? hover : mDefaultColor;
-  }
-
   protected virtual void OnPress(bool isPressed)
   {
     if (enabled && mWidget != null)

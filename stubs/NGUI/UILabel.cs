@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-  public enum Crispness { Never, OnDesktop, Always }
-  public enum Effect { None, Shadow, Outline }
+  public enum Crispness { OnDesktop }
+  public enum Effect { None }
 
   [SerializeField] string mText = "";
 

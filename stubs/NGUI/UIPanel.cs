@@ -25,7 +25,7 @@ public class UIPanel : UIRect
   /// <summary>A copy of the widgets drawn by this panel, so the caller may remove while iterating.</summary>
   public List<UIWidget> widgets { get { return new List<UIWidget>(mWidgets); } }
 
-  public override float alpha
+  public float alpha
   {
     get { return mAlpha; }
     set { if (mAlpha != value) { mAlpha = value; SetDirty(); } }

@@ -25,8 +25,6 @@ public abstract class UIRect : MonoBehaviour
 
   protected bool mStarted;
 
-  public abstract float alpha { get; set; }
-
   /// <summary>A re-enable after the first Start runs OnInit again.</summary>
   protected virtual void OnEnable()
   {

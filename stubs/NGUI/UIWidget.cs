@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class UIWidget : UIRect
 {
-  public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+  public enum Pivot { Center = 4 }
   public enum AspectRatioSource { Free, BasedOnWidth, BasedOnHeight }
 
   [SerializeField] protected Color mColor = Color.white;
@@ -27,7 +27,7 @@ public class UIWidget : UIRect
     set { if (mColor != value) { mColor = value; MarkAsChanged(); } }
   }
 
-  public override float alpha
+  public float alpha
   {
     get { return mColor.a; }
     set { Color c = mColor; c.a = value; color = c; }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's plain enums and constants (values as in the engine).
 namespace UnityEngine
 {
-  public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+  public enum RuntimePlatform { Android = 11 }
 
   public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -13,9 +13,9 @@ namespace UnityEngine
     Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
   }
 
-  public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+  public enum ScreenOrientation { Unknown = 0, Portrait = 1, LandscapeLeft = 3 }
 
-  public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+  public enum DeviceOrientation { Unknown = 0, Portrait = 1, LandscapeLeft = 3, FaceUp = 5 }
 
   public static class SleepTimeout
   {
@@ -23,13 +23,13 @@ namespace UnityEngine
     public const int SystemSetting = -2;
   }
 
-  public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+  public enum TouchPhase { Ended = 3 }
 
-  public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
+  public enum LocationServiceStatus { Stopped = 0, Running = 2, Failed = 3 }
 
-  public enum FilterMode { Point, Bilinear, Trilinear }
+  public enum FilterMode { Bilinear = 1 }
 
-  public enum TextureWrapMode { Repeat, Clamp }
+  public enum TextureWrapMode { Clamp = 1 }
 
-  public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+  public enum TextureFormat { RGB24 = 3, ARGB32 = 5, RGB565 = 7 }
 }

@@ -100,10 +100,11 @@ namespace UnityEngine
     public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
   }
 
-  /// <summary>Row-major 4x4 matrix; the camera's projection is the only one the code passes around.</summary>
+  /// <summary>Row-major 4x4 matrix, only the entries a perspective projection sets (the rest are zero); the
+  /// camera's projection is the only one the code passes around.</summary>
   public struct Matrix4x4
   {
-    public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+    public float m00, m11, m22, m23, m32;
 
     /// <summary>The engine's (OpenGL style) perspective projection; fov in degrees, vertical.</summary>
     public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Texture and Texture2D: real pixels (RGBA bytes, rows bottom-up as in the engine);
-// PNG/JPEG decoding by StbImageSharp, encoding by StbImageWriteSharp. Nothing is uploaded to a GPU.
+// PNG/JPEG decoding by StbImageSharp, PNG encoding by StbImageWriteSharp. Nothing is uploaded to a GPU.
 using System;
 using System.IO;
 
@@ -40,13 +40,6 @@ namespace UnityEngine
     public override int height { get { return h; } }
 
     #region Pixels
-    public Color GetPixel(int x, int y)
-    {
-      if (w == 0 || h == 0) return Color.clear;
-      x = Math.Clamp(x, 0, w - 1); y = Math.Clamp(y, 0, h - 1);
-      int i = (y * w + x) * 4;
-      return new Color32(data[i], data[i + 1], data[i + 2], data[i + 3]);
-    }
     public void SetPixel(int x, int y, Color color)
     {
       if (x < 0 || y < 0 || x >= w || y >= h) return;
@@ -105,15 +98,6 @@ namespace UnityEngine
       using (var stream = new MemoryStream())
       {
         new StbImageWriteSharp.ImageWriter().WritePng(Flip(data, w, h), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
-        return stream.ToArray();
-      }
-    }
-    public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-    public byte[] EncodeToJPG(int quality)
-    {
-      using (var stream = new MemoryStream())
-      {
-        new StbImageWriteSharp.ImageWriter().WriteJpg(Flip(data, w, h), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
         return stream.ToArray();
       }
     }

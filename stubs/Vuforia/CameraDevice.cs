@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class Image
 {
-  public enum PIXEL_FORMAT { UNKNOWN_FORMAT, RGB565, RGB888, GRAYSCALE, YUV, RGBA8888 }
+  public enum PIXEL_FORMAT { GRAYSCALE = 3 }
 
   public Image(PIXEL_FORMAT pixelFormat, int width, int height, byte[] pixels)
   {
@@ -24,8 +24,8 @@ public class Image
 
 public class CameraDevice
 {
-  public enum CameraDirection { CAMERA_DEFAULT, CAMERA_BACK, CAMERA_FRONT }
-  public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
+  public enum CameraDirection { CAMERA_DEFAULT }
+  public enum FocusMode { FOCUS_MODE_TRIGGERAUTO = 1, FOCUS_MODE_CONTINUOUSAUTO = 2 }
 
   private static CameraDevice instance;
   public static CameraDevice Instance { get { return instance ?? (instance = new CameraDevice()); } }

@@ -8,15 +8,14 @@ using System.Linq;
 
 namespace UnityEngine
 {
-  public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+  public enum WrapMode { Once = 1, Loop = 2, Default = 0, ClampForever = 8 }
   public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-  public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
+  public enum AnimationCullingType { AlwaysAnimate }
 
   public struct Keyframe
   {
     public float time, value, inTangent, outTangent;
     public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-    public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
   }
 
   public class AnimationCurve

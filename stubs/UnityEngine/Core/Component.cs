@@ -17,8 +17,6 @@ namespace UnityEngine
     public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 
     public T GetComponent<T>() { return go.GetComponent<T>(); }
-    public Component GetComponent(Type type) { return go.GetComponent(type); }
-    public T[] GetComponents<T>() { return go.GetComponents<T>(); }
     public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
     public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
     public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
@@ -27,15 +25,9 @@ namespace UnityEngine
     public void SendMessage(string methodName) { go.SendMessage(methodName); }
     public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
     public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
-    public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
-    public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
-    public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
-    public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
-    public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
 
     #region Legacy shortcuts (Unity 4)
     public Renderer renderer { get { return GetComponent<Renderer>(); } }
-    public Camera camera { get { return GetComponent<Camera>(); } }
     public Animation animation { get { return GetComponent<Animation>(); } }
     public Collider collider { get { return GetComponent<Collider>(); } }
     #endregion
@@ -86,15 +78,12 @@ namespace UnityEngine
       return Coroutine.Start(this, routine, methodName);
     }
     public void StopCoroutine(string methodName) { foreach (var c in coroutines.ToArray()) if (c.methodName == methodName) c.Stop(); }
-    public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.root == routine) c.Stop(); }
-    public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
     public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
     internal void StopAll() { StopAllCoroutines(); EngineHost.invokes.RemoveAll(i => i.target == (object)this); }
     #endregion
 
     #region Invoke
     public void Invoke(string methodName, float time) { EngineHost.invokes.Add(new EngineHost.Invocation { target = this, method = methodName, due = Time.time + time }); }
-    public bool IsInvoking() { return EngineHost.invokes.Exists(i => i.target == (object)this); }
     public bool IsInvoking(string methodName) { return EngineHost.invokes.Exists(i => i.target == (object)this && i.method == methodName); }
     #endregion
   }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-  public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+  public enum PrimitiveType { Sphere = 0, Cube = 3 }
   public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
   public sealed class GameObject : Object
@@ -85,8 +85,6 @@ namespace UnityEngine
     public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
     public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
     public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(new[] { this }, methodName, value, options); }
-    public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-    public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
     public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
     public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Send(Below(false), methodName, parameter, options); }
 

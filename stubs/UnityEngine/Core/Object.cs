@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
   [Flags]
-  public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+  public enum HideFlags { NotEditable = 8, HideAndDontSave = 61 }
 
   public class Object
   {
@@ -61,7 +61,6 @@ namespace UnityEngine
     #endregion
 
     #region Instantiate
-    public static Object Instantiate(Object original) { return Clone(original, null); }
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
     {
       var clone = Clone(original, null);

@@ -29,7 +29,6 @@ namespace UnityEngine
       get { return parentTr == null ? localRotation : parentTr.rotation * localRotation; }
       set { localRotation = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value; }
     }
-    public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
     public Vector3 lossyScale { get { return parentTr == null ? localScale : Vector3.Scale(parentTr.lossyScale, localScale); } }
 
     public Vector3 forward { get { return rotation * Vector3.forward; } }
@@ -47,7 +46,6 @@ namespace UnityEngine
       return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
     }
     static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
-    public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
     public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
     #region Hierarchy

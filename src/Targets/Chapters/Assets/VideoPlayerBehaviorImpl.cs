@@ -18,10 +18,7 @@ namespace Targets.Chapters.Assets
 		/// </summary>
 		public enum VideoIdentifier
 		{
-			First,
-			Second,
-			Third,
-			Fourth
+			First
 		}
 
 		[SerializeField]

@@ -22,24 +22,8 @@ namespace Targets.Chapters.Experiences
 			public Option option;
 		}
 
-		public struct EndOptions
-		{
-			public enum Option
-			{
-				None,
-				Replay,
-				Redirect
-			}
-
-			/// <summary>
-			/// Redirect only matters when option is Redirect.
-			/// </summary>
-			public Option option;
-			public string redirect;
-		}
-
 		public StartOptions startOptions;
-		private EndOptions endOptions;
+		private SlideshowExperience.EndOptions endOptions;
 		private string url;
 		private bool streaming;
 
@@ -52,7 +36,7 @@ namespace Targets.Chapters.Experiences
 
 		public override string Redirect
 		{
-			get { return endOptions.option == EndOptions.Option.Redirect ? endOptions.redirect : null; }
+			get { return endOptions.option == SlideshowExperience.EndOptions.Option.Redirect ? endOptions.redirect : null; }
 		}
 
 		/// <summary>
@@ -142,10 +126,10 @@ namespace Targets.Chapters.Experiences
 
 			switch (endOptions.option)
 			{
-				case EndOptions.Option.Replay:
+				case SlideshowExperience.EndOptions.Option.Replay:
 					player.Play(true);
 					break;
-				case EndOptions.Option.Redirect:
+				case SlideshowExperience.EndOptions.Option.Redirect:
 					if (Reactor != null)
 					{
 						Reactor.Redirect(endOptions.redirect, id);

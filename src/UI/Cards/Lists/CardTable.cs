@@ -6,13 +6,12 @@ namespace UI.Cards.Lists
 {
 	/// <summary>
 	/// Stacks the active children downwards in sortMethod order, each as tall as the first widget
-	/// in it plus padding; lays them out again on Reposition or, once, when repositionNow is set.
+	/// in it; lays them out again on Reposition or, once, when repositionNow is set.
 	/// </summary>
 	public class CardTable : MonoBehaviour
 	{
 		public Comparison<Transform> sortMethod;
 		public bool repositionNow;
-		public float padding;
 
 		private void LateUpdate()
 		{
@@ -39,7 +38,7 @@ namespace UI.Cards.Lists
 			{
 				child.localPosition = new Vector3(0f, -y, 0f);
 				UIWidget widget = child.GetComponentInChildren<UIWidget>();
-				y += (widget ? widget.height : 0) + padding;
+				y += widget ? widget.height : 0;
 			}
 		}
 	}
