@@ -403,8 +403,7 @@ public class CardTests
       Assert.False(scroll.enabled);
       Assert.Equal(1200f, ListRoot.guiCamera.transform.localPosition.x, 1);
       drag.RaiseDrag(ContinuousGesturePhase.Ended, Vector2.zero, carousel);
-      Assert.True(EngineHost.RunUntil(() => scroll.enabled, 5f));
-      Assert.Equal(1000f, ListRoot.guiCamera.transform.localPosition.x, 1);
+      Assert.True(EngineHost.RunUntil(() => scroll.enabled && Mathf.Abs(ListRoot.guiCamera.transform.localPosition.x - 1000f) < 0.05f, 5f), "snapped to Offers");
 
       // The card drag controller gives up (collider and recognizer off) on a mostly vertical move, in either direction.
       var go = new GameObject("Card Drag");
