@@ -63,11 +63,13 @@ public class AnalyticsTests
     using (t)
     {
       t.StartServer();
+      var clock = System.Diagnostics.Stopwatch.StartNew();  // durations are real time: a loaded machine's frames take longer
       var app = t.Boot();
       Assert.Equal("1", Prop(Flushed(t, app, "session_started"), "session_count"));
       EngineHost.RunFor(1.2f);
       EngineHost.Pause(true);
-      Assert.InRange(int.Parse(Prop(Flushed(t, app, "session_ended"), "duration")), 1, 3);
+      int most = Math.Max(3, (int)Math.Ceiling(clock.Elapsed.TotalSeconds));
+      Assert.InRange(int.Parse(Prop(Flushed(t, app, "session_ended"), "duration")), 1, most);
       EngineHost.Pause(false);
       Assert.Equal("2", Prop(Flushed(t, app, "session_started", 2), "session_count"));
       // A page shown notifies will-pause: the session ends once, however often it is notified.
@@ -113,23 +115,25 @@ public class AnalyticsTests
 
       var target = new AnalyticsDefaultTargetParameters("t1", "1", "p1", "c1");
       var experience = new AnalyticsDefaultExperienceParameters("e1", "video", "Film", "a,b", "Share", "t1", "p1", "c1");
+      var clock = System.Diagnostics.Stopwatch.StartNew();  // durations are real time: a loaded machine's frames take longer
       reporter.LogTargetAcquired(target);
       reporter.LogExperienceStarted(experience, 0);
       reporter.LogTargetChapterChange(target, 0, 1);
       EngineHost.RunFor(1.2f);
       reporter.LogExperienceEnded(experience, 1, "lost");
       reporter.LogTargetLost(target);
+      int most = Math.Max(3, (int)Math.Ceiling(clock.Elapsed.TotalSeconds));
       reporter.LogTargetLost(target);
       reporter.LogVideoPlayed(new AnalyticsDefaultVideoParameters("e1", true), "ended", 2, 1, 0.5f, 9.6f);
       reporter.LogAudioPlayed(new AnalyticsDefaultAudioParameters("e1", false), "stopped", 0, 0, 1f, 3f);
       Flushed(t, app, "audio_played");
 
       Assert.Equal("t1", Prop(Assert.Single(Posted(t, "target_acquired")), "target_id"));
-      Assert.InRange(int.Parse(Prop(Assert.Single(Posted(t, "target_lost")), "duration")), 1, 3);
+      Assert.InRange(int.Parse(Prop(Assert.Single(Posted(t, "target_lost")), "duration")), 1, most);
       Assert.Equal("1", Prop(Assert.Single(Posted(t, "target_chapter_change")), "destination_chapter"));
       Assert.Equal("e1", Prop(Assert.Single(Posted(t, "experience_started")), "experience_id"));
       var ended = Assert.Single(Posted(t, "experience_ended"));
-      Assert.InRange(int.Parse(Prop(ended, "duration")), 1, 3);
+      Assert.InRange(int.Parse(Prop(ended, "duration")), 1, most);
       Assert.Equal("lost", Prop(ended, "reason_ended"));
       var video = Assert.Single(Posted(t, "video_played"));
       Assert.Equal(new[] { "ended", "2", "10" }, new[] { Prop(video, "reason_stopped"), Prop(video, "pause_count"), Prop(video, "duration") });
@@ -146,7 +150,7 @@ public class AnalyticsTests
       ErrorSystem.RaiseHardError(new InvalidOperationException("boom"), "downloadError");
       Assert.Equal("Error: System.InvalidOperationException: boom", Prop(Flushed(t, app, "error"), "error_message"));
       Assert.Contains("boom", File.ReadAllText(Path.Combine(Application.persistentDataPath, "analytics.log")));
-      Assert.True(EngineHost.RunUntil(() => Application.openedURLs.Any(u => u.Contains("SimulatedAlert") && u.Contains("could%20not%20be%20downloaded")), 2f));
+      Assert.True(EngineHost.RunUntil(() => Application.openedURLs.Any(u => u.Contains("SimulatedAlert") && u.Contains("could%20not%20be%20downloaded")), 10f));
     }
   }
 

@@ -267,7 +267,9 @@ public class CardTests
       // A failed fetch (a stream that does not parse) is retried once full connectivity returns.
       Serve(t, "not json");
       EngineHost.Pause(true); EngineHost.Pause(false);
-      EngineHost.RunFor(2f);
+      var provider = typeof(IOManager).GetField("connectivityProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(typeof(IOManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+      Func<bool> waitsToRetry = () => (provider.GetType().GetField("connectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider) as Delegate)?.GetInvocationList().Any(d => d.Target is CardManager) == true;
+      Assert.True(EngineHost.RunUntil(waitsToRetry, 20f), "the failed fetch waits for connectivity");
       Serve(t, "[" + Card("GeneralCard", 7) + "]");
       Application.internetReachability = NetworkReachability.NotReachable;
       EngineHost.RunFor(1f);

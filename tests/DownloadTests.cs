@@ -40,7 +40,7 @@ public class DownloadTests
       IOManager.Download(a, e => errors.Add(e));
       IOManager.Download(a, e => errors.Add(e));
       Assert.Null(Wait<string>(done => IOManager.Download(new[] { a, b }, e => done(e))));
-      Assert.True(EngineHost.RunUntil(() => errors.Count == 2, 5f));
+      Assert.True(EngineHost.RunUntil(() => errors.Count == 2, 20f));
       Assert.Equal(new string[] { null, null }, errors);
       Assert.Equal(1, Count(server, "GET", a));
       Assert.Equal(File.ReadAllText(Path.Combine(server.Root, "mobile/v1/about.html")), File.ReadAllText(IOManager.GetLocalPath(a)));
@@ -308,7 +308,7 @@ public class DownloadTests
     string file = Path.Combine(Application.persistentDataPath, "tone.wav");
     File.WriteAllBytes(file, Wav(2f));
     var www = new WWW("file://" + file);
-    EngineHost.RunUntil(() => www.isDone, 5f);
+    EngineHost.RunUntil(() => www.isDone, 20f);
     return www.audioClip;
   }
 

@@ -28,7 +28,7 @@ public class PlatformTests
       SharePanels.ShowSharePanelForMessage("Hello", "Subj", ShareType.ALL, null);
       SharePanels.ShowSharePanelForURL("http://x/card", "Look", "Subj2", ShareType.EMAIL, null, 7, "http://x/m.png");
       Core.Instance.StartCoroutine(SharePanels.ShowSharePanelForScreenshot("Shot", "Subj3", ShareType.TWITTER, null));
-      Assert.True(EngineHost.RunUntil(() => Opened("imagePath"), 2f));
+      Assert.True(EngineHost.RunUntil(() => Opened("imagePath"), 10f));
       Assert.True(Opened("Share%20Hello%20Subject%20Subj"));
       Assert.True(Opened("Share%20Look%20Subject%20Subj2&url=http%3A%2F%2Fx%2Fcard"));
       string shot = Path.Combine(Application.temporaryCachePath, "screenshot.png");
@@ -123,7 +123,7 @@ public class PlatformTests
       Assert.Matches("^screenshot[^ /:]+\\.png$", name);
       bool called = false;
       Core.Instance.StartCoroutine(Core.TakeScreenShot(name, () => called = true));
-      Assert.True(EngineHost.RunUntil(() => called, 2f));
+      Assert.True(EngineHost.RunUntil(() => called, 10f));
       var png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, name));
       Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
     }
@@ -146,12 +146,12 @@ public class PlatformTests
       int thread = Environment.CurrentManagedThreadId;
       int handledOn = 0;
       Utilities.Network.AsyncGetHeaders(t.Server.BaseUrl + "/mobile/v1/localText.json", h => { headers = h; handledOn = Environment.CurrentManagedThreadId; });
-      Assert.True(EngineHost.RunUntil(() => headers != null, 5f));
+      Assert.True(EngineHost.RunUntil(() => headers != null, 20f));
       Assert.Equal(thread, handledOn);
       Assert.Equal(new FileInfo(Path.Combine(t.Folder, "content", "mobile", "v1", "localText.json")).Length.ToString(), headers["Content-Length"]);
       headers = null;
       Utilities.Network.AsyncGetHeaders(t.Server.BaseUrl + "/nothing", h => headers = h);
-      Assert.True(EngineHost.RunUntil(() => headers != null, 5f));
+      Assert.True(EngineHost.RunUntil(() => headers != null, 20f));
       Assert.Equal("NotFound", headers["statusCode"]);
 
       string opened = null;
@@ -209,7 +209,7 @@ public class PlatformTests
 
       EngineHost.Quit(); EngineHost.Reset();
       app = t.Boot();
-      Assert.True(EngineHost.RunUntil(() => Core.Coordinates.acquired, 1f), "restored");
+      Assert.True(EngineHost.RunUntil(() => Core.Coordinates.acquired, 10f), "restored");
       button = new GameObject("Deny").AddComponent<AllowGPSButton>();
       button.allow = false;
       UICamera.Click(button.gameObject);

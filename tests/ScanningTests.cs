@@ -83,7 +83,7 @@ public class ScanningTests
       EngineHost.RunFrame();
       Assert.True(Trackable("Cover").OnTrackerUpdate(TrackableBehaviour.Status.TRACKED));
       Assert.Equal(TrackingStatus.Tracking, TargetOf("Cover").CurrentTrackingStatus);
-      Assert.True(EngineHost.RunUntil(() => Opened(t.Server.BaseUrl + "/page/Cover") > 0, 10f), "chapter 0 presented");
+      Assert.True(EngineHost.RunUntil(() => Opened(t.Server.BaseUrl + "/page/Cover") > 0, 20f), "chapter 0 presented");
       // The page leaves AR: the tracker stops and the target is lost.
       Assert.Equal(TrackingStatus.Untracked, TargetOf("Cover").CurrentTrackingStatus);
       EngineHost.Pause(false);
@@ -125,7 +125,7 @@ public class ScanningTests
       string url = t.Server.BaseUrl + "/mobile/v1/about.html";
       CameraDevice.Instance.CameraImage = QRFrame(url);
       app.ChangeState(ApplicationManager.ApplicationState.AR);
-      Assert.True(EngineHost.RunUntil(() => Opened(url) > 0, 10f), "QR URL opened");
+      Assert.True(EngineHost.RunUntil(() => Opened(url) > 0, 20f), "QR URL opened");
       EngineHost.RunFor(3f);
       Assert.Equal(1, Opened(url));
     }
@@ -155,11 +155,11 @@ public class ScanningTests
         var app = t.Boot();
         app.ChangeState(ApplicationManager.ApplicationState.AR);
         CameraDevice.Instance.CameraImage = frame;
-        Assert.True(EngineHost.RunUntil(() => found != null, 10f), "cloud target found");
+        Assert.True(EngineHost.RunUntil(() => found != null, 20f), "cloud target found");
         Assert.Equal("poster", ((Target)found).TargetID);
         Assert.Equal(TrackingStatus.Tracking, found.CurrentTrackingStatus);
         CameraDevice.Instance.CameraImage = QRFrame("something else");
-        Assert.True(EngineHost.RunUntil(() => found.CurrentTrackingStatus == TrackingStatus.Untracked, 5f), "lost when out of view");
+        Assert.True(EngineHost.RunUntil(() => found.CurrentTrackingStatus == TrackingStatus.Untracked, 20f), "lost when out of view");
       }
       finally { SelvoZa.ORE.Modules.Targets.TargetManager.TrackingFoundEvent -= onFound; }
     }

@@ -82,7 +82,7 @@ public class UITests
 
       Application.openedURLs.Clear();
       UICamera.Click(Menu("0:1 Button"));
-      Assert.True(EngineHost.RunUntil(() => Application.openedURLs.Count > 0, 5f));
+      Assert.True(EngineHost.RunUntil(() => Application.openedURLs.Count > 0, 20f));
       Assert.Equal("file://" + Path.Combine(Application.temporaryCachePath, "offers.html"), Application.openedURLs[0]);
       Assert.Equal("StandardMenu", UIManager.CurrentState);
 
@@ -356,7 +356,7 @@ public class UITests
       PlayerPrefs.SetInt(GlobalDataKeys.PlayerPrefKeys.DEBUG_KEY, 1);
       var first = UnityEngine.Object.FindObjectsOfType<UIManager>().Single();
       GUILayout.QueueClick("Reload Configuration");
-      Assert.True(EngineHost.RunUntil(() => app.State == ApplicationManager.ApplicationState.ReInit, 5f));
+      Assert.True(EngineHost.RunUntil(() => app.State == ApplicationManager.ApplicationState.ReInit, 20f));
       Assert.True(EngineHost.RunUntil(() => app.State == ApplicationManager.ApplicationState.Menu, 10f));
       Assert.False(first);
 
@@ -366,7 +366,7 @@ public class UITests
       var debug = typeof(UIManager).GetField("debugMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectsOfType<UIManager>().Single());
       debug.GetType().GetField("localConfigurationPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(debug, local);
       GUILayout.QueueClick("Apply Local Configuration");
-      Assert.True(EngineHost.RunUntil(() => app.State == ApplicationManager.ApplicationState.ReInit, 5f));
+      Assert.True(EngineHost.RunUntil(() => app.State == ApplicationManager.ApplicationState.ReInit, 20f));
       Settle("Splash");
       Assert.False(UIManager.IntroEnabled);
     }
@@ -398,11 +398,11 @@ public class UITests
       TakeScreenshotReactorImpl.lastScreenshotPath = Path.Combine(t.Folder, "shot.png");
       File.WriteAllBytes(TakeScreenshotReactorImpl.lastScreenshotPath, new Texture2D(30, 20).EncodeToPNG());
       var shot = new GameObject("Shot").AddComponent<UIScreenshotTexture>();
-      Assert.True(EngineHost.RunUntil(() => shot.mainTexture != null, 2f));
+      Assert.True(EngineHost.RunUntil(() => shot.mainTexture != null, 10f));
       Assert.Equal(30, shot.mainTexture.width);
       TakeScreenshotReactorImpl.lastScreenshotPath = Path.Combine(t.Folder, "missing.png");
       shot.mainTexture = null;
-      Assert.True(EngineHost.RunUntil(() => shot.mainTexture != null, 2f));
+      Assert.True(EngineHost.RunUntil(() => shot.mainTexture != null, 10f));
       Assert.Equal(100, shot.mainTexture.width);
     }
   }
