@@ -96,8 +96,9 @@ public class QRScanner : ScannerBase
     /// </summary>
     private void Scan()
     {
-        // Cache thread key
+        // Cache thread key; a code is handed on once a run, as the main thread may take a while to act on it
         int key = threadKey;
+        string handedOn = null;
         do
         {
             Image camImage = CameraDevice.Instance.GetCameraImage(Image.PIXEL_FORMAT.GRAYSCALE);
@@ -110,8 +111,9 @@ public class QRScanner : ScannerBase
                 Result result = qrReader.decode(binaryBitmap);
 
                 // Found a QR code
-                if (result != null)
+                if (result != null && result.Text != handedOn)
                 {
+                    handedOn = result.Text;
                     addTarget(new QRTargetData(result.Text));
                 }
             }
