@@ -5,14 +5,27 @@ using UnityEngine;
 /// <summary>A fresh engine scene for each test: own folders, own StreamingAssets copy, own content server.</summary>
 public sealed class TestApp : IDisposable
 {
-  public readonly string Folder = Path.Combine(Path.GetTempPath(), "app-tests", Guid.NewGuid().ToString("N"));
+  /// <summary>The folders of this process's tests, deleted by the next test process: a download the app left running
+  /// when a test ended may still write to its folder (on the phone nothing deletes the app's files under it).</summary>
+  static readonly string Run = Path.Combine(Path.GetTempPath(), "app-tests", Environment.ProcessId.ToString());
+  public readonly string Folder = Path.Combine(Run, Guid.NewGuid().ToString("N"));
   public Server.ContentServer Server;
-  static readonly string Assets = Path.Combine(Path.GetTempPath(), "app-tests", "StreamingAssets-" + Environment.ProcessId);
+  static readonly string Assets = Path.Combine(Run, "StreamingAssets");
 
   /// <summary>One proxy for the process, pointed at each test's server: HttpClients (the stand-ins' static ones too) and
   /// WebRequest keep the proxy object they saw first, so a new one per test would not reach them.</summary>
   static readonly System.Net.WebProxy Proxy = new System.Net.WebProxy { BypassProxyOnLocal = true };
-  static TestApp() { System.Net.Http.HttpClient.DefaultProxy = Proxy; }
+  static TestApp()
+  {
+    System.Net.Http.HttpClient.DefaultProxy = Proxy;
+    foreach (var dir in Directory.Exists(Path.GetDirectoryName(Run)) ? Directory.GetDirectories(Path.GetDirectoryName(Run)) : new string[0])
+      if (int.TryParse(Path.GetFileName(dir), out var pid) && !Running(pid)) Directory.Delete(dir, true);
+  }
+
+  static bool Running(int pid)
+  {
+    try { System.Diagnostics.Process.GetProcessById(pid).Dispose(); return true; } catch (ArgumentException) { return false; }
+  }
 
   /// <summary>The phone's main thread has no name until Core gives it the one the code checks; a runner's thread has one.</summary>
   readonly string runnerThreadName = System.Threading.Thread.CurrentThread.Name;
@@ -153,7 +166,6 @@ public sealed class TestApp : IDisposable
     Server?.Dispose();
     Proxy.Address = null;
     System.Net.WebRequest.DefaultWebProxy = Proxy;
-    try { Directory.Delete(Folder, true); } catch (IOException) { }
     System.Threading.Thread.CurrentThread.Name = runnerThreadName;
   }
 }
