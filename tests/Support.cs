@@ -18,7 +18,7 @@ public sealed class TestApp : IDisposable
   static TestApp()
   {
     System.Net.Http.HttpClient.DefaultProxy = Proxy;
-    foreach (var dir in Directory.Exists(Path.GetDirectoryName(Run)) ? Directory.GetDirectories(Path.GetDirectoryName(Run)) : new string[0])
+    foreach (var dir in Directory.GetDirectories(Directory.CreateDirectory(Path.GetDirectoryName(Run)).FullName))
       if (int.TryParse(Path.GetFileName(dir), out var pid) && !Running(pid)) Directory.Delete(dir, true);
   }
 
