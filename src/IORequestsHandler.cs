@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Handles a batch of IO requests and returns a single callback once they are all finished.
@@ -40,7 +41,9 @@ public class IORequestsHandler
         IOManager.PerformIORequest action, CancelDownload downloadCancel)
     {
         this.cancelDownload = downloadCancel;
-        this.requests = madeRequests;
+        // A repeated path is requested once: the download manager merges the same completion
+        // method for one path into a single callback.
+        this.requests = madeRequests.Distinct().ToArray();
         this.requestsComplete = callback;
         
         // Each request gets the same completion method. Completions are counted, not matched to

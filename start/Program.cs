@@ -34,11 +34,11 @@ public static class Program
     var guiCamera = gui.AddComponent<Camera>();
     guiCamera.isOrthoGraphic = true;
     guiCamera.orthographicSize = 1;
-    uiRoot.transform.localScale = Vector3.one * (2f / Screen.height);
     gui.AddComponent<UICamera>();
     new GameObject(ViewTransition.default_element_root_name).transform.parent = uiRoot.transform;
     var splash = new GameObject("Splash UI");
     splash.transform.parent = uiRoot.transform;
+    uiRoot.transform.localScale = Vector3.one * (2f / Screen.height);
     splash.SetActive(false);
     var splashUI = splash.AddComponent<UI.AppMenu.SplashUI>();
     Set(splashUI, "guiCamera", guiCamera);

@@ -433,12 +433,12 @@ public class CardTests
     using (var t = new TestApp())
     {
       t.StartServer();
-      Stream(t, Card(t, "GeneralCard", 1, 1, ",\"cardIds\":[2]"), Card(t, "OfferCard", 2, 2, ",\"expiration\":\"2030-12-31\",\"offerCode\":\"TEN\""));
+      Stream(t, Card(t, "GeneralCard", 1, 1, ",\"cardIds\":[2]"), Card(t, "OfferCard", 2, 2, ",\"expiration\":\"2030-12-31\",\"offerCode\":\"TEN\""), Card(t, "GeneralCard", 3, 3));
       CardPrefabs.Register();
       t.Boot();
       var lists = CardPrefabs.OpenCarousel();
       CardList discover = List(lists, CardColumnType.Discover), offers = List(lists, CardColumnType.Offers), favourites = List(lists, CardColumnType.Favorites);
-      Assert.True(EngineHost.RunUntil(() => CardPrefabs.Shown(offers).Length == 1 && CardPrefabs.Shown(discover).Length == 1 && CardPrefabs.Settled(), 20f));
+      Assert.True(EngineHost.RunUntil(() => CardPrefabs.Shown(offers).Length == 1 && CardPrefabs.Shown(discover).Length == 2 && CardPrefabs.Settled(), 20f));
       var offer = Element(offers, 2);
       Assert.Equal("Expires 2030-12-31", Button(offer, " ExpireDate").GetComponentInChildren<UILabel>(true).text);
       Assert.Equal("Code TEN", Button(offer, " OfferCode").GetComponentInChildren<UILabel>(true).text);
@@ -458,6 +458,9 @@ public class CardTests
       Assert.True(EngineHost.RunUntil(() => favourites.GetComponentInChildren<CardContentOffer>() != null && CardPrefabs.Settled(), 20f));
       var opened = Element(favourites, 2);
       Assert.True(EngineHost.RunUntil(() => !opened.animation.isPlaying && ListRoot.guiCamera.transform.localPosition.x == 2000f, 20f));
+      // The list the link came from shows all its cards again, clipped.
+      Assert.True(EngineHost.RunUntil(() => CardPrefabs.Shown(discover).Length == 2, 20f));
+      Assert.NotEqual(UIDrawCall.Clipping.None, discover.transform.parent.GetComponent<UIPanel>().clipping);
 
       // Remove from favourites: back to Offers.
       Flip(opened);
@@ -473,9 +476,8 @@ public class CardTests
     using (var t = new TestApp())
     {
       t.StartServer();
-      var images = Path.Combine(t.Folder, "content", "mobile", "v1", "images");
-      File.Copy(Path.Combine(images, "card1.png"), Path.Combine(images, "video.png"));
-      string image = t.Server.BaseUrl + "/mobile/v1/images/video.png";
+      // The back shows the same image as the front: one address twice in the card's downloads.
+      string image = t.Server.BaseUrl + "/mobile/v1/images/card1.png";
       Stream(t, Card(t, "ARCard", 1, 1, ",\"videoPreviewUrl\":\"" + image + "\""));
       CardPrefabs.Register();
       var app = t.Boot();

@@ -15,9 +15,17 @@ public sealed class TestApp : IDisposable
   /// <summary>One proxy for the process, pointed at each test's server: HttpClients (the stand-ins' static ones too) and
   /// WebRequest keep the proxy object they saw first, so a new one per test would not reach them.</summary>
   static readonly System.Net.WebProxy Proxy = new System.Net.WebProxy { BypassProxyOnLocal = true };
+  /// <summary>Where the proxy points outside a test's server: a port of this machine that nothing listens on, so a
+  /// request the app makes then stays here.</summary>
+  static readonly Uri NoServer;
   static TestApp()
   {
     System.Net.Http.HttpClient.DefaultProxy = Proxy;
+    var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+    closed.Start();
+    NoServer = new Uri("http://127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
+    closed.Stop();
+    Proxy.Address = NoServer;
     foreach (var dir in Directory.GetDirectories(Directory.CreateDirectory(Path.GetDirectoryName(Run)).FullName))
       if (int.TryParse(Path.GetFileName(dir), out var pid) && !Running(pid)) Directory.Delete(dir, true);
   }
@@ -164,7 +172,7 @@ public sealed class TestApp : IDisposable
     EngineHost.Reset();
     ClearProcessState();
     Server?.Dispose();
-    Proxy.Address = null;
+    Proxy.Address = NoServer;
     System.Net.WebRequest.DefaultWebProxy = Proxy;
     System.Threading.Thread.CurrentThread.Name = runnerThreadName;
   }

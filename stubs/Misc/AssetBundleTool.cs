@@ -12,7 +12,7 @@ public static class AssetBundleTool
   {
     try
     {
-      using (FileStream input = File.OpenRead(inPath))
+      using (FileStream input = new PackedFile(inPath))
       {
         byte[] header = new byte[13];
         if (input.Read(header, 0, 13) != 13)
@@ -31,6 +31,20 @@ public static class AssetBundleTool
       if (File.Exists(outPath))
         File.Delete(outPath);
       return 1;
+    }
+  }
+
+  /// <summary>The packed file: reading past its end is a data error, as in the native decoder, not a run of 0xFF bytes.</summary>
+  class PackedFile : FileStream
+  {
+    public PackedFile(string path) : base(path, FileMode.Open, FileAccess.Read) { }
+
+    public override int ReadByte()
+    {
+      int b = base.ReadByte();
+      if (b < 0)
+        throw new EndOfStreamException();
+      return b;
     }
   }
 }

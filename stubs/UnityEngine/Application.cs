@@ -11,7 +11,8 @@ namespace UnityEngine
   {
     static string persistentPath, cachePath;
 
-    /// <summary>The app's writable folder: the host's choice, else a folder under the system temp folder.</summary>
+    /// <summary>The app's writable folder: the host's choice, else one folder under the system temp folder that every start
+    /// of the app finds again, as on the phone.</summary>
     public static string persistentDataPath
     {
       get { return persistentPath ?? (persistentPath = Folder("persistent")); }
@@ -25,7 +26,7 @@ namespace UnityEngine
     }
     static string Folder(string kind)
     {
-      string path = Path.Combine(Path.GetTempPath(), "Assembly-CSharp-" + Environment.ProcessId, kind);
+      string path = Path.Combine(Path.GetTempPath(), "Assembly-CSharp", kind);
       Directory.CreateDirectory(path);
       return path;
     }
@@ -94,7 +95,6 @@ namespace UnityEngine
   {
     public static int width { get; set; } = 720;
     public static int height { get; set; } = 1280;
-    public static float dpi { get; set; } = 320f;
     public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
   }

@@ -5,9 +5,8 @@ namespace UnityEngine
 {
   public static class Mathf
   {
-    public const float PI = (float)Math.PI;
-    public const float Deg2Rad = PI / 180f;
-    public const float Rad2Deg = 180f / PI;
+    public const float Deg2Rad = (float)Math.PI / 180f;
+    public const float Rad2Deg = 180f / (float)Math.PI;
     public static float Abs(float f) { return Math.Abs(f); }
     public static float Cos(float f) { return (float)Math.Cos(f); }
     public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }

@@ -95,6 +95,7 @@ namespace UnityEngine
     {
       foreach (var b in All().Where(x => x.awoken)) Message(b, "OnApplicationQuit");
       DestroyAll();
+      PlayerPrefs.Save();
     }
     public static void Reset()
     {

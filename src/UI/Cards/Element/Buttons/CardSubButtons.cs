@@ -429,12 +429,14 @@ namespace UI.Cards.Element.Buttons
                             if( cards.Count > 0 )
                             {
                                 // The switch is deferred until the card finishes closing, through
-                                // the parent element's closeMethod, which gets its own back then.
+                                // the parent element's closeMethod, which gets its own back then and
+                                // runs it, as after any close.
                                 CardElement element = transform.FindInParents<CardElement>();
                                 System.Action elementClose = element.closeMethod;
                                 element.closeMethod = () =>
                                 {
                                     element.closeMethod = elementClose;
+                                    elementClose();
                                     switchCard( cardID, CardColumnType.Favorites );
                                 };
                                 closeAction( false );
