@@ -133,7 +133,8 @@ public class VWSScanner : ScannerBase
     private WWW Query(Image camImage)
     {
         Texture2D texture = new Texture2D(camImage.BufferWidth, camImage.BufferHeight);
-        texture.SetPixels(camImage.Pixels.Select(gray => { float g = gray / 255f; return new Color(g, g, g, 1f); }).ToArray());
+        // The camera image's rows run from the top, the texture's from the bottom.
+        texture.SetPixels(Enumerable.Range(0, camImage.BufferHeight).Reverse().SelectMany(row => new ArraySegment<byte>(camImage.Pixels, row * camImage.BufferWidth, camImage.BufferWidth)).Select(gray => { float g = gray / 255f; return new Color(g, g, g, 1f); }).ToArray());
         byte[] png = texture.EncodeToPNG();
         UnityEngine.Object.Destroy(texture);
 

@@ -139,10 +139,10 @@ public class ScanningTests
       t.StartServer();
       SetScanners("[ { \"$type\": \"VWSData, Assembly-CSharp\", \"accessKey\": \"access\", \"secretKey\": \"secret\", \"errorTimeoutSeconds\": 5 } ]");
       Image frame = QRFrame("a poster");
-      var texture = new Texture2D(frame.BufferWidth, frame.BufferHeight);
-      texture.SetPixels(frame.Pixels.Select(g => new Color(g / 255f, g / 255f, g / 255f, 1f)).ToArray());
+      // The reference as the poster looks: a PNG's rows run from the top, as the camera's do.
       Directory.CreateDirectory(Path.Combine(t.Server.Root, "vws", "targets"));
-      File.WriteAllBytes(Path.Combine(t.Server.Root, "vws", "targets", "poster.png"), texture.EncodeToPNG());
+      using (var png = File.Create(Path.Combine(t.Server.Root, "vws", "targets", "poster.png")))
+        new StbImageWriteSharp.ImageWriter().WritePng(frame.Pixels, frame.BufferWidth, frame.BufferHeight, StbImageWriteSharp.ColorComponents.Grey, png);
       string targetDir = Path.Combine(t.Server.Root, "mobile", "v1", "target", "vws_target", "poster");
       Directory.CreateDirectory(targetDir);
       File.WriteAllText(Path.Combine(targetDir, "android"), TargetJson("poster", null));
