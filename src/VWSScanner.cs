@@ -174,11 +174,11 @@ public class VWSScanner : ScannerBase
             pair.Value.InView(targetIDs.Contains(pair.Key));
         }
 
-        foreach (string targetID in targetIDs.Where(id => !recognized.ContainsKey(id)))
+        foreach (string targetID in targetIDs.Where(id => !recognized.ContainsKey(id) || !recognized[id].Taken))
         {
             Utilities.Log.Debug("VWS Scanner: Recognized target " + targetID);
             VWSTargetData data = new VWSTargetData(targetID);
-            recognized.Add(targetID, data);
+            recognized[targetID] = data;
             addTarget(data);
         }
     }

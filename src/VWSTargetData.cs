@@ -17,6 +17,12 @@ public class VWSTargetData : ScannerTargetData
     private TargetManager.TrackingUpdate<IInitializableTarget> trackingFound;
     private TargetManager.TrackingUpdate<IInitializableTarget> trackingLost;
 
+    /// <summary>
+    /// Whether the target manager took this data and its target was not lost to a failed download;
+    /// until then the scanner offers the target again.
+    /// </summary>
+    internal bool Taken { get; private set; }
+
     public VWSTargetData(string targetID)
     {
         this.targetID = targetID;
@@ -26,10 +32,12 @@ public class VWSTargetData : ScannerTargetData
     {
         this.trackingFound = trackingFound;
         this.trackingLost = trackingLost;
+        Taken = true;
         IOManager.DownloadTarget(targetID, (Target downloaded, string url, string error) =>
         {
             if (downloaded == null)
             {
+                Taken = false;
                 targetCreationFailed(this);
                 ErrorSystem.RaiseSoftError(new Exception("VWS Target Data: Create: Failed to get target " + targetID + ": " + error));
                 return;

@@ -131,22 +131,32 @@ public class ScanningTests
     }
   }
 
+  const string CloudScanner = "{ \"$type\": \"VWSData, Assembly-CSharp\", \"accessKey\": \"access\", \"secretKey\": \"secret\", \"errorTimeoutSeconds\": 5 }";
+
+  /// <summary>A poster the cloud knows (its reference image, its Target JSON on the server), with the query URL pointed
+  /// at the server; the camera frame that shows it.</summary>
+  static Image CloudPoster(TestApp t)
+  {
+    Image frame = QRFrame("a poster");
+    // The reference as the poster looks: a PNG's rows run from the top, as the camera's do.
+    Directory.CreateDirectory(Path.Combine(t.Server.Root, "vws", "targets"));
+    using (var png = File.Create(Path.Combine(t.Server.Root, "vws", "targets", "poster.png")))
+      new StbImageWriteSharp.ImageWriter().WritePng(frame.Pixels, frame.BufferWidth, frame.BufferHeight, StbImageWriteSharp.ColorComponents.Grey, png);
+    string targetDir = Path.Combine(t.Server.Root, "mobile", "v1", "target", "vws_target", "poster");
+    Directory.CreateDirectory(targetDir);
+    File.WriteAllText(Path.Combine(targetDir, "android"), TargetJson("poster", null));
+    PlayerPrefs.SetString("VWSQueryURL", t.Server.BaseUrl + "/v1/query");
+    return frame;
+  }
+
   [Fact]
   public void ACloudRecognisedTargetIsFetchedFromTheServerAndActivated()
   {
     using (var t = new TestApp())
     {
       t.StartServer();
-      SetScanners("[ { \"$type\": \"VWSData, Assembly-CSharp\", \"accessKey\": \"access\", \"secretKey\": \"secret\", \"errorTimeoutSeconds\": 5 } ]");
-      Image frame = QRFrame("a poster");
-      // The reference as the poster looks: a PNG's rows run from the top, as the camera's do.
-      Directory.CreateDirectory(Path.Combine(t.Server.Root, "vws", "targets"));
-      using (var png = File.Create(Path.Combine(t.Server.Root, "vws", "targets", "poster.png")))
-        new StbImageWriteSharp.ImageWriter().WritePng(frame.Pixels, frame.BufferWidth, frame.BufferHeight, StbImageWriteSharp.ColorComponents.Grey, png);
-      string targetDir = Path.Combine(t.Server.Root, "mobile", "v1", "target", "vws_target", "poster");
-      Directory.CreateDirectory(targetDir);
-      File.WriteAllText(Path.Combine(targetDir, "android"), TargetJson("poster", null));
-      PlayerPrefs.SetString("VWSQueryURL", t.Server.BaseUrl + "/v1/query");
+      SetScanners("[" + CloudScanner + "]");
+      Image frame = CloudPoster(t);
       IARTarget found = null;
       System.Action<IARTarget> onFound = x => found = x;
       SelvoZa.ORE.Modules.Targets.TargetManager.TrackingFoundEvent += onFound;
@@ -162,6 +172,34 @@ public class ScanningTests
         Assert.True(EngineHost.RunUntil(() => found.CurrentTrackingStatus == TrackingStatus.Untracked, 20f), "lost when out of view");
       }
       finally { SelvoZa.ORE.Modules.Targets.TargetManager.TrackingFoundEvent -= onFound; }
+    }
+  }
+
+  [Fact]
+  public void ACloudTargetPassedOverWhileAnImageTargetTracksIsMadeOnceTheImageTargetIsLost()
+  {
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      SetScanners("[" + ImageTargets(t, false, "Cover") + "," + CloudScanner + "]", "{ \"maximumTargets\": -1, \"maximumTrackingScanners\": 1, \"targetCache\": -1 }");
+      Image frame = CloudPoster(t);
+      string json = Path.Combine(t.Server.Root, "mobile", "v1", "target", "vws_target", "poster", "android");
+      File.Move(json, json + ".later");
+      var found = new System.Collections.Generic.List<string>();
+      SelvoZa.ORE.Modules.Targets.TargetManager.TrackingFoundEvent += x => found.Add(((Target)x).TargetID);
+      var app = t.Boot();
+      app.ChangeState(ApplicationManager.ApplicationState.AR);
+      Assert.True(EngineHost.RunUntil(() => TargetOf("Cover") != null, 20f), "image target made");
+      EngineHost.RunFrame();
+      Assert.True(Trackable("Cover").OnTrackerUpdate(TrackableBehaviour.Status.TRACKED));
+      CameraDevice.Instance.CameraImage = frame;
+      EngineHost.RunFor(3f);
+      Assert.Equal(new[] { "Cover" }, found);
+      Trackable("Cover").OnTrackerUpdate(TrackableBehaviour.Status.NOT_FOUND);
+      EngineHost.RunFor(3f);
+      Assert.Equal(new[] { "Cover" }, found); // the server has no target for it yet
+      File.Move(json + ".later", json);
+      Assert.True(EngineHost.RunUntil(() => found.Contains("poster"), 20f), "the poster still in view becomes a target");
     }
   }
 
