@@ -401,7 +401,7 @@ public class QCARScanner : ScannerBase, IConnectivityResponder
                 }
             }
             
-            var createdTarget = new QCARTargetData(target, trackableBehaviour);
+            var createdTarget = new QCARTargetData(target, trackableBehaviour, ((ImageTarget)trackableBehaviour.Trackable).GetSize());
             yield return null;
             addTarget(createdTarget);
         }

@@ -1,7 +1,8 @@
-// Stand-in for Vuforia (QCAR 3.x): TrackableBehaviour with its Status, ITrackableEventHandler, Trackable and
-// ExtendedTrackable. No recognition here: the host or a test tells a trackable what the camera sees
-// (OnTrackerUpdate); it is seen only while its data set is active in the started ImageTracker, and with
-// extended tracking on, losing sight of it gives EXTENDED_TRACKED as Vuforia does.
+// Stand-in for Vuforia (QCAR 3.x): TrackableBehaviour with its Status, ITrackableEventHandler, Trackable,
+// ExtendedTrackable and ImageTarget (its size from the data set). No recognition here: the host or a test
+// tells a trackable what the camera sees (OnTrackerUpdate); it is seen only while its data set is active in
+// the started ImageTracker, and with extended tracking on, losing sight of it gives EXTENDED_TRACKED as
+// Vuforia does.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,12 +23,21 @@ public interface ExtendedTrackable : Trackable
   bool StartExtendedTracking();
 }
 
-internal sealed class ImageTargetImpl : ExtendedTrackable
+/// <summary>An image target of a data set; its size is the data set's (size="w h").</summary>
+public interface ImageTarget : ExtendedTrackable
 {
-  internal ImageTargetImpl(int id, string name, DataSet dataSet)
+  Vector2 GetSize();
+}
+
+internal sealed class ImageTargetImpl : ImageTarget
+{
+  private readonly Vector2 size;
+
+  internal ImageTargetImpl(int id, string name, Vector2 size, DataSet dataSet)
   {
     ID = id;
     Name = name;
+    this.size = size;
     DataSet = dataSet;
   }
 
@@ -35,6 +45,11 @@ internal sealed class ImageTargetImpl : ExtendedTrackable
   public string Name { get; private set; }
   internal DataSet DataSet { get; private set; }
   internal bool ExtendedTracking { get; private set; }
+
+  public Vector2 GetSize()
+  {
+    return size;
+  }
 
   public bool StartExtendedTracking()
   {

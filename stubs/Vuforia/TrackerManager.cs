@@ -1,6 +1,6 @@
 // Stand-in for Vuforia (QCAR 3.x): TrackerManager, StateManager, ImageTracker and DataSet. A data set loads
 // from a Vuforia target database (.xml with a .dat beside it): one GameObject with a TrackableBehaviour per
-// <ImageTarget name="..."/> of the xml, in xml order. Nothing is recognised here (see TrackableBehaviour).
+// <ImageTarget name="..." size="w h"/> of the xml, in xml order. Nothing is recognised here (see TrackableBehaviour).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -141,20 +141,22 @@ public class DataSet
     Path = System.IO.Path.GetFullPath(path);
     if (!File.Exists(path) || !File.Exists(System.IO.Path.ChangeExtension(path, ".dat")))
       return false;
-    string[] names;
+    XElement[] targets;
     try
     {
-      names = XDocument.Load(path).Descendants().Where(e => e.Name.LocalName == "ImageTarget").Select(e => (string)e.Attribute("name")).ToArray();
+      targets = XDocument.Load(path).Descendants().Where(e => e.Name.LocalName == "ImageTarget").ToArray();
     }
     catch (XmlException)
     {
       return false;
     }
     Loaded = true;
-    for (int i = 0; i < names.Length; i++)
+    for (int i = 0; i < targets.Length; i++)
     {
-      TrackableBehaviour tb = new GameObject(names[i]).AddComponent<TrackableBehaviour>();
-      tb.Trackable = new ImageTargetImpl(i + 1, names[i], this);
+      string name = (string)targets[i].Attribute("name");
+      float[] size = ((string)targets[i].Attribute("size") ?? "0 0").Split(' ').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+      TrackableBehaviour tb = new GameObject(name).AddComponent<TrackableBehaviour>();
+      tb.Trackable = new ImageTargetImpl(i + 1, name, new Vector2(size[0], size[1]), this);
       trackables.Add(tb.Trackable);
       Behaviours.Add(tb);
       TrackerManager.Instance.GetStateManager().Add(tb);
