@@ -241,11 +241,6 @@ public class QCARScanner : ScannerBase, IConnectivityResponder
     {
         if (string.IsNullOrEmpty(error))
         {
-            if (preload)
-            {
-                Utilities.Log.Debug("QCAR Scanner: Preloading: " + url);
-                data.BeginDownloading();
-            }
             string key = targetDataPaths.FirstOrDefault(x => x.Value == url).Key;
             if (!downloadOnly && !targetDatas.ContainsKey(key))
             {
@@ -404,6 +399,13 @@ public class QCARScanner : ScannerBase, IConnectivityResponder
             var createdTarget = new QCARTargetData(target, trackableBehaviour, ((ImageTarget)trackableBehaviour.Trackable).GetSize());
             yield return null;
             addTarget(createdTarget);
+            if (preload && target != null)
+            {
+                // The target manager initialises the target on its next update; then its chapters can download.
+                yield return null;
+                Utilities.Log.Debug("QCAR Scanner: Preloading: " + url);
+                target.BeginDownloading();
+            }
         }
     }
 

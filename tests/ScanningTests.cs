@@ -116,6 +116,31 @@ public class ScanningTests
   }
 
   [Fact]
+  public void APreloadedImageTargetFetchesItsChaptersWhenTheDataSetLoadsAndLaysItsVideoOverItsDataSetSize()
+  {
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      string data = ImageTargets(t, false, "Poster").Replace("\"datPath\"", "\"preload\": true, \"datPath\"");
+      string dir = Path.Combine(t.Server.Root, "qcar");
+      File.WriteAllText(Path.Combine(dir, "Book.xml"), File.ReadAllText(Path.Combine(dir, "Book.xml")).Replace("size=\"1 1\"", "size=\"4 3\""));
+      File.WriteAllBytes(Path.Combine(dir, "v.mp4"), new byte[64]);
+      File.WriteAllText(Path.Combine(dir, "Poster.json"), ("{'targetID':'Poster','chapters':[{'experienceKeys':['v']}],'experiences':{'v':" +
+        "{'$type':'Targets.Chapters.Experiences.VideoExperience, Assembly-CSharp','url':'" + t.Server.BaseUrl + "/qcar/v.mp4','startOptions':{'option':'TapToPlay'}}}}").Replace("'", "\""));
+      SetScanners("[" + data + "]");
+      var app = t.Boot();
+      Assert.True(EngineHost.RunUntil(() => TargetOf("Poster") != null && TargetOf("Poster").IsChapterReady(0), 20f), "chapter 0 fetched before the poster is seen");
+      app.ChangeState(ApplicationManager.ApplicationState.AR);
+      Assert.True(Trackable("Poster").OnTrackerUpdate(TrackableBehaviour.Status.TRACKED));
+      var video = TargetOf("Poster").Experiences["v"];
+      MeshFilter plane = null;
+      Assert.True(EngineHost.RunUntil(() => (plane = video.transitionGameObject?.GetComponentInChildren<MeshFilter>()) != null, 20f), "video shown");
+      Vector3[] corners = plane.mesh.vertices;
+      Assert.Equal(new[] { 4f, 3f }, new[] { corners.Max(c => c.x) - corners.Min(c => c.x), corners.Max(c => c.y) - corners.Min(c => c.y) });
+    }
+  }
+
+  [Fact]
   public void AQRCodeInViewIsDecodedAndItsURLOpenedOnce()
   {
     using (var t = new TestApp())
