@@ -303,8 +303,20 @@ public abstract class AExperience : ITransitionable
 	#endregion
 
 	#region LOCATION
+	/// <summary>
+	/// CenterScreen moves an existing object under the AR camera (once); Target puts it back.
+	/// </summary>
 	public void SetLocation(ExperienceLocation newLocation)
-	{}
+	{
+		if(newLocation == ExperienceLocation.CenterScreen && gameObject != null && prepersistObjectState == null)
+		{
+			DoBeginPersist();
+		}
+		else if(newLocation == ExperienceLocation.Target)
+		{
+			DoEndPersist();
+		}
+	}
 	#endregion
 	
 	#region PROTECTED FUNCTIONS
@@ -383,6 +395,7 @@ public abstract class AExperience : ITransitionable
 			// Puts the object back under the wrapper before restoring its recorded state.
 			gameObject.transform.parent = transitionGameObject.transform;
 			prepersistObjectState.Restore();
+			prepersistObjectState = null;
 			gameObject.BroadcastMessage("EndPersist", SendMessageOptions.DontRequireReceiver);
 		}
 	}
@@ -425,6 +438,9 @@ public abstract class AExperience : ITransitionable
 
 	public void Activate(ExperienceLocation location)
 	{
+		// A persisting experience is still active: only its location changes.
+		SetLocation(location);
+
 		// Runs only when the experience is inactive and its object is missing or hidden, so
 		// repeated calls do not log a start again.
 		if(!active && (gameObject == null || !gameObject.activeSelf))

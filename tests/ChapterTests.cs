@@ -221,11 +221,18 @@ public class ChapterTests
 
       run.Target.ChangeChapterIndex(1);
       run.Run(() => run.Idle && run.Shown("b"), "chapter 1 shown");
+      run.Target.TargetGameObject.transform.position += new Vector3(3f, 2f, 0f);
+      Transform wrapper = run.Experience("b").transitionGameObject.transform, video = wrapper.GetChild(0);
+      Vector3 onTarget = video.position;
       run.InView(false);
       EngineHost.RunFor(0.5f);
       Assert.True(run.Idle && run.Shown("b"), "Persist keeps b");
+      Assert.Same(((Component)ApplicationManager.ARCamera).transform, video.parent);
+      Assert.Equal(Vector2.zero, (Vector2)video.localPosition); // the middle of the screen
       run.InView(true);
       run.Run(() => run.Idle && run.Chapter == 1 && run.Shown("b"), "found again resumes chapter 1");
+      Assert.Same(wrapper, video.parent);
+      Assert.True((video.position - onTarget).magnitude < 1e-4f, "back on the target");
     }
   }
 
