@@ -7,13 +7,13 @@ using System.Collections.Generic;
 [System.Flags]
 public enum AnalyticInterface
 {
-  AppAnalytics = 1,
-  TargetAnalytics = 2,
-  ExperienceAnalytics = 4,
-  VideoAnalytics = 8,
-  AudioAnalytics = 16,
-  ErrorAnalytics = 32,
-  All = 63
+	AppAnalytics = 1,
+	TargetAnalytics = 2,
+	ExperienceAnalytics = 4,
+	VideoAnalytics = 8,
+	AudioAnalytics = 16,
+	ErrorAnalytics = 32,
+	All = 63
 }
 
 /// <summary>
@@ -26,14 +26,14 @@ public delegate string SerializationDelegate(object data);
 /// </summary>
 public class AnalyticEvent
 {
-  public readonly string name;
-  public readonly Dictionary<string, object> data;
-  public readonly AnalyticInterface membership;
+	public readonly string name;
+	public readonly Dictionary<string, object> data;
+	public readonly AnalyticInterface membership;
 
-  public AnalyticEvent(string name, Dictionary<string, object> data, AnalyticInterface membership)
-  {
-    this.name = name;
-    this.data = data;
-    this.membership = membership;
-  }
+	public AnalyticEvent(string name, Dictionary<string, object> data, AnalyticInterface membership)
+	{
+		this.name = name;
+		this.data = data;
+		this.membership = membership;
+	}
 }

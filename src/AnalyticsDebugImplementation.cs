@@ -6,16 +6,16 @@ using System.Linq;
 /// </summary>
 public class AnalyticsDebugImplementation : AAnalyticsImplementation
 {
-  public AnalyticsDebugImplementation(AnalyticInterface interfaces) : base(interfaces)
-  {
-  }
+	public AnalyticsDebugImplementation(AnalyticInterface interfaces) : base(interfaces)
+	{
+	}
 
-  protected override void EventQueueFire(Queue<AnalyticEvent> queue)
-  {
-    while (queue.Count > 0)
-    {
-      AnalyticEvent analyticEvent = queue.Dequeue();
-      Utilities.Log.Debug("Analytics: " + analyticEvent.name + " {" + string.Join(", ", analyticEvent.data.Select(pair => pair.Key + "=" + pair.Value)) + "}");
-    }
-  }
+	protected override void EventQueueFire(Queue<AnalyticEvent> queue)
+	{
+		while (queue.Count > 0)
+		{
+			AnalyticEvent analyticEvent = queue.Dequeue();
+			Utilities.Log.Debug("Analytics: " + analyticEvent.name + " {" + string.Join(", ", analyticEvent.data.Select(pair => pair.Key + "=" + pair.Value)) + "}");
+		}
+	}
 }

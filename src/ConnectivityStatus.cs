@@ -4,9 +4,9 @@
 /// </summary>
 public enum ConnectivityStatus
 {
-  UnknownConnectivity = 0,
-  NoConnectivity,
-  HasConnectivity,
-  NotReachable = NoConnectivity,
-  FullConnectivity = HasConnectivity
+	UnknownConnectivity = 0,
+	NoConnectivity,
+	HasConnectivity,
+	NotReachable = NoConnectivity,
+	FullConnectivity = HasConnectivity
 }

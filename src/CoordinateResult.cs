@@ -5,11 +5,11 @@ using UnityEngine;
 /// </summary>
 public class CoordinateResult
 {
-  public bool enabled;
-  public bool failed;
-  public bool acquired;
-  /// <summary>
-  /// x is the latitude, y the longitude.
-  /// </summary>
-  public Vector2 coordinates;
+	public bool enabled;
+	public bool failed;
+	public bool acquired;
+	/// <summary>
+	/// x is the latitude, y the longitude.
+	/// </summary>
+	public Vector2 coordinates;
 }

@@ -6,10 +6,10 @@ using System;
 /// </summary>
 public interface IARTarget : IRegisterTarget
 {
-  TrackingStatus CurrentTrackingStatus { get; }
-  DateTime LastTrackingLost { get; }
-  Type OriginType { get; }
-  void Activate(TrackingEffects.ITrackingEffectsCallbacks effectsCallbacks);
-  void Deactivate();
-  void Dispose();
+	TrackingStatus CurrentTrackingStatus { get; }
+	DateTime LastTrackingLost { get; }
+	Type OriginType { get; }
+	void Activate(TrackingEffects.ITrackingEffectsCallbacks effectsCallbacks);
+	void Deactivate();
+	void Dispose();
 }

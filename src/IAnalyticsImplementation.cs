@@ -3,8 +3,8 @@
 /// </summary>
 public interface IAnalyticsImplementation
 {
-  void AddEvent(AnalyticEvent analyticEvent);
-  void FireEvents();
+	void AddEvent(AnalyticEvent analyticEvent);
+	void FireEvents();
 }
 
 /// <summary>
@@ -12,5 +12,5 @@ public interface IAnalyticsImplementation
 /// </summary>
 public interface IAnalyticsImplementationData
 {
-  IAnalyticsImplementation Create();
+	IAnalyticsImplementation Create();
 }

@@ -3,10 +3,10 @@
 /// </summary>
 public interface IAnalyticsManager
 {
-  /// <summary>
-  /// Adds the back end the data describes, unless one with equal data is there already.
-  /// </summary>
-  void AddImplementation(IAnalyticsImplementationData implementationData);
-  void EnqueueEvent(AnalyticEvent analyticEvent);
-  void ForceEventFlush();
+	/// <summary>
+	/// Adds the back end the data describes, unless one with equal data is there already.
+	/// </summary>
+	void AddImplementation(IAnalyticsImplementationData implementationData);
+	void EnqueueEvent(AnalyticEvent analyticEvent);
+	void ForceEventFlush();
 }

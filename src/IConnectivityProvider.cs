@@ -3,8 +3,8 @@
 /// </summary>
 public interface IConnectivityProvider
 {
-  int checkConnectivityInterval { get; set; }
-  void Start();
-  void RegisterConnectivityResponder(IConnectivityResponder responder);
-  void UnregisterConnectivityResponder(IConnectivityResponder responder);
+	int checkConnectivityInterval { get; set; }
+	void Start();
+	void RegisterConnectivityResponder(IConnectivityResponder responder);
+	void UnregisterConnectivityResponder(IConnectivityResponder responder);
 }

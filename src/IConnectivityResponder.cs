@@ -3,5 +3,5 @@
 /// </summary>
 public interface IConnectivityResponder
 {
-  void GotConnectionResponse(ConnectivityStatus connectivity);
+	void GotConnectionResponse(ConnectivityStatus connectivity);
 }

@@ -3,10 +3,10 @@
 /// </summary>
 public interface IExperienceReactor
 {
-  void Redirect(string url, string experienceId);
-  void ChangeChapterIndex(int index);
-  void Back();
-  bool CanGoBack();
-  void OpenWebview(string url, string experienceId);
-  bool IsChapterReady(int index);
+	void Redirect(string url, string experienceId);
+	void ChangeChapterIndex(int index);
+	void Back();
+	bool CanGoBack();
+	void OpenWebview(string url, string experienceId);
+	bool IsChapterReady(int index);
 }

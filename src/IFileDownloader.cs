@@ -10,11 +10,11 @@ public delegate void DownloadCompleted(string url, CacheData data, string error)
 /// </summary>
 public interface IFileDownloader
 {
-  event Action<float> DownloadProgressChanged;
-  int checkFinishedRefresh { get; set; }
-  int downloadTimeout { get; set; }
-  int Count { get; }
-  void CreateDownload(string url, string dest, DownloadCompleted callback, CoreWebClient.HTTPMethod httpMethod, byte[] postData);
-  void CancelDownload(string url);
-  void CancelDownloads();
+	event Action<float> DownloadProgressChanged;
+	int checkFinishedRefresh { get; set; }
+	int downloadTimeout { get; set; }
+	int Count { get; }
+	void CreateDownload(string url, string dest, DownloadCompleted callback, CoreWebClient.HTTPMethod httpMethod, byte[] postData);
+	void CancelDownload(string url);
+	void CancelDownloads();
 }

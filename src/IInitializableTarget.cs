@@ -4,6 +4,6 @@
 /// </summary>
 public interface IInitializableTarget : IARTarget
 {
-  void BeginDownloading();
-  void ExtendedTracked();
+	void BeginDownloading();
+	void ExtendedTracked();
 }

@@ -3,14 +3,14 @@
 /// </summary>
 public interface INativeWebView
 {
-  void SetPositionPixels(int x, int y, bool animated = false, float animationTime = 1);
-  void SetSizePixels(int width, int height, bool animated = false, float animationTime = 1);
-  void SetURL(string URL);
-  void SetAllowZooming(bool allow);
-  void SetAllowScrolling(bool allow);
-  void Show();
-  void Hide();
-  void Destroy();
+	void SetPositionPixels(int x, int y, bool animated = false, float animationTime = 1);
+	void SetSizePixels(int width, int height, bool animated = false, float animationTime = 1);
+	void SetURL(string URL);
+	void SetAllowZooming(bool allow);
+	void SetAllowScrolling(bool allow);
+	void Show();
+	void Hide();
+	void Destroy();
 }
 
 /// <summary>

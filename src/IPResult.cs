@@ -6,7 +6,7 @@ using System.Threading;
 /// </summary>
 public class IPResult
 {
-  public string ip = string.Empty;
-  public bool acquired;
-  public readonly ManualResetEvent aquiredEvent = new ManualResetEvent(false);
+	public string ip = string.Empty;
+	public bool acquired;
+	public readonly ManualResetEvent aquiredEvent = new ManualResetEvent(false);
 }

@@ -4,12 +4,12 @@
 /// </summary>
 public interface IPluginCallbackReceiver
 {
-  void webViewClosed(string outsideActivityIdAsString);
-  void alertPromptCancelled(string empty);
-  void mailComposerFinishedWithResult(string result);
-  void smsComposerFinishedWithResult(string result);
-  /// <summary>
-  /// returnedData is a JSON array of the share method and the share event id.
-  /// </summary>
-  void sharePanelClosed(string returnedData);
+	void webViewClosed(string outsideActivityIdAsString);
+	void alertPromptCancelled(string empty);
+	void mailComposerFinishedWithResult(string result);
+	void smsComposerFinishedWithResult(string result);
+	/// <summary>
+	/// returnedData is a JSON array of the share method and the share event id.
+	/// </summary>
+	void sharePanelClosed(string returnedData);
 }

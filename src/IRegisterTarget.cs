@@ -3,5 +3,5 @@
 /// </summary>
 public interface IRegisterTarget
 {
-  void RegisterWithAnalytics(IAnalyticsTarget analytics, IAnalyticsExperience analyticsExperience, IAnalyticsVideo analyticsVideo, IAnalyticsAudio analyticsAudio);
+	void RegisterWithAnalytics(IAnalyticsTarget analytics, IAnalyticsExperience analyticsExperience, IAnalyticsVideo analyticsVideo, IAnalyticsAudio analyticsAudio);
 }

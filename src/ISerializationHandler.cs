@@ -3,6 +3,6 @@
 /// </summary>
 public interface ISerializationHandler
 {
-  string Serialize(object source, bool noType = false);
-  T Deserialize<T>(string source);
+	string Serialize(object source, bool noType = false);
+	T Deserialize<T>(string source);
 }

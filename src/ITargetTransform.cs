@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public interface ITargetTransform
 {
-  Transform Transform { get; }
+	Transform Transform { get; }
 }

@@ -10,23 +10,23 @@ using Newtonsoft.Json.Serialization;
 /// </summary>
 public class JSONSerializer
 {
-  private static readonly IContractResolver resolver = new DefaultContractResolver
-  {
-    DefaultMembersSearchFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
-  };
+	private static readonly IContractResolver resolver = new DefaultContractResolver
+	{
+		DefaultMembersSearchFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
+	};
 
-  public string Serialize(object source, bool noType)
-  {
-    return JsonConvert.SerializeObject(source, Settings(noType ? TypeNameHandling.None : TypeNameHandling.Auto));
-  }
+	public string Serialize(object source, bool noType)
+	{
+		return JsonConvert.SerializeObject(source, Settings(noType ? TypeNameHandling.None : TypeNameHandling.Auto));
+	}
 
-  public T Deserialize<T>(string source)
-  {
-    return JsonConvert.DeserializeObject<T>(source, Settings(TypeNameHandling.Auto));
-  }
+	public T Deserialize<T>(string source)
+	{
+		return JsonConvert.DeserializeObject<T>(source, Settings(TypeNameHandling.Auto));
+	}
 
-  private static JsonSerializerSettings Settings(TypeNameHandling typeNames)
-  {
-    return new JsonSerializerSettings { ContractResolver = resolver, TypeNameHandling = typeNames };
-  }
+	private static JsonSerializerSettings Settings(TypeNameHandling typeNames)
+	{
+		return new JsonSerializerSettings { ContractResolver = resolver, TypeNameHandling = typeNames };
+	}
 }

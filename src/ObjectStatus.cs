@@ -3,10 +3,10 @@
 /// </summary>
 public enum ObjectStatus
 {
-  Init,
-  Active,
-  Inactive,
-  Changing,
-  Destroying,
-  Error
+	Init,
+	Active,
+	Inactive,
+	Changing,
+	Destroying,
+	Error
 }

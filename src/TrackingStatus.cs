@@ -3,8 +3,8 @@
 /// </summary>
 public enum TrackingStatus
 {
-  Unloaded,
-  Untracked,
-  Tracking,
-  ExtendedTracking
+	Unloaded,
+	Untracked,
+	Tracking,
+	ExtendedTracking
 }

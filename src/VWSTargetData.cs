@@ -11,52 +11,52 @@ using SelvoZa.ORE.Modules.Targets;
 /// </summary>
 public class VWSTargetData : ScannerTargetData
 {
-    private readonly string targetID;
-    private Target target;
-    private bool inView = true;
-    private TargetManager.TrackingUpdate<IInitializableTarget> trackingFound;
-    private TargetManager.TrackingUpdate<IInitializableTarget> trackingLost;
+	private readonly string targetID;
+	private Target target;
+	private bool inView = true;
+	private TargetManager.TrackingUpdate<IInitializableTarget> trackingFound;
+	private TargetManager.TrackingUpdate<IInitializableTarget> trackingLost;
 
-    public VWSTargetData(string targetID)
-    {
-        this.targetID = targetID;
-    }
+	public VWSTargetData(string targetID)
+	{
+		this.targetID = targetID;
+	}
 
-    public override void Create(TargetManager.TrackingUpdate<IInitializableTarget> trackingFound, TargetManager.TrackingUpdate<IInitializableTarget> trackingLost, TargetManager.TrackingUpdate<IInitializableTarget> trackingDestroyed, Action<IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
-    {
-        this.trackingFound = trackingFound;
-        this.trackingLost = trackingLost;
-        IOManager.DownloadTarget(targetID, (Target downloaded, string url, string error) =>
-        {
-            if (downloaded == null)
-            {
-                targetCreationFailed(this);
-                ErrorSystem.RaiseSoftError(new Exception("VWS Target Data: Create: Failed to get target " + targetID + ": " + error));
-                return;
-            }
-            target = downloaded;
-            target.Init(new GameObject("Cloud Target " + targetID), GetType(), Vector2.one, null);
-            addTarget(target, this);
-            if (inView)
-            {
-                trackingFound(target);
-            }
-        });
-    }
+	public override void Create(TargetManager.TrackingUpdate<IInitializableTarget> trackingFound, TargetManager.TrackingUpdate<IInitializableTarget> trackingLost, TargetManager.TrackingUpdate<IInitializableTarget> trackingDestroyed, Action<IInitializableTarget, ScannerTargetData> addTarget, Action<ScannerTargetData> targetCreationFailed)
+	{
+		this.trackingFound = trackingFound;
+		this.trackingLost = trackingLost;
+		IOManager.DownloadTarget(targetID, (Target downloaded, string url, string error) =>
+		{
+			if (downloaded == null)
+			{
+				targetCreationFailed(this);
+				ErrorSystem.RaiseSoftError(new Exception("VWS Target Data: Create: Failed to get target " + targetID + ": " + error));
+				return;
+			}
+			target = downloaded;
+			target.Init(new GameObject("Cloud Target " + targetID), GetType(), Vector2.one, null);
+			addTarget(target, this);
+			if (inView)
+			{
+				trackingFound(target);
+			}
+		});
+	}
 
-    /// <summary>
-    /// Told after every cloud answer whether the target was in it.
-    /// </summary>
-    internal void InView(bool inView)
-    {
-        if (this.inView == inView)
-        {
-            return;
-        }
-        this.inView = inView;
-        if (target != null)
-        {
-            (inView ? trackingFound : trackingLost)(target);
-        }
-    }
+	/// <summary>
+	/// Told after every cloud answer whether the target was in it.
+	/// </summary>
+	internal void InView(bool inView)
+	{
+		if (this.inView == inView)
+		{
+			return;
+		}
+		this.inView = inView;
+		if (target != null)
+		{
+			(inView ? trackingFound : trackingLost)(target);
+		}
+	}
 }

@@ -3,5 +3,5 @@
 /// </summary>
 public interface iExperienceHandlerSubscriber
 {
-  void SetExperienceHandler(object obj);
+	void SetExperienceHandler(object obj);
 }

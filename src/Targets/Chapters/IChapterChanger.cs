@@ -1,10 +1,10 @@
 namespace Targets.Chapters
 {
-  /// <summary>
-  /// The current chapter index (-1 for none), for analytics.
-  /// </summary>
-  public interface IChapterChanger
-  {
-    int index { get; }
-  }
+    /// <summary>
+    /// The current chapter index (-1 for none), for analytics.
+    /// </summary>
+    public interface IChapterChanger
+    {
+        int index { get; }
+    }
 }

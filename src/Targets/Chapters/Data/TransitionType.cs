@@ -1,10 +1,10 @@
 namespace Targets.Chapters.Data
 {
-  public enum TransitionType
-  {
-    None,
-    Slide,
-    Scale,
-    Flip
-  }
+    public enum TransitionType
+    {
+        None,
+        Slide,
+        Scale,
+        Flip
+    }
 }

@@ -1,8 +1,8 @@
 namespace Targets.Chapters.Transitions
 {
-  public enum Direction
-  {
-    In,
-    Out
-  }
+	public enum Direction
+	{
+		In,
+		Out
+	}
 }
