@@ -209,11 +209,13 @@ public class ConfigurationManager
             ErrorSystem.RaiseHardError(new IOException("Configuration Manager: Configuration Returned: Fatal Error: " + error), GlobalDataKeys.ErrorKeys.LOCAL_CONFIGURATION_ERROR);
 
             if (url != localConfigurationPath)
-            Loom.QueueOnMainThread(delegate
-				{
-					this.ApplyConfiguration(localConfigurationPath);
-				}
-			);
+            {
+                Loom.QueueOnMainThread(delegate
+					{
+						this.ApplyConfiguration(localConfigurationPath);
+					}
+				);
+            }
 		}
     }
 }

@@ -25,11 +25,8 @@ public class UXMetrics : MonoBehaviour
 /// </summary>
 public static class UIPanelMetrics
 {
-	extension(UIPanel panel)
+	public static UXMetrics metrics(this UIPanel panel)
 	{
-		public UXMetrics metrics
-		{
-			get { return panel.GetComponent<UXMetrics>(); }
-		}
+		return panel.GetComponent<UXMetrics>();
 	}
 }

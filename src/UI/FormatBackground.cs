@@ -77,7 +77,7 @@ public class FormatToScreenFitAtTextureAspect : FormatTexture
         }
 		if (panel != null)
 		{
-            UXMetrics metrics = panel.metrics;
+            UXMetrics metrics = panel.metrics();
             if (metrics != null)
             {
                 SetTextureAspect(metrics);

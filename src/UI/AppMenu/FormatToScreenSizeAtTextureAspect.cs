@@ -27,7 +27,7 @@ namespace UI.AppMenu
 
 			if(panel != null)
 			{
-				UXMetrics metrics = panel.metrics;
+				UXMetrics metrics = panel.metrics();
 				if(metrics)
 				{
 					SetTextureAspect(metrics);

@@ -25,8 +25,12 @@ namespace UI.AppMenu {
             }
 
             switch (UIManager.CurrentState) {
-                case "Intro" when UIManager.splashEnabled: {
-                        UIManager.ChangeMenuState("Splash");
+                case "Intro": {
+                        if (UIManager.splashEnabled) {
+                            UIManager.ChangeMenuState("Splash");
+                        } else {
+                            UIManager.ChangeMenuState("StandardMenu");
+                        }
                         break;
                     }
                 case "AR":
