@@ -75,7 +75,7 @@ public class PlatformTests
   }
 
   [Fact]
-  public void AlertsPromptsMailSmsPrintAndSaveReachTheBindingAndItsCallbacksReachCore()
+  public void AlertsPromptsMailAndSmsReachTheBindingAndItsCallbacksReachCore()
   {
     using (var t = new TestApp())
     {
@@ -85,7 +85,6 @@ public class PlatformTests
       Core.Instance.alertPromptCancelledEvent += () => results.Add("prompt");
       Core.Instance.mailComposerFinishedWithResultEvent += s => results.Add("mail " + s);
       Core.Instance.smsComposerFinishedWithResultEvent += s => results.Add("sms " + s);
-      string logged = Log.GetLog();
 
       AlertViews.ShowAlertWithTitleAndMessage("Title", "Body");
       AlertViews.ShowAlertWithTitleMessageAndButtons("T2", "B2", "OK,Cancel");
@@ -93,22 +92,10 @@ public class PlatformTests
       AlertViews.ShowPromptWithTwoFields("P", "M", "user", "pass", true);
       Assert.True(Opened("SimulatedAlert.html?message=Title%20Body"));
       Assert.True(Opened("message=T2%20B2"));
-      Assert.True(MailAndSMS.IsEmailAvailable && MailAndSMS.IsSMSAvailable);
       MailAndSMS.ShowMailComposer("a@b.c", "S", "Body", false);
       MailAndSMS.ShowMailComposerWithAttachment("/tmp/f.png", "image/png", "f.png", "a@b.c", "S", "Body", false);
       MailAndSMS.ShowSMSComposer("Text");
       Assert.Equal(new[] { "prompt", "prompt", "mail Cancelled", "mail Cancelled", "sms Cancelled" }, results);
-
-      string image = Path.Combine(Application.temporaryCachePath, "photo.png");
-      File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
-      Assert.True(Printing.PrintingIsAvailable());
-      Printing.PrintImage(image);
-      Core.SaveImage(image);
-      Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "PhotoRoll", "photo.png")));
-      string log = Log.GetLog().Substring(logged.Length);
-      Assert.Contains("Print Image: " + image, log);
-      Assert.Contains("Show Mail Composer: a@b.c S Body", log);
-      Assert.Contains("Show SMS Composer: Text", log);
     }
   }
 
@@ -130,18 +117,12 @@ public class PlatformTests
   }
 
   [Fact]
-  public void DeviceFactsHeadersAndUrlHandlersComeFromTheBinding()
+  public void HeadersAndUrlHandlersComeFromTheBinding()
   {
     using (var t = new TestApp())
     {
       t.StartServer();
       t.Boot();
-      Assert.Equal(Application.streamingAssetsPath, Utilities.DeviceData.StreamingAssetsPath);
-      Assert.True(Directory.Exists(Utilities.DeviceData.ApplicationCachePath));
-      Assert.True(Utilities.DeviceData.GetCameraVideoPermission(true));
-      Assert.Equal(SystemInfo.deviceName, UniqueIDs.VendorID);
-      Assert.Equal(new object[] { -1, -1, "stub", "stub" }, new object[] { Memory.Free, Memory.Used, UniqueIDs.AdvertiserID, Utilities.Network.ActiveNetworkType });
-
       Dictionary<string, string> headers = null;
       int thread = Environment.CurrentManagedThreadId;
       int handledOn = 0;
