@@ -68,7 +68,7 @@ public abstract class ExperienceFactory
 		// The result is divided by the parent scale so it lands in the parent's local space; a
 		// zero scale is treated as 1 to avoid dividing by zero.
 		float xFactor = parentLossyScale.x != 0? parentLossyScale.x : 1.0f;
-		float zFactor = parentLossyScale.y != 0? parentLossyScale.y : 1.0f;
+		float zFactor = parentLossyScale.z != 0? parentLossyScale.z : 1.0f;
 		
 		return new Vector3( x/xFactor, 0.0f, y/zFactor );
 	}

@@ -303,14 +303,14 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
             System.Collections.Generic.List<MediaCache> loadedMedia = mediaCache.FindAll(vc => vc.loaded == true);
             int countLoadedMedia = loadedMedia.Count;
 
-            // Example: with a limit of 1 and 3 loaded, the two least recently played that are not
-            // PLAYING are unloaded.
-            if (countLoadedMedia <= countAllowedToBeLoaded)
+            // Called before a new load, so room is made for it. Example: with a limit of 1 and 3
+            // loaded, the three least recently played that are not PLAYING are unloaded.
+            if (countLoadedMedia < countAllowedToBeLoaded)
                 return;
 
             loadedMedia.Sort(SortByLastPlayedTime);
 
-            for (int i = 0; i < countLoadedMedia && countLoadedMedia > countAllowedToBeLoaded; i++)
+            for (int i = 0; i < loadedMedia.Count && countLoadedMedia >= countAllowedToBeLoaded; i++)
             {
                 // A playing cache is never unloaded, so the count can stay above the limit; that
                 // case is only logged.
@@ -320,7 +320,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
                     countLoadedMedia--;
                 }
             }
-            if (countLoadedMedia > countAllowedToBeLoaded)
+            if (countLoadedMedia >= countAllowedToBeLoaded)
                 Utilities.Log.Debug("MediaPlayer: MediaPlayerManager: RegisterForMediaPlayer: Failed to find a media to DeInit");
         }
 

@@ -12,6 +12,7 @@ public class RedirectExperience : AExperience
 	
 	public RedirectExperience(string id, string redirect)
 	{
+		this.id = id;
 		this.redirect = redirect;
 	}
 	

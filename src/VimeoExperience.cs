@@ -10,6 +10,7 @@ public class VimeoExperience : AExperience
 	
 	public VimeoExperience(string id, string url)
 	{
+		this.id = id;
 		this.url = url;
 	}
 	

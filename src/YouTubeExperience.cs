@@ -10,6 +10,7 @@ public class YouTubeExperience : AExperience
 
 	public YouTubeExperience(string id, string url)
 	{
+		this.id = id;
 		this.url = url;
 	}
 	

@@ -121,6 +121,12 @@ public class ExperienceTests
         Assert.False(report.GetProperty("auto_play").GetBoolean());
         EngineHost.RunFor(0.3f);
         Assert.Single(Posted(run, "video_played"));
+
+        // One media is kept loaded: the next video's load unloads the clip that reached its end.
+        var next = Content(run, "next").GetComponent<VideoPlayerBehaviorImpl>();
+        next.Play(true);
+        run.Run(() => next.GetState() == AVideoPlayerHelper.MediaState.PLAYING, "the next video plays");
+        Assert.False((bool)ARRun.Field(ARRun.Field(player, "cachedMedia"), "isLoaded"));
       }
       return 0;
     });
@@ -210,7 +216,12 @@ public class ExperienceTests
       run.Show("slides", "{'targetID':'slides','chapters':[{'experienceKeys':['end']},{'experienceKeys':['loop']}],'experiences':{" +
         "'end':" + Show + "'id':'end','imageURLs':['{base}/a.png','{base}/b.png'],'endOptions':{'option':'Redirect','redirect':'chapter://1'}}," +
         "'loop':" + Show + "'id':'loop','imageURLs':['{base}/a.png','{base}/b.png','{base}/c.png'],'allowSwipe':true,'endOptions':{'option':'Replay'}}}}");
+      // A flattened target: the show lies on its x-z plane.
+      run.Target.TargetGameObject.transform.localScale = new Vector3(2, 1, 4);
       run.Run(() => run.Idle && run.Shown("end"), "slide show shown");
+      var size = (Vector2)ARRun.Field(run.Experience("end"), "targetSize");
+      var scale = run.Target.TargetGameObject.transform.lossyScale;
+      Assert.Equal(new Vector4(0, 0, size.x / scale.x * 100, size.y / scale.z * 100), Content(run, "end").GetComponentInChildren<UIPanel>().baseClipRegion);
       Assert.Equal(new Color(1, 0, 0, 1), Content(run, "end").GetComponentInChildren<UISprite>().color);
       Assert.Equal(3, Content(run, "end").GetComponentsInChildren<SlideShowSlide>().Length);
       Assert.Equal(0, Current(run, "end"));
@@ -235,6 +246,17 @@ public class ExperienceTests
       slide.SendMessage("OnDragStart");
       slide.SendMessage("OnDrag", new Vector2(20, 0));
       run.Run(() => Current(run, "loop") == (at + 2) % 3, "a drag to the right goes back a slide");
+    }
+  }
+
+  [Fact]
+  public void ASlideShowWithoutItsFirstClipStaysStill()
+  {
+    using (new TestApp())
+    {
+      var controller = new AnimationController(new GameObject("show").AddComponent<Animation>(), new AnimationClip[] { null, new AnimationClip() }, true, false);
+      controller.Play();
+      Assert.True(controller.pause);
     }
   }
 
@@ -288,12 +310,13 @@ public class ExperienceTests
       IOManager.Download(new[] { image }, error => cached = error == null);
       run.Run(() => cached, "button image cached");
       GameObject launch = null;
+      content.transform.localScale = new Vector3(1, 0.5f, 2);
       LaunchButtonExperienceFactory.CreateExperience(content.transform, new Vector2(2, 1), image, new Vector4(0.5f, 0, 0.5f, 0.5f), go => launch = go);
       run.Run(() => launch != null, "launch button made");
       Assert.False(launch.activeSelf);
       Assert.Same(content.transform, launch.transform.parent);
       var scale = content.transform.lossyScale;
-      Assert.Equal(new Vector3(0.5f / scale.x, 0, 0.25f / scale.y), launch.transform.localPosition);
+      Assert.Equal(new Vector3(0.5f / scale.x, 0, 0.25f / scale.z), launch.transform.localPosition);
       Assert.Equal(4, launch.GetComponent<MeshRenderer>().material.mainTexture.width);
       launch.SetActive(true);
 

@@ -17,8 +17,8 @@ namespace Experience.SlideShow
         private readonly bool loop;
         private readonly bool redirect;
         /// <summary>
-        /// One state per clip, named by its index; a null clip leaves a null entry that is not
-        /// guarded.
+        /// One state per clip, named by its index; a null clip leaves a null entry that the index
+        /// never selects.
         /// </summary>
         private readonly AnimationState[] states;
 
@@ -53,7 +53,7 @@ namespace Experience.SlideShow
                     Utilities.Log.Error(string.Format("Experience.SlideShow.AnimationController: ctor: Clip index #{0} was null.", i));
                 }
             }
-            if(clips.Length > 0)
+            if(clips.Length > 0 && this.states[0] != null)
             {
                 this.index = 0;
                 // Shows the first frame of the first clip at once so the slide is visible before
@@ -80,7 +80,7 @@ namespace Experience.SlideShow
                     {
                         this.states[this._index].enabled = false;
                     }
-                    if(value > -1 && value < this.states.Length)
+                    if(value > -1 && value < this.states.Length && this.states[value] != null)
                     {
                         this._index = value;
                         this.animation.clip = this.states[this._index].clip;
@@ -125,7 +125,7 @@ namespace Experience.SlideShow
 
         public bool enabled
         {
-            get { return this._lastIndexTime != null; }
+            get { return this._lastIndexTime == null; }
             set
             {
                 // Index 0 is not restored: only indices above zero keep their time across disable.

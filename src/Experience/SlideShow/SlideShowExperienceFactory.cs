@@ -177,8 +177,8 @@ namespace Experience.SlideShow
                 regionSize.x /= parent.lossyScale.x;
 
             // check if the local scale is 0 and prevent division by zero, if local scale is zero, no need to divide by zero
-            if (parent.lossyScale.y != 0)
-                regionSize.y /= parent.lossyScale.y;
+            if (parent.lossyScale.z != 0)
+                regionSize.y /= parent.lossyScale.z;
 
             // times by "one hundred" as this is the pixel width|height it will scale to
             regionSize *= 100;
