@@ -346,6 +346,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
     #region Property And Event Members
 
     private bool destroyed;
+    private bool rendererHidden;
 
     protected AVideoPlayerHelper.MediaState statePrevious = AVideoPlayerHelper.MediaState.NOT_READY;
     protected AVideoPlayerHelper.MediaState stateCurrent = AVideoPlayerHelper.MediaState.NOT_READY;
@@ -675,9 +676,16 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
         if (pause == true)
         {
             StopAllCoroutines();
+            // Hidden while the player is torn down; shown again on resume if it was shown.
+            rendererHidden = rendererHidden || renderer.enabled;
             renderer.enabled = false;
             if (cachedMedia != null)
                 cachedMedia.OnPause();
+        }
+        else if (rendererHidden == true)
+        {
+            rendererHidden = false;
+            renderer.enabled = true;
         }
     }
 

@@ -127,6 +127,11 @@ public class ExperienceTests
         next.Play(true);
         run.Run(() => next.GetState() == AVideoPlayerHelper.MediaState.PLAYING, "the next video plays");
         Assert.False((bool)ARRun.Field(ARRun.Field(player, "cachedMedia"), "isLoaded"));
+
+        // The picture hidden while the app is away comes back when it returns.
+        EngineHost.Pause(true);
+        EngineHost.Pause(false);
+        Assert.True(Content(run, "next").GetComponent<MeshRenderer>().enabled);
       }
       return 0;
     });
