@@ -105,7 +105,7 @@ public class GUIGroupAlignment : IDisposable
 			case GUIAlignment.Scroll:
 				// The new scroll position is written back at once so the caller keeps it between
 				// OnGUI calls.
-				setScroll(GUILayout.BeginScrollView(getScroll(), style));
+				setScroll(GUILayout.BeginScrollView(getScroll(), style, options));
 				break;
 		}
 		} catch {}

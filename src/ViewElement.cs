@@ -118,9 +118,8 @@ public class ViewElement : MonoBehaviour
 		bool previous_was_backwards = active_transition != null && active_transition.anim_backwards;
 		
 		EndTransition();
-		// EndTransition always nulls active_transition, so this return always runs and nothing
-		// below it executes.
-		if(active_transition == null) { return; }
+		// A transition begun by on_end_transition keeps the element.
+		if(active_transition != null) { return; }
 		
 		if(previous_was_backwards) {
 			// Blanking the name lets the element be told apart from reusable cached ones before

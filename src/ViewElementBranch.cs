@@ -80,7 +80,8 @@ public class ViewElementBranch : MonoBehaviour {
     }
 
     /// <summary>
-    /// A branch with a running transition is destroyed and then recreated under the same name.
+    /// A branch with a running transition is destroyed and then recreated under the same name and
+    /// parent.
     /// Ending the old transition this way means its on_finished cannot fire against the new leaves.
     /// The returned branch is the new instance.
     /// </summary>
@@ -88,9 +89,10 @@ public class ViewElementBranch : MonoBehaviour {
         if (subBranch != null && subBranch.transition != null) {
           //need to destroy the branch and we need to re-create it
           string branchName = subBranch.name;
+          Transform trunk = subBranch.transform.parent;
 
           RemoveBranch(subBranch);
-          subBranch = GetBranch(branchName);
+          subBranch = GetBranch(branchName, trunk);
         }
 
         return subBranch;

@@ -43,10 +43,9 @@ public class ViewTransition
 					if(from_view == null || !from_view.element_instances.TryGetValue(element, out element_instance) || !element_instance) {
 						if(!string.IsNullOrEmpty(element)) {
 							element_instance = ViewElement.Load(to_view.gameobjects[i], element_root_name);
-							// Runs before the null check below, so a failed load throws here.
-							element_instance.gameObject.SetActive(true);
 							
 							if(element_instance != null) {
+								element_instance.gameObject.SetActive(true);
 								this.to_intro.Add(element_instance);
 							}
 						}

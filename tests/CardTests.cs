@@ -424,6 +424,13 @@ public class CardTests
       Assert.False(controller.enabled || collider.enabled || recognizer.enabled);
       controller.enabled = true;
       Assert.True(collider.enabled && recognizer.enabled);
+
+      // A destroyed list root no longer follows the carousel.
+      var root = UnityEngine.Object.FindObjectOfType<ListRoot>();
+      UnityEngine.Object.Destroy(root.gameObject);
+      EngineHost.RunFrame();
+      var turned = (Delegate)typeof(Rotator).GetField("externalRotateEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(carousel.GetComponentInChildren<Rotator>());
+      Assert.DoesNotContain(turned.GetInvocationList(), d => ReferenceEquals(d.Target, root));
     }
   }
 
@@ -467,6 +474,21 @@ public class CardTests
       Assert.True(UICamera.Click(Button(opened, " DeleteFromFavorites")));
       Assert.True(EngineHost.RunUntil(() => CardPrefabs.Shown(offers).Length == 1 && CardPrefabs.Shown(favourites).Length == 0, 20f));
       Assert.Empty(CardManager.favorites.cards);
+    }
+  }
+
+  [Fact]
+  public void AHeaderWithoutACardSetsUpWithNoThumbnailToLoad()
+  {
+    using (new TestApp())
+    {
+      var header = CardPrefabs.Child<CardHeader>(new GameObject("Card"), "Header");
+      CardPrefabs.Set(header, "label", CardPrefabs.Child<UILabel>(header.gameObject, "Title"));
+      CardPrefabs.Set(header, "flipButton", CardPrefabs.Child<CardFlipButton>(header.gameObject, "Flip"));
+      CardPrefabs.Child<Thumbnail>(CardPrefabs.Child<ThumbnailDisplay>(header.gameObject, "Thumb").gameObject, "Thumbnail");
+      Action<CardState> switchStates;
+      header.Initialize(null, () => { }, () => { }, () => true, destroy => { }, out switchStates);
+      Assert.NotNull(switchStates);
     }
   }
 

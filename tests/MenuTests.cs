@@ -143,6 +143,20 @@ public class MenuTests
     }
   }
 
+  /// <summary>A native web view that keeps where it was placed.</summary>
+  class PlacedWebView : INativeWebView
+  {
+    public Vector2 position, size;
+    public void SetPositionPixels(int x, int y, bool animated, float animationTime) { position = new Vector2(x, y); }
+    public void SetSizePixels(int width, int height, bool animated, float animationTime) { size = new Vector2(width, height); }
+    public void SetURL(string URL) { }
+    public void SetAllowZooming(bool allow) { }
+    public void SetAllowScrolling(bool allow) { }
+    public void Show() { }
+    public void Hide() { }
+    public void Destroy() { }
+  }
+
   [Fact]
   public void WebViewIsCreatedWithTheMenuSettingsPlacedShownHiddenAndDestroyed()
   {
@@ -161,8 +175,12 @@ public class MenuTests
       menu.AddComponent<UI.AppMenu.WebView.MenuBehavior>();
       menu.transform.localScale = Vector3.one * (2f / Screen.height);
       UI.AppMenu.WebView.MenuBehavior.webViewSettings = new UI.AppMenu.WebView.WebViewSettings { webViewURL = "http://example.invalid/page", allowPan = true };
+      var native = new PlacedWebView();
+      Set(web, "webview", native);
       menu.SetActive(true); EngineHost.RunFor(0.3f);
       Assert.Equal("http://example.invalid/page True False 300x200", web.url + " " + web.pan + " " + web.zoom + " " + web.width + "x" + web.height);
+      // Placed by its top-left corner, y from the top of the 1280 pixel high screen: the centred 200 high view at 540.
+      Assert.Equal(new[] { 540f, 300f, 200f }, new[] { native.position.y, native.size.x, native.size.y });
       menu.SetActive(false); UnityEngine.Object.Destroy(menu); EngineHost.RunFrame();
     }
   }
@@ -321,6 +339,10 @@ public class MenuTests
       drag.RaiseDrag(ContinuousGesturePhase.Updated, new Vector2(44, 0), tier2.gameObject);
       Assert.Equal(0.22f, tier2.localRotation, 3);
       drag.RaiseDrag(ContinuousGesturePhase.Ended, Vector2.zero, tier2.gameObject);
+      Assert.Equal(1f / 6, tier2.localRotation, 3);
+      // A drag that starts off the ring, with the same finger, leaves it.
+      drag.RaiseDrag(ContinuousGesturePhase.Started, Vector2.zero, tier1.gameObject);
+      drag.RaiseDrag(ContinuousGesturePhase.Updated, new Vector2(44, 0), tier1.gameObject);
       Assert.Equal(1f / 6, tier2.localRotation, 3);
 
       // A card opens in the Experience card list; the rings close.

@@ -244,6 +244,11 @@ public class UITests
       Assert.True(EngineHost.RunUntil(() => closed.Count > 0, 5f));
       Assert.Equal(new[] { "left", "right" }, Children(trunk.gameObject));
       Assert.Equal(new[] { "A(Clone)" }, Children(trunk.GetBranchTransform("left").gameObject));
+      // A branch set again under a named trunk while its transition runs stays under that trunk.
+      var named = new GameObject("Named Trunk");
+      trunk.SetBranchElements("named", new[] { "A" }, null, "Named Trunk");
+      trunk.SetBranchElements("named", new[] { "A" }, null, "Named Trunk");
+      Assert.Same(named.transform, trunk.GetBranchTransform("named").parent);
       trunk.CloseBranch("left");
       Assert.True(EngineHost.RunUntil(() => !trunk.HasBranch("left"), 5f));
       bool all = false;
@@ -261,6 +266,22 @@ public class UITests
       Assert.Equal(new[] { "C(Clone)" }, Children(Root));
       call("Pop", null);
       Assert.True(EngineHost.RunUntil(() => Children(Root).SequenceEqual(new[] { "A(Clone)" }), 5f));
+    }
+  }
+
+  [Fact]
+  public void ATransitionPlayedBackwardsDropsItsNewElementsAndKeepsTheShownView()
+  {
+    using (new TestApp())
+    {
+      new GameObject(ViewTransition.default_element_root_name);
+      Prefab("A", 0.3f); Prefab("C");
+      Show("C");
+      var shown = View.activeViews[ViewTransition.default_element_root_name];
+      ViewTransition.Prepare(View.FromElements(new[] { "A" })).Play(true);
+      EngineHost.RunFor(0.5f);
+      Assert.Equal(new[] { "C(Clone)" }, Children(Root));
+      Assert.Same(shown, View.activeViews[ViewTransition.default_element_root_name]);
     }
   }
 

@@ -34,7 +34,7 @@ namespace UnityEngine
     public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { open.Push(Group.Horizontal); }
     public static void EndHorizontal() { End(Group.Horizontal); }
     /// <summary>No input scrolls the view: the position comes back as given.</summary>
-    public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style) { open.Push(Group.Scroll); return scrollPosition; }
+    public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { open.Push(Group.Scroll); return scrollPosition; }
     public static void EndScrollView() { End(Group.Scroll); }
 
     static readonly List<string> clicks = new List<string>();

@@ -142,6 +142,10 @@ namespace UI.Cards {
 				RefreshCardStreams();
 			}
 		}
+
+		void OnDestroy() {
+			ApplicationManager.DoOnApplicationPause -= DoOnApplicationPause;
+		}
 		
 		void CardsReturned( CardBase[] newCards, string url, string error ) {
 			if( string.IsNullOrEmpty( error ) == false || newCards == null ) {

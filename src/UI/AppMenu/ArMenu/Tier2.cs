@@ -62,6 +62,7 @@ namespace UI.AppMenu.ArMenu {
 			// from the same finger.
 			if ( gesture.Phase == ContinuousGesturePhase.Started ) {
 				if ( gesture.Selection != gameObject ) {
+					fingerIndex = -1;
 					return;
 				}
 

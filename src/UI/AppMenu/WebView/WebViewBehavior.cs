@@ -140,9 +140,9 @@ namespace UI.AppMenu.WebView
 				return Vector2.zero;
 			}
 			
-   	        Vector2 positionCoord = viewCamera.WorldToScreenPoint(worldCorners[0]);
-			// The native view measures y from the top of the screen, while Unity measures it from
-			// the bottom, so y is flipped.
+   	        Vector2 positionCoord = viewCamera.WorldToScreenPoint(worldCorners[1]);
+			// The native view is placed by its top-left corner and measures y from the top of the
+			// screen, while Unity measures it from the bottom, so y is flipped.
 			positionCoord.Set(Mathf.Ceil(positionCoord.x), Mathf.Ceil(Screen.height - positionCoord.y));
 			
             return positionCoord;

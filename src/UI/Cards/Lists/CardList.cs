@@ -252,7 +252,7 @@ namespace UI.Cards.Lists
 			this.scrollView.enabled = !disable;
 		}
 		/// <summary>
-		/// Any transform without a rank sorts before the other one.
+		/// A transform without a rank sorts before one with a rank; two without are equal.
 		/// </summary>
 		private static int SortByRank(Transform a, Transform b)
 		{
@@ -260,7 +260,7 @@ namespace UI.Cards.Lists
 			IWithRank iwithRankB = b.gameObject.GetInterfaceInChildren<IWithRank>();
 			if (iwithRankA == null || iwithRankB == null)
 			{
-				return -1;
+				return iwithRankA == iwithRankB ? 0 : iwithRankA == null ? -1 : 1;
 			}
 			return iwithRankA.rank.CompareTo(iwithRankB.rank);
 		}

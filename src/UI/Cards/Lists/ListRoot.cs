@@ -25,6 +25,7 @@ namespace UI.Cards.Lists
 		public static Camera guiCamera { get; private set; }
 
 		private Transform cameraTransform;
+		private Rotator rotator;
 		private float degreeStep;
 
 		private readonly List<CardList> cardListInstances = new List<CardList>();
@@ -50,6 +51,7 @@ namespace UI.Cards.Lists
 
 				if (rotator)
 				{
+					this.rotator = rotator;
 					this.degreeStep = rotator.degreeStep;
 					rotator.rotateEvent += this.RotateCamera;
 				}
@@ -91,6 +93,10 @@ namespace UI.Cards.Lists
 		private void OnDestroy()
 		{
 			guiCamera = null;
+			if (this.rotator)
+			{
+				this.rotator.rotateEvent -= this.RotateCamera;
+			}
 		}
 		/// <summary>
 		/// Converts an angle into a column offset. For example, with a degreeStep of 90 and an

@@ -34,8 +34,7 @@ namespace UI.Cards.Element.Header
             thumbnail = gameObject.GetComponentInChildren<Thumbnail>(true);
             thumbnailDisplay = gameObject.GetComponentInChildren<ThumbnailDisplay>(true);
 
-            // The display is initialised before flipButton.Initialize, and this call dereferences
-            // cardBase even though the title step guards it.
+            // The display is initialised before flipButton.Initialize.
             thumbnailDisplay.Initialize(flipButton);
 
             this.open = open;
@@ -48,13 +47,15 @@ namespace UI.Cards.Element.Header
 
             flipButton.Initialize(flip);
 
-            // The thumb image URL is used when set, otherwise the preview URL.
+            // The thumb image URL is used when set, otherwise the preview URL; without a card
+            // there is no URL, so nothing is loaded.
             thumbnail.Initialize(
-                !string.IsNullOrEmpty(cardBase.ThumbImageUrl)
+                cardBase == null ? null
+                : !string.IsNullOrEmpty(cardBase.ThumbImageUrl)
                     ? cardBase.ThumbImageUrl 
                     : cardBase.PreviewURL,
                 closeAction,
-                cardBase.ID); 
+                cardBase != null ? cardBase.ID : -1); 
 
             // The caller gets SwitchStates back, so it drives the header state without a public
             // setter.

@@ -163,8 +163,8 @@ namespace UI.Cards.Element.Header
                         uvRect.height = ratio;
                     }
 
-                    // This offset formula differs from the one in the offset setter.
-                    uvRect.x = basePosWidth.x + (_offset * 0.5f);
+                    // The same crop as the offset setter.
+                    uvRect.x = basePosWidth.x + (basePosWidth.y * _offset);
                     uvRect.width = basePosWidth.y * (1 - _offset);
                     uiTexture.uvRect = uvRect;
                 }
