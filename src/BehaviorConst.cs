@@ -12,7 +12,7 @@ public class BehaviorConst
     public const string CONTROL_REACTOR_COMPONENT_MENU_PATH = REACTOR_COMPONENT_MENU_PATH + "Control/";
     public const string FIRE_REACTOR_COMPONENT_MENU_PATH = REACTOR_COMPONENT_MENU_PATH + "Fire/";
 
-    private const string TRIGGER_COMPONENT_MENU_PATH = COMPONENT_MENU_PATH + "Trigger/ ";
+    private const string TRIGGER_COMPONENT_MENU_PATH = COMPONENT_MENU_PATH + "Trigger/";
     public const string CONTROL_TRIGGER_COMPONENT_MENU_PATH = TRIGGER_COMPONENT_MENU_PATH + "Control/";
     public const string FIRE_TRIGGER_COMPONENT_MENU_PATH = TRIGGER_COMPONENT_MENU_PATH + "Fire/";
 }

@@ -64,9 +64,10 @@ public class CoreTrackableEventHandler : MonoBehaviour, ITrackableEventHandler
                 OnTrackingFound();
                 break;
             case TrackableBehaviour.Status.EXTENDED_TRACKED:
-                // target is dereferenced directly, so RegisterTracking must have been called
-                // before any extended-tracking status arrives.
-                target.ExtendedTracked();
+                if (target != null)
+                    target.ExtendedTracked();
+                else
+                    Log.Error("Core Trackable Event Handler: No Target For Extended Tracking");
                 break;
             default:
                 break;

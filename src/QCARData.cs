@@ -130,7 +130,8 @@ public class QCARData : ScannerData
         if (targetDataPaths.Keys.Count != who.targetDataPaths.Keys.Count) return false;
         foreach (var key in targetDataPaths.Keys)
         {
-            if (who.targetDataPaths[key] == null || targetDataPaths[key] != who.targetDataPaths[key]) return false;
+            string theirs;
+            if (!who.targetDataPaths.TryGetValue(key, out theirs) || theirs == null || targetDataPaths[key] != theirs) return false;
         }
 
         return preload == who.preload

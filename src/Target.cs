@@ -256,7 +256,8 @@ public class Target : IARTarget, IAnalyticsDataTarget, IChapterData, IInitializa
         // A set removes duplicate URLs shared by several experiences in the same chapter.
         HashSet<string> downloads = new HashSet<string>();
 
-        string[] chapterKeys = chapters[chapterIndex].experienceKeys;
+        // A chapter without keys needs no downloads.
+        string[] chapterKeys = chapters[chapterIndex].experienceKeys ?? new string[0];
 
         foreach (string experienceKey in chapterKeys)
         {
@@ -490,9 +491,9 @@ public class Target : IARTarget, IAnalyticsDataTarget, IChapterData, IInitializa
         switch (redirectType)
         {
             case "chapter":
-                int chapter = -1;
-                // An unparsable number leaves -1, which SetChapter rejects as out of range.
-                int.TryParse(redirectData, out chapter);
+                int chapter;
+                // An unparsable number gives -1, which SetChapter rejects as out of range.
+                if (!int.TryParse(redirectData, out chapter)) chapter = -1;
                 chapterController.GotoChapterIndex(chapter);
                 break;
             case "back":
@@ -524,7 +525,7 @@ public class Target : IARTarget, IAnalyticsDataTarget, IChapterData, IInitializa
             return;
         }
 
-        if(chapters [index].experienceKeys.Length == 0)
+        if(chapters [index].experienceKeys == null || chapters [index].experienceKeys.Length == 0)
         {
             Log.Debug ("Experience keys are empty at index: " + index);
             return;

@@ -353,6 +353,10 @@ public class ChapterTests
       ARRun.Set(effect, "fadeLength", 0.3f);
       effect.Activate();
       Assert.True(emitter.isPlaying);
+      effect.DeActivate();
+      Assert.False(emitter.isPlaying, "deactivated while emitting, it stops");
+      effect.Activate();
+      Assert.True(emitter.isPlaying);
       var own = go.GetComponent<Renderer>().material;
       Func<float> alpha = () => { var f = (System.Collections.Generic.Dictionary<string, float>)ARRun.Field(own, "floats"); return f.TryGetValue("_Alpha", out float a) ? a : float.NaN; };
       EngineHost.RunFor(0.2f);
@@ -362,6 +366,116 @@ public class ChapterTests
       Assert.False(emitter.isPlaying);
       Assert.True(alphas.Count > 2 && alphas.Last() < 0.2f && alphas.Zip(alphas.Skip(1), (x, y) => y <= x || float.IsNaN(x)).All(b => b), "faded: " + string.Join(",", alphas));
       Assert.Empty((System.Collections.Generic.Dictionary<string, float>)ARRun.Field(shared, "floats"));
+    }
+  }
+
+  [Fact]
+  public void AChapterWithoutKeysNeedsNothingAndAChangeWhoseDownloadFailsIsDropped()
+  {
+    using (var t = new TestApp())
+    {
+      var run = new ARRun(t);
+      foreach (var k in new[] { "a", "c" }) run.Serve(k + ".mp4", new byte[64]);
+      run.Show("nokeys", "{'targetID':'nokeys','chapters':[{'experienceKeys':['a']},{'experienceKeys':null}," +
+        "{'experienceKeys':['b']},{'experienceKeys':['c']}]," + Experiences("a", "b", "c") + "}");
+      run.Run(() => run.Idle && run.Shown("a") && run.Target.IsChapterReady(1), "chapter 0 shown, chapter 1 needs nothing");
+      run.Target.ChangeChapterIndex(1); // refused: it has nothing to show
+      run.Target.ChangeChapterIndex(2); // b is not on the server
+      run.Target.ChangeChapterIndex(3);
+      run.Run(() => run.Idle && run.Chapter == 3 && run.Shown("c") && !run.Shown("a"), "chapter 3 shown");
+      Assert.Equal(new[] { "-1>0", "0>3" }, run.Changes);
+    }
+  }
+
+  /// <summary>A transitionable that is ready at once and logs what the transitions do to it.</summary>
+  sealed class Item : Targets.Chapters.Transitions.ITransitionable
+  {
+    readonly System.Collections.Generic.List<string> log;
+    public Item(string name, System.Collections.Generic.List<string> log) { this.name = name; this.log = log; transitionGameObject = new GameObject(name); }
+    public string name { get; }
+    public GameObject transitionGameObject { get; }
+    public void PrepareToActivate(Action<Targets.Chapters.Transitions.ITransitionable, GameObject> done) { done(this, transitionGameObject); }
+    public void Activate(Targets.Chapters.Transitions.ExperienceLocation location) { log.Add("in " + name); }
+    public void Deactivate(AExperience.DeactivationReason reason) { log.Add("out " + name); }
+  }
+
+  [Fact]
+  public void ATransitionPlaysEachItemOnceAndFinishesWhenATransitionCannotBeMade()
+  {
+    using (var t = new TestApp())
+    {
+      var log = new System.Collections.Generic.List<string>();
+      int finished = 0;
+      var x = new Item("x", log);
+      Action<Targets.Chapters.Data.TransitionType, Item, Targets.Chapters.Data.TransitionType, Item> play = (outType, leaving, inType, entering) =>
+        new Targets.Chapters.Transitions.TransitionController(new[] { leaving }, outType, new[] { entering }, inType,
+          Targets.Chapters.Transitions.ExperienceLocation.Target, AExperience.DeactivationReason.EndChapter, null, () => finished++).Activate();
+      // The same item leaving and entering again.
+      play(Targets.Chapters.Data.TransitionType.None, x, Targets.Chapters.Data.TransitionType.None, x);
+      Assert.Equal(new[] { "out x", "in x" }, log);
+      Assert.Equal(1, finished);
+      // A type with no transition.
+      log.Clear();
+      play((Targets.Chapters.Data.TransitionType)9, x, Targets.Chapters.Data.TransitionType.None, new Item("y", log));
+      Assert.Equal(new[] { "in y" }, log);
+      Assert.Equal(2, finished);
+      // A slide with no camera to slide out of is not built and finishes as it plays.
+      var slide = new Targets.Chapters.Transitions.Procedural.ProceduralTransition(new Targets.Chapters.Transitions.Procedural.SlideTransition());
+      Assert.False(slide.PrepareTransition(x.transitionGameObject, x.transitionGameObject, Targets.Chapters.Transitions.Direction.In));
+      slide.Play(() => finished++);
+      Assert.Equal(3, finished);
+    }
+  }
+
+  static GameObject Box(string name, Transform parent, Vector3 min, Vector3 max)
+  {
+    var go = new GameObject(name);
+    go.transform.parent = parent;
+    go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { min, max } };
+    go.AddComponent<MeshRenderer>();
+    return go;
+  }
+
+  [Fact]
+  public void TheFlipTurnsItsContentAQuarterAboutThePivotUnderItAndBoundsFollowARotatedTarget()
+  {
+    using (var t = new TestApp())
+    {
+      var target = new GameObject("target");
+      var content = Box("content", target.transform, new Vector3(-1, 0, -1), new Vector3(1, 1, 1));
+      var clip = new Targets.Chapters.Transitions.Animations.FlipTransitionOld().BuildAnimation(content, content, target, Targets.Chapters.Transitions.Direction.In);
+      Assert.Single(UnityEngine.Object.FindObjectsOfType<MeshRenderer>()); // no markers left in the scene
+      content.SampleAnimation(clip, clip.length);
+      // The pivot lies 1 under the bottom centre; a quarter turn about x takes the origin from (0, 1, 0) above it to (0, 0, 1).
+      Assert.True((content.transform.localPosition - new Vector3(0, -1, 1)).magnitude < 1e-3f, "ends turned about the pivot: " + content.transform.localPosition);
+      Quaternion q = content.transform.localRotation, end = Quaternion.AngleAxis(90, Vector3.right);
+      Assert.True(Math.Abs(q.x * end.x + q.y * end.y + q.z * end.z + q.w * end.w) > Math.Cos(3 * Mathf.Deg2Rad), "ends a quarter turn about x: " + q);
+
+      Box("wide", target.transform, new Vector3(-1, -0.5f, -0.5f), new Vector3(1, 0.5f, 0.5f));
+      target.transform.localRotation = Quaternion.AngleAxis(90, Vector3.forward);
+      UnityEngine.Object.DestroyImmediate(content);
+      Targets.Chapters.Transitions.TransitionUtilitiy.GetRenereringBounds(target, target, out Bounds? bounds, Space.Self);
+      Assert.True((bounds.Value.size - new Vector3(2, 1, 1)).magnitude < 1e-4f, "in the target's own axes: " + bounds.Value.size);
+    }
+  }
+
+  [Fact]
+  public void TheAnimatedSlideTakesTheWholeObjectOffScreen()
+  {
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      t.Boot();
+      Camera camera = ApplicationManager.ObjectCamera;
+      var target = new GameObject("target");
+      target.transform.position = camera.transform.position + camera.transform.forward * 10f;
+      target.transform.rotation = camera.transform.rotation;
+      var content = Box("content", target.transform, new Vector3(-1, -1, -1), new Vector3(1, 1, 1));
+      var clip = new Targets.Chapters.Transitions.Animations.SlideTransition().BuildAnimation(content, content, target, Targets.Chapters.Transitions.Direction.Out);
+      content.SampleAnimation(clip, 0f); // Out starts off screen
+      Bounds b = content.GetComponent<Renderer>().bounds;
+      var corners = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) == 0 ? b.min.x : b.max.x, (i & 2) == 0 ? b.min.y : b.max.y, (i & 4) == 0 ? b.min.z : b.max.z));
+      Assert.Contains(GeometryUtility.CalculateFrustumPlanes(camera), p => corners.All(c => Vector3.Dot(p.normal, c) + p.distance < 1e-3f));
     }
   }
 }

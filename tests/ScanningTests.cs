@@ -343,4 +343,16 @@ public class ScanningTests
       Assert.Same(main, outside.GetComponent<ScreenRaycaster>().Cameras.Single());
     }
   }
+
+  [Fact]
+  public void ScannerDataCompareByValue()
+  {
+    var paths = new System.Collections.Generic.Dictionary<string, string> { { "1", "a.json" } };
+    System.Func<System.Collections.Generic.Dictionary<string, string>, QCARData> qcar = p => new QCARData(false, "b.dat", "b.xml", p);
+    Assert.True(qcar(paths).Equals(qcar(new System.Collections.Generic.Dictionary<string, string>(paths))));
+    Assert.False(qcar(paths).Equals(qcar(new System.Collections.Generic.Dictionary<string, string> { { "2", "a.json" } })));
+    var none = new SelvoZa.ORE.Modules.CalleNo.Scanners.ScannerData[0];
+    Assert.True(new SelvoZa.ORE.Modules.CalleNo.Scanners.ARData(none, null).Equals(new SelvoZa.ORE.Modules.CalleNo.Scanners.ARData(none, null)));
+    Assert.False(new SelvoZa.ORE.Modules.CalleNo.Scanners.ARData(none, null).Equals(new SelvoZa.ORE.Modules.CalleNo.Scanners.ARData(none, new SelvoZa.ORE.Modules.Targets.TargetManager())));
+  }
 }

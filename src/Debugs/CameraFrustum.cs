@@ -95,6 +95,7 @@ namespace Debugs {
                     (material.mainTexture as Texture2D).SetPixels(new Color[] {
                         Color.white
                     });
+                    (material.mainTexture as Texture2D).Apply();
                 }
             }
 

@@ -16,7 +16,7 @@ namespace TrackingEffects
 
 		/// <summary>
 		/// Calling it again tears down the previous effect's object first. A new effect starts
-		/// hidden until the first subscriber arrives.
+		/// hidden until the first subscriber arrives, or shown when subscribers are still there.
 		/// </summary>
 		public static void Init(EffectBehaviorBase effect, int milliSecondDelay)
 		{
@@ -36,6 +36,10 @@ namespace TrackingEffects
 			if (ChapterChangingIndicator.effect != null)
 			{
 				ChapterChangingIndicator.effect.gameObject.SetActive(false);
+				if (subscribers.Count > 0)
+				{
+					ChapterChangingIndicator.effect.Activate();
+				}
 			}
 		}
 

@@ -7,6 +7,10 @@ namespace UnityEngine
   {
     public float x, y, z, w;
     public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public float this[int i]
+    {
+      get { switch (i) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
+    }
     public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
 
     public static Quaternion AngleAxis(float angle, Vector3 axis)

@@ -428,7 +428,8 @@ namespace Targets.Chapters
             // Setting this makes later ProcessChapter calls skip downloading this chapter.
             chapter.hasDownloadedAllNeededFiles = true;
 
-            string[] chapterKeys = chapter.experienceKeys;
+            // A chapter without keys has no experiences to set up.
+            string[] chapterKeys = chapter.experienceKeys ?? new string[0];
 
             foreach (string experienceKey in chapterKeys)
             {

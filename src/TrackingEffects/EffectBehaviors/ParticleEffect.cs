@@ -39,6 +39,7 @@ namespace TrackingEffects.EffectBehaviors {
 
         protected override void DoDeActivate() {
             StopAllCoroutines();
+            emmiter.Stop();
             emmiter.Clear();
         }
 

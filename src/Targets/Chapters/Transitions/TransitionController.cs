@@ -24,8 +24,8 @@ namespace Targets.Chapters.Transitions
 		private readonly List<ITransitionable> transitionablesLeaving;
 		private readonly List<ITransitionable> transitionablesEntering;
 		/// <summary>
-		/// The union of both lists, so an item that both leaves and enters counts once, and every
-		/// item must report ready before anything plays.
+		/// Both lists one after the other, so an item that both leaves and enters counts once for
+		/// each direction it is prepared in, and every item must report ready before anything plays.
 		/// </summary>
 		private readonly List<ITransitionable> transitionablesNotReady;
 		private readonly TransitionType transitionOut;
@@ -54,9 +54,9 @@ namespace Targets.Chapters.Transitions
 		{
 			this.transitionablesLeaving = new List<ITransitionable>(transitionablesLeaving);
 			this.transitionablesEntering = new List<ITransitionable>(transitionablesEntering);
-			// Union uses the sequences passed in, which are enumerated again here after being
+			// Concat uses the sequences passed in, which are enumerated again here after being
 			// copied above.
-			this.transitionablesNotReady = new List<ITransitionable>(transitionablesLeaving.Union(transitionablesEntering));
+			this.transitionablesNotReady = new List<ITransitionable>(transitionablesLeaving.Concat(transitionablesEntering));
 			this.transitionOut = transitionOut;
 			this.transitionIn = transitionIn;
 			this.activateLocation = activateLocation;
@@ -139,7 +139,7 @@ namespace Targets.Chapters.Transitions
 				? StartDelayedCall 
 					: DefaultAction;
 
-			foreach (ITransitionable trans in transitionablesLeaving)
+			foreach (ITransitionable trans in transitionablesLeaving.ToArray())
 			{
 				Transition transition = Transition.Load(leveConstant, trans, GetTransitionFromType(transitionOut));
 
@@ -147,6 +147,12 @@ namespace Targets.Chapters.Transitions
 				{
 					prepareCallback += transition.PrepareTransition;
 					playLeaving += transition.Activate;
+				}
+				else
+				{
+					// Left out of the counts too, or they would never reach zero.
+					transitionablesNotReady.Remove(trans);
+					transitionablesLeaving.Remove(trans);
 				}
 			}
 
@@ -157,7 +163,7 @@ namespace Targets.Chapters.Transitions
 				 TransitionIsReadyToPresent,
 				 EnteringTransitionFinished);
 
-			foreach (ITransitionable trans in transitionablesEntering)
+			foreach (ITransitionable trans in transitionablesEntering.ToArray())
 			{
 				Transition transition = Transition.Load(enterConstant, trans, GetTransitionFromType(transitionIn));
 
@@ -166,6 +172,18 @@ namespace Targets.Chapters.Transitions
 					prepareCallback += transition.PrepareTransition;
 					playEntering += transition.Activate;
 				}
+				else
+				{
+					transitionablesNotReady.Remove(trans);
+					transitionablesEntering.Remove(trans);
+				}
+			}
+
+			// With every item left out, no ready callback would come to move things on.
+			if (transitionablesNotReady.Count == 0)
+			{
+				finishedTransitionAction();
+				return;
 			}
 
 			// Every PrepareTransition runs here. A transitionable that reports ready at once can
@@ -193,7 +211,7 @@ namespace Targets.Chapters.Transitions
 				return new AnimatedTransition(new FlipTransition());
 			default:
 				// An unknown type gives null, which makes Transition.Load fail for that item and
-				// leave it out of the play chains.
+				// leave it out of the play chains and the counts.
 				Log.Warning(string.Format("Targets.Chapters.Transitions.TransitionController: GetTransitionFromType: Cannot generate a" +
 					" transition for unhandled case of type \"{0}\".", type));
 				return null;
@@ -213,8 +231,6 @@ namespace Targets.Chapters.Transitions
 		/// <param name="transitionable">Transitionable.</param>
 		private void TransitionIsReadyToPresent(ITransitionable transitionable)
 		{
-			// An item that Load rejected still counts in transitionablesNotReady, so the count
-			// would never reach zero and nothing would play.
 			if (!transitionablesNotReady.Remove(transitionable))
 			{
 				Log.Warning(string.Format("Targets.Chapters.Transitions.TransitionController: TransitionIsReadyToPresent: Was not waiting for this experience named {0}.", transitionable.name));

@@ -67,9 +67,15 @@ namespace Targets.Chapters.Transitions {
 				if (space == Space.Self)
 				{
 					center = targetGameObject.transform.InverseTransformPoint(center);
-					// Sizes are turned into the target's frame and divided by its lossy scale, so
-					// they are in the target's local units.
-					size = Vector3.Scale ( targetGameObject.transform.InverseTransformDirection(size), inverseScale );
+					// Each edge of the box is turned into the target's frame and the box around the
+					// turned edges is taken, then divided by the lossy scale, so the size is in the
+					// target's local units and never negative.
+					Vector3 x = targetGameObject.transform.InverseTransformDirection(new Vector3(size.x, 0, 0));
+					Vector3 y = targetGameObject.transform.InverseTransformDirection(new Vector3(0, size.y, 0));
+					Vector3 z = targetGameObject.transform.InverseTransformDirection(new Vector3(0, 0, size.z));
+					size = Vector3.Scale ( new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
+					                                   Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y),
+					                                   Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z)), inverseScale );
 				}
 				
 				Bounds bnds = new Bounds(center, size);

@@ -38,10 +38,13 @@ namespace Targets.Chapters.Transitions.Animations {
                 endRotation = Quaternion.AngleAxis(90, angles) * startRotation;
 
                 #region DEBUG
-                // Each build creates 16 sphere objects under goParent. Eight blue ones mark the
-                // bound corners and eight magenta ones mark those corners turned about the pivot.
+                // Built only with FLIP_TRANSITION_MARKERS defined: each build then creates 16 sphere
+                // objects under goParent, which nothing removes. Eight blue ones mark the bound
+                // corners and eight magenta ones mark those corners turned about the pivot.
+#if FLIP_TRANSITION_MARKERS
                 DrawPoints((Bounds)bounds, goParent, transitionGameObject.name);
                 DrawPoints((Bounds)bounds, goParent, transitionGameObject.name + " ROTATED", true, pivot, angles * 90);
+#endif
                 BuildDepthMaskBox();
                 #endregion
             }
@@ -49,9 +52,8 @@ namespace Targets.Chapters.Transitions.Animations {
             AnimationClip clip = new AnimationClip { name = "scaleTransition " + direction };
             clip.wrapMode = WrapMode.Default;
 
-            // With 20 steps of 0.05 and a length of 2, position keys run from time 0.05 to 1.0, so
-            // progress only reaches 0.5. The name check turns on per-key logging for one specific
-            // clone.
+            // With 20 steps of 0.1 and a length of 2, position keys run from time 0.1 to 2.0, so
+            // progress reaches 1. The name check turns on per-key logging for one specific clone.
             BuildPrositionCurve(ref clip, startPosition, pivot, 2f, 20, angles, 0f, 90f, direction, goParent, transitionGameObject.name == "Chapter 1(Clone)");
             // Rotation keys start at time 0 and step by 0.05 until 2, giving about 40 keys, ending
             // just before progress 1.
@@ -75,7 +77,7 @@ namespace Targets.Chapters.Transitions.Animations {
         private static void BuildPrositionCurve(ref AnimationClip clip, Vector3 startValue, Vector3 pivotPoint, float curveLength, int steps, Vector3 angles, float start, float end, Direction direction, Transform goParent, bool debug) {
             List<Keyframe>[] curveSteps = new List<Keyframe>[] { new List<Keyframe>(), new List<Keyframe>(), new List<Keyframe>() };
 
-            float stepLength = 1.0f / steps;
+            float stepLength = curveLength / steps;
             float stepProgress = 0.0f;
             for (float i = 0; i < steps; ++i) {
                 stepProgress = Mathf.Min(stepProgress + stepLength, curveLength);
@@ -108,11 +110,10 @@ namespace Targets.Chapters.Transitions.Animations {
         }
 
         /// <summary>
-        /// Keys hold the Euler angles of each slerp step, in degrees from 0 to 360 as eulerAngles
-        /// returns them.
+        /// Keys hold the four quaternion parts of each slerp step.
         /// </summary>
         private static void BuildRotationCurve(ref AnimationClip clip, Quaternion startRot, Quaternion endRot, float curveLength, int steps, Direction direction, bool debug = false) {
-            List<Keyframe>[] curveSteps = new List<Keyframe>[] { new List<Keyframe>(), new List<Keyframe>(), new List<Keyframe>() };
+            List<Keyframe>[] curveSteps = new List<Keyframe>[] { new List<Keyframe>(), new List<Keyframe>(), new List<Keyframe>(), new List<Keyframe>() };
 
             float stepLength = 1.0f / steps;
             float stepProgress = 0.0f;
@@ -124,8 +125,8 @@ namespace Targets.Chapters.Transitions.Animations {
                 Quaternion curRot = Quaternion.Slerp(startRot, endRot, progressAmount);
                 if (debug)
                     Utilities.Log.Warning("CUR ROT: " + curRot.eulerAngles);
-                for (int axis = 0; axis < 3; ++axis) {
-                    Keyframe frame = new Keyframe(stepProgress, curRot.eulerAngles[axis]);
+                for (int axis = 0; axis < 4; ++axis) {
+                    Keyframe frame = new Keyframe(stepProgress, curRot[axis]);
                     curveSteps[axis].Add(frame);
                 }
                 // The clamp makes the loop end once progress reaches curveLength. No key is
@@ -133,8 +134,8 @@ namespace Targets.Chapters.Transitions.Animations {
                 stepProgress = Mathf.Min(stepProgress + stepLength, curveLength);
             }
 
-            for (int i = 0; i < 3; ++i) {
-                clip.SetCurve(string.Empty, typeof(Transform), string.Format("{0}.{1}", "localRotation", (char)('x' + i)), new AnimationCurve(curveSteps[i].ToArray()));
+            for (int i = 0; i < 4; ++i) {
+                clip.SetCurve(string.Empty, typeof(Transform), string.Format("{0}.{1}", "localRotation", "xyzw"[i]), new AnimationCurve(curveSteps[i].ToArray()));
             }
         }
 

@@ -68,18 +68,18 @@ namespace Targets.Chapters.Transitions.Animations {
             float? distFromPlaneLeft, distFromPlaneRight;
             Vector3? planeIntersection;
             // Each ray starts at the trailing edge, so when that point reaches the plane, the
-            // whole object has cleared it.
+            // whole object has cleared it; the object's position keeps its offset from that edge.
             FindIntersect(furthestLeft, directionRight, out distFromPlaneRight, out planeIntersection);
             Vector3? planeIntersection2;
             FindIntersect(furthestRight, directionLeft, out distFromPlaneLeft, out planeIntersection2);
 
             if ((distFromPlaneLeft != null) && (distFromPlaneRight != null)) {
                 // The shorter of the two travels wins.
-                offscreenPos = (distFromPlaneRight < distFromPlaneLeft) ? (Vector3)planeIntersection : (Vector3)planeIntersection2;
+                offscreenPos += (distFromPlaneRight < distFromPlaneLeft) ? (Vector3)planeIntersection - furthestLeft : (Vector3)planeIntersection2 - furthestRight;
             } else if (distFromPlaneRight != null) {
-                offscreenPos = (Vector3)planeIntersection;
+                offscreenPos += (Vector3)planeIntersection - furthestLeft;
             } else if (distFromPlaneLeft != null) {
-                offscreenPos = (Vector3)(planeIntersection2);
+                offscreenPos += (Vector3)(planeIntersection2) - furthestRight;
             }
 
             return offscreenPos;

@@ -23,10 +23,12 @@ namespace Targets.Chapters.Transitions.Procedural {
             // Each build adds another SlideBehavior component.
             slideBehavior = transitionGameObject.AddComponent<SlideBehavior>();
             Camera objectCamera = ApplicationManager.ObjectCamera;
-            // Camera.main can also be null.
             if (objectCamera == null) {
                 Utilities.Log.Warning("Targets.Chapters.Transitions.Procedural.SlideTransition: Build: Could not locate the object camera, reverting to main camera.");
                 objectCamera = Camera.main;
+                // With no camera at all nothing is built, and the slide finishes as soon as it plays.
+                if (objectCamera == null)
+                    return false;
             }
 
             
@@ -99,7 +101,7 @@ namespace Targets.Chapters.Transitions.Procedural {
             slideBehavior.startOffset = isIn ? pointAtPlane : transitionGameObject.transform.position - targetGameObject.transform.position;
             slideBehavior.endOffset = isIn ? transitionGameObject.transform.position - targetGameObject.transform.position : pointAtPlane;
 
-            // Returns true even when no plane was found.
+            // Returns true even when no plane was found; false only without a camera.
             return true;
         }
 

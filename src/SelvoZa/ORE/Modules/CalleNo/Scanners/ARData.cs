@@ -60,8 +60,8 @@ namespace SelvoZa.ORE.Modules.CalleNo.Scanners
                 }
             }
             // Two target managers compare equal when their three limits match, so different
-            // instances with the same settings count as equal.
-            return targetManager.Equals(p.targetManager);
+            // instances with the same settings count as equal; two missing ones are equal too.
+            return Equals(targetManager, p.targetManager);
         }
     }
 }
