@@ -376,14 +376,14 @@ public class ChapterTests
     {
       var run = new ARRun(t);
       foreach (var k in new[] { "a", "c" }) run.Serve(k + ".mp4", new byte[64]);
-      run.Show("nokeys", "{'targetID':'nokeys','chapters':[{'experienceKeys':['a']},{'experienceKeys':null}," +
+      run.Show("nokeys", "{'targetID':'nokeys','chapters':[{'experienceKeys':null},{'experienceKeys':['a']}," +
         "{'experienceKeys':['b']},{'experienceKeys':['c']}]," + Experiences("a", "b", "c") + "}");
-      run.Run(() => run.Idle && run.Shown("a") && run.Target.IsChapterReady(1), "chapter 0 shown, chapter 1 needs nothing");
-      run.Target.ChangeChapterIndex(1); // refused: it has nothing to show
+      run.Run(() => run.Idle && run.Chapter == 0 && run.Target.IsChapterReady(1), "chapter 0 shown, chapter 1 fetched");
       run.Target.ChangeChapterIndex(2); // b is not on the server
       run.Target.ChangeChapterIndex(3);
-      run.Run(() => run.Idle && run.Chapter == 3 && run.Shown("c") && !run.Shown("a"), "chapter 3 shown");
-      Assert.Equal(new[] { "-1>0", "0>3" }, run.Changes);
+      run.Run(() => run.Idle && run.Chapter == 3 && run.Shown("c"), "chapter 3 shown");
+      run.Target.ChangeChapterIndex(0); // refused: it has nothing to show
+      Assert.Equal(new[] { "0>3" }, run.Changes); // chapter 0 started as the target was made
     }
   }
 
@@ -418,12 +418,13 @@ public class ChapterTests
       log.Clear();
       play((Targets.Chapters.Data.TransitionType)9, x, Targets.Chapters.Data.TransitionType.None, new Item("y", log));
       Assert.Equal(new[] { "in y" }, log);
-      Assert.Equal(2, finished);
+      play((Targets.Chapters.Data.TransitionType)9, x, (Targets.Chapters.Data.TransitionType)9, x);
+      Assert.Equal(3, finished);
       // A slide with no camera to slide out of is not built and finishes as it plays.
       var slide = new Targets.Chapters.Transitions.Procedural.ProceduralTransition(new Targets.Chapters.Transitions.Procedural.SlideTransition());
       Assert.False(slide.PrepareTransition(x.transitionGameObject, x.transitionGameObject, Targets.Chapters.Transitions.Direction.In));
       slide.Play(() => finished++);
-      Assert.Equal(3, finished);
+      Assert.Equal(4, finished);
     }
   }
 
