@@ -28,4 +28,9 @@ public class AnalyticsDebugImplementationData : IAnalyticsImplementationData
 			return false;
 		return interfaces == other.interfaces;
 	}	
+
+	public override int GetHashCode()
+	{
+		return (int)interfaces;
+	}
 }

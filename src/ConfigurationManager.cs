@@ -86,8 +86,9 @@ public class ConfigurationManager
 	public void SetConfigurationToServer()
 	{
 		// ConfigurationDownloadTimeout goes to System.Timers.Timer, so it is read as milliseconds.
-		// The timer fires on a pool thread, hence the hop to the main thread through Loom.
+		// The timer fires once, on a pool thread, hence the hop to the main thread through Loom.
 		getConfigurationTimeout = new System.Timers.Timer(CurrentIdentity.ConfigurationDownloadTimeout);
+		getConfigurationTimeout.AutoReset = false;
 		getConfigurationTimeout.Elapsed += new ElapsedEventHandler(
 			( object sender, ElapsedEventArgs e ) => {
 				Loom.QueueOnMainThread(
@@ -97,7 +98,7 @@ public class ConfigurationManager
 						// loaded earlier leaves the download alone.
 						if (configuration == null)
 						{
-							getConfigurationTimeout.Start();
+							getConfigurationTimeout.Stop();
 							getConfigurationTimeout.Dispose();
 							try
 							{
@@ -150,13 +151,15 @@ public class ConfigurationManager
 	}
 
 	/// <summary>
-	/// Reloads on resume only. The result replaces the current configuration only if it differs.
+	/// Reloads on resume only, once the identity is known. The result replaces the current
+	/// configuration only if it differs.
 	/// </summary>
 	private void DoOnApplicationPause(bool pause)
 	{
 		// paused is true when the app is going to close lots of memory
 		// paused is false if the app is starting again, so we should check if the configuration changed
-		if (!pause)
+		// (once the identity has arrived: until then there is nothing to load it with)
+		if (!pause && CurrentIdentity != null)
 		{
 			this.SetConfiguration();
 		}

@@ -76,8 +76,7 @@ public class ErrorSystem
     else
     {
       // Queued errors are flushed first, so they are logged before this one and the original order
-      // is kept. A replayed entry enters RaiseError again and flushes a queue whose head is
-      // already removed.
+      // is kept. A replayed entry enters RaiseError again and finds the queue already emptied.
       instance.FlushErrors();
       instance.Log(e);
       
@@ -93,9 +92,10 @@ public class ErrorSystem
   /// </summary>
   private void FlushErrors()
   {
-    while (errors.Count > 0)
+    Error[] queued = errors.ToArray();
+    errors.Clear();
+    foreach (Error error in queued)
     {
-      Error error = errors.Dequeue();
       error.Process();
     }
   }

@@ -44,11 +44,11 @@ public class FlurryImplementationData : IAnalyticsImplementationData
 	}
 
 	/// <summary>
-	/// Keeps the object hash, so two settings that compare equal may still hash differently.
+	/// The interface flags, so two settings that compare equal hash alike.
 	/// </summary>
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return (int)interfaces;
 	}
 
 	/// <summary>

@@ -88,7 +88,7 @@ public class Identity
 	{
 		get
 		{
-			return GlobalDataKeys.Platform.ANDROID;
+			return Application.platform == RuntimePlatform.IPhonePlayer ? GlobalDataKeys.Platform.IOS : GlobalDataKeys.Platform.ANDROID;
 		}
 	}
 

@@ -290,7 +290,7 @@ public class PluginBindingsiOS : NativePluginBindingsBase, IAlertViews, IAnalyti
 		_galdarixShowSharePanelForURL(shareURL, shareMessage, subject, mediaURL, IOManager.GetLocalPath(mediaURL, false), (int)shareMethods, viewId);
 	}
 	public void ShowSharePanelForImage(string imagePath, string mediaURL, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, int viewId){
-		_galdarixShowSharePanelForImage(imagePath, mediaURL, shareMessage, subject, (int)shareMethods, viewId);
+		_galdarixShowSharePanelForImage(imagePath, shareMessage, subject, mediaURL, (int)shareMethods, viewId);
 	}
 	public void ShowSharePanelForURLAndImage(string shareURL, string imagePath, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, int viewId){
 		_galdarixShowSharePanelForURLAndImage(shareURL, imagePath, shareMessage, subject, (int)shareMethods, viewId);

@@ -23,8 +23,7 @@ public abstract class PluginsCallbackBase : MonoBehaviour, IPluginCallbackReceiv
     /// </summary>
     private readonly Dictionary<int, Action<string>> URLHandlers = new Dictionary<int, Action<string>>();
     /// <summary>
-    /// Plugin handlers are added under a lock, but invokePluginHandler reads this dictionary
-    /// without taking it.
+    /// Plugin handlers are added and looked up under a lock.
     /// </summary>
     private readonly Dictionary<int, Action<Dictionary<string, string>>> PluginHandlers = new Dictionary<int, Action<Dictionary<string, string>>>();
     private readonly object pluginHandlerLock = new object();
@@ -119,7 +118,11 @@ public abstract class PluginsCallbackBase : MonoBehaviour, IPluginCallbackReceiv
             int id;
             if(int.TryParse(idStr, out id))
             {
-                if(PluginHandlers.TryGetValue(id, out handler))
+                lock(pluginHandlerLock)
+                {
+                    PluginHandlers.TryGetValue(id, out handler);
+                }
+                if(handler != null)
                 {
                     // The routing key is removed so the handler receives only the payload;
                     // handlers stay registered after being called.

@@ -82,6 +82,48 @@ public class AnalyticsTests
   }
 
   [Fact]
+  public void QuittingWhileTheIpLookupNeverAnswersEndsTheWorkerAndSendsItsEvents()
+  {
+    var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+    silent.Start();
+    var t = new TestApp();
+    try
+    {
+      t.StartServer();
+      System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port, true);
+      var app = t.Boot();
+      EngineHost.RunFor(1f);
+      app.GetAnalyticsManager().ForceEventFlush();
+      Assert.Empty(Posted(t, "session_started"));
+      Utilities.Core.UpdateIP(true);  // a new lookup: the request's own timeout is 5 s
+      Assert.True(System.Threading.Tasks.Task.Run(EngineHost.Quit).Wait(3000), "quit returned");
+      Assert.Single(Posted(t, "session_started"));
+      Assert.Single(Posted(t, "session_ended"));
+    }
+    finally { t.Dispose(); silent.Stop(); }
+  }
+
+  [Fact]
+  public void EventsNameThePlatformTheAppRunsOn()
+  {
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      var app = t.Boot();
+      var reporter = app.GetAnalyticsWrapper();
+      reporter.LogMenuButtonPressed("Button", "a");
+      Assert.Equal("android", Prop(Flushed(t, app, "menu_button_pressed"), "platform"));
+      Application.platform = RuntimePlatform.IPhonePlayer;
+      try
+      {
+        reporter.LogMenuButtonPressed("Button", "b");
+        Assert.Equal("ios", Prop(Flushed(t, app, "menu_button_pressed", 2), "platform"));
+      }
+      finally { Application.platform = RuntimePlatform.Android; }
+    }
+  }
+
+  [Fact]
   public void PressesOnTheButtonsAndSlidersOfALoadedViewElementAreLogged()
   {
     using (var t = new TestApp())

@@ -127,6 +127,39 @@ public class CoreTests
   }
 
   [Fact]
+  public void TheServerConfigurationTimeoutFiresOnceAResumeWithoutIdentityLoadsNothing()
+  {
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      Edit(Local("identity.json"), "10000", "500");
+      var app = t.Boot(useLocalConfig: false);
+      Func<System.Timers.Timer> timer = () => Field<System.Timers.Timer>(Field<ConfigurationManager>(app, "configurationManager"), "getConfigurationTimeout");
+      var first = timer();
+      System.Threading.Thread.Sleep(1000);
+      Assert.False(first.Enabled, "stopped once it fired");
+      EngineHost.Pause(true); EngineHost.Pause(false);
+      Assert.NotSame(first, timer());
+      System.Threading.Thread.Sleep(1000);
+      Assert.False(timer().Enabled, "stopped once it fired");
+    }
+    // No identity (a missing file): resuming tries no server configuration.
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      File.Delete(Local("identity.json"));
+      Program.BuildScene(false);
+      EngineHost.RunFor(1f);
+      var was = Console.Error;
+      var log = new StringWriter();
+      Console.SetError(log);
+      try { EngineHost.Pause(true); EngineHost.Pause(false); } finally { Console.SetError(was); }
+      Assert.DoesNotContain("NullReferenceException", log.ToString());
+      Assert.Null(ConfigurationManager.CurrentConfiguration);
+    }
+  }
+
+  [Fact]
   public void LocalizationFromFileAndServerTakesTheDeviceLanguageElseTheDefaultAndRefreshesEveryLabel()
   {
     using (var t = new TestApp())

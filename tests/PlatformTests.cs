@@ -203,6 +203,20 @@ public class PlatformTests
       Assert.False(Core.AllowGPS);
     }
     Input.location.isEnabledByUser = false;
+    // Allowed before, denied before the stored choice is read (spoofed coordinates read no service): the denial is kept.
+    using (var t = new TestApp())
+    {
+      t.StartServer();
+      Config("\"allowGPS\": false", "\"allowGPS\": true");
+      PlayerPrefs.SetInt("DemoallowGPS", 1);
+      Core.spoofedCoords = new CoordinateResult { acquired = true, coordinates = new Vector2(1, 2) };
+      t.Boot();
+      var deny = new GameObject("Deny").AddComponent<AllowGPSButton>();
+      deny.allow = false;
+      UICamera.Click(deny.gameObject);
+      Assert.False(Core.AllowGPS);
+      Assert.Equal(0, PlayerPrefs.GetInt("DemoallowGPS"));
+    }
   }
 
   [Fact]

@@ -54,7 +54,7 @@ namespace GlobalDataKeys
 	}
 
 	/// <summary>
-	/// Lower-case platform names; Identity.Platform always returns ANDROID.
+	/// Lower-case platform names; Identity.Platform returns IOS on iOS and ANDROID elsewhere.
 	/// </summary>
 	public static class Platform
 	{

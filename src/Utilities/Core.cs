@@ -246,9 +246,9 @@ namespace Utilities
             }
             set
             {
-                // Saving and the permission request only happen on a real change. Setting true
-                // twice asks for permission once.
-                if(allowGPS != value)
+                // The stored preference is restored first, so saving and the permission request
+                // only happen on a real change from it. Setting true twice asks for permission once.
+                if(AllowGPSInternal != value)
                 {
                     allowGPS = value;
                     PlayerPrefs.SetInt(AllowGPSFlag, (value == true ? 1 : 0));
@@ -307,8 +307,8 @@ namespace Utilities
 
             if (currentCoordinates.enabled && coordinateRetryCount < coordinateRetries)
             {
-                // If the service was stopped, it is started only for this read and stopped again
-                // afterwards.
+                // If the service was stopped, it is started here; it is left running while it
+                // initializes and stopped again once a position has been read.
                 bool requestStop = Input.location.status == LocationServiceStatus.Stopped;
                 if (requestStop)
                 {
@@ -333,7 +333,7 @@ namespace Utilities
                     currentCoordinates.acquired = true;
                 }
 
-                if (requestStop)
+                if (Input.location.status != LocationServiceStatus.Initializing)
                 {
                     Input.location.Stop();
                 }

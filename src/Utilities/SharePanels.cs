@@ -65,6 +65,7 @@ namespace Utilities
 			// Save the screenshot as a png
 			var tempFilePath = Application.temporaryCachePath + "/screenshot.png";
 			File.WriteAllBytes(tempFilePath, texture.EncodeToPNG());
+			Object.Destroy(texture);
 			
 			ShowSharePanelForImage(tempFilePath, shareMessage, subject, shareMethods, experience);
 		}

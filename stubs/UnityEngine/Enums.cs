@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's plain enums and constants (values as in the engine).
 namespace UnityEngine
 {
-  public enum RuntimePlatform { Android = 11 }
+  public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
   public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -25,7 +25,7 @@ namespace UnityEngine
 
   public enum TouchPhase { Ended = 3 }
 
-  public enum LocationServiceStatus { Stopped = 0, Running = 2, Failed = 3 }
+  public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Running = 2, Failed = 3 }
 
   public enum FilterMode { Bilinear = 1 }
 
