@@ -284,46 +284,49 @@ public class DownloadManager : IConnectivityResponder
             return;
         }
 
-        const string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-        // Each form field is written as a boundary line followed by its Content-Disposition header
-        // and value. The boundary written after the loop opens the file part.
-        foreach (string key in nvc.Keys)
-        {
-            rs.Write(boundarybytes, 0, boundarybytes.Length);
-            var formitem = string.Format(formdataTemplate, key, nvc[key]);
-            var formitembytes = Encoding.UTF8.GetBytes(formitem);
-            rs.Write(formitembytes, 0, formitembytes.Length);
-        }
-        rs.Write(boundarybytes, 0, boundarybytes.Length);
-
-        var headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-        var header = string.Format(headerTemplate, paramName, file, contentType);
-        var headerbytes = Encoding.UTF8.GetBytes(header);
-        rs.Write(headerbytes, 0, headerbytes.Length);
-
-        // The file is streamed in 4096-byte chunks so it never has to fit in memory.
-        var fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
-        var buffer = new byte[4096];
-        var bytesRead = 0;
-        while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
-        {
-            rs.Write(buffer, 0, bytesRead);
-        }
-        fileStream.Close();
-
-        // The closing boundary ends in "--". Without it the server cannot tell where the multipart
-        // body ends.
-        var trailer = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
-        rs.Write(trailer, 0, trailer.Length);
-        rs.Close();
-
+        // A failure while writing the body, such as a file that cannot be opened, ends in the
+        // same error callback as a failed response.
         WebResponse wresp = null;
         try
         {
+            const string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
+            // Each form field is written as a boundary line followed by its Content-Disposition header
+            // and value. The boundary written after the loop opens the file part.
+            foreach (string key in nvc.Keys)
+            {
+                rs.Write(boundarybytes, 0, boundarybytes.Length);
+                var formitem = string.Format(formdataTemplate, key, nvc[key]);
+                var formitembytes = Encoding.UTF8.GetBytes(formitem);
+                rs.Write(formitembytes, 0, formitembytes.Length);
+            }
+            rs.Write(boundarybytes, 0, boundarybytes.Length);
+
+            var headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+            var header = string.Format(headerTemplate, paramName, file, contentType);
+            var headerbytes = Encoding.UTF8.GetBytes(header);
+            rs.Write(headerbytes, 0, headerbytes.Length);
+
+            // The file is streamed in 4096-byte chunks so it never has to fit in memory.
+            var fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+            var buffer = new byte[4096];
+            var bytesRead = 0;
+            while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+            {
+                rs.Write(buffer, 0, bytesRead);
+            }
+            fileStream.Close();
+
+            // The closing boundary ends in "--". Without it the server cannot tell where the multipart
+            // body ends.
+            var trailer = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+            rs.Write(trailer, 0, trailer.Length);
+            rs.Close();
+
             wresp = wr.GetResponse();
             var stream2 = wresp.GetResponseStream();
             var reader2 = new StreamReader(stream2);
             var responseString =reader2.ReadToEnd();
+            wresp.Close();
             Debug.Log(string.Format("File uploaded, server response is: {0}", responseString));
             Loom.QueueOnMainThread(() => callback(responseString));
         }

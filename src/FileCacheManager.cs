@@ -190,54 +190,56 @@ public class FileCacheManager : IFileCacheManager
                     return;
                 }
 
-                // This callback may run after the cache lock is released and on another thread.
-                // The RemoveFile it calls then touches the cache without the lock.
+                // This callback may run after the cache lock is released and on another thread,
+                // so it takes the lock again before it touches the cache.
                 getHeaders(localUrl, headers =>
                 {
-                    if (!headers.ContainsKey("error") || string.IsNullOrEmpty(headers["error"]))
-                    {                        
-                        // A matching ETag is checked first. If it is missing or differs, the
-                        // Last-Modified date decides.
-                        if (headers.ContainsKey("ETag") && cacheData.etag == headers["ETag"])
-                        {
-                            Log("File Cache Manager: ETags Match" + localUrl);
-                            localCallback(true, cacheData.localPath);
-                            return;
-                        }
-
-                        
-                        if (headers.ContainsKey("Last-Modified") && !string.IsNullOrEmpty(headers["Last-Modified"]))
-                        {
-                            DateTime serverLastModified;
-
-                            // A failed parse leaves DateTime.MinValue, which only matches a cached
-                            // date that was itself unparsable.
-                            DateTime.TryParse(headers["Last-Modified"], out serverLastModified);
-                            if (cacheData.serverLastAccess == serverLastModified)
+                    lock (cacheLock)
+                    {
+                        if (!headers.ContainsKey("error") || string.IsNullOrEmpty(headers["error"]))
+                        {                        
+                            // A matching ETag is checked first. If it is missing or differs, the
+                            // Last-Modified date decides.
+                            if (headers.ContainsKey("ETag") && cacheData.etag == headers["ETag"])
                             {
-                                Log("File Cache Manager: Last Modified Dates Match " + localUrl);
+                                Log("File Cache Manager: ETags Match" + localUrl);
                                 localCallback(true, cacheData.localPath);
                                 return;
                             }
-                            else
-                            {   
-                                Utilities.Log.Warning(String.Format("File Cache Manager: Last Modified Mismatch: url=\"{0}\", header string value=\"{1}\", header dateTime value=\"{2}\", cacheData compared={3}", localUrl, headers["Last-Modified"], serverLastModified.ToString(), cacheData.ToString()));
+
+                        
+                            if (headers.ContainsKey("Last-Modified") && !string.IsNullOrEmpty(headers["Last-Modified"]))
+                            {
+                                DateTime serverLastModified;
+
+                                // A failed parse leaves DateTime.MinValue, which only matches a cached
+                                // date that was itself unparsable.
+                                DateTime.TryParse(headers["Last-Modified"], out serverLastModified);
+                                if (cacheData.serverLastAccess == serverLastModified)
+                                {
+                                    Log("File Cache Manager: Last Modified Dates Match " + localUrl);
+                                    localCallback(true, cacheData.localPath);
+                                    return;
+                                }
+                                else
+                                {   
+                                    Utilities.Log.Warning(String.Format("File Cache Manager: Last Modified Mismatch: url=\"{0}\", header string value=\"{1}\", header dateTime value=\"{2}\", cacheData compared={3}", localUrl, headers["Last-Modified"], serverLastModified.ToString(), cacheData.ToString()));
+                                }
                             }
+
+                            Log("File Cache Manager: File in Cache, In Cache, Not Up to Date: " + localUrl);
+
+                            // The entry is stale, so its file and entry are removed before a new path
+                            // is issued.
+                            RemoveFile(localUrl, cacheData, true);
+                            localCallback(false, GenerateLocalPath(localUrl));
                         }
-
-                        Log("File Cache Manager: File in Cache, In Cache, Not Up to Date: " + localUrl);
-
-                        // The entry is stale, so its file and entry are removed before a new path
-                        // is issued.
-                        RemoveFile(localUrl, cacheData, true);
-                        localCallback(false, GenerateLocalPath(localUrl));
-                    }
-                    else
-                    {
-                        // If the header request failed, for example while offline, the existing
-                        // copy is still reported as usable. The path passed is freshly generated,
-                        // not the cached one, and it is added to the pending list.
-                        localCallback(true, GenerateLocalPath(localUrl));
+                        else
+                        {
+                            // If the header request failed, for example while offline, the existing
+                            // copy is still reported as usable, with its cached path.
+                            localCallback(true, cacheData.localPath);
+                        }
                     }
                 });
             }
@@ -353,6 +355,7 @@ public class FileCacheManager : IFileCacheManager
 
                 cache[url].flags.Add(flag, data);
             }
+            WriteCache();
         }
     }
 

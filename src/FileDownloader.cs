@@ -206,9 +206,8 @@ public class FileDownloader : IFileDownloader
                 if (this.downloadsTotalSize > 0)
                 {
                     var percent = (float)((double)this.totalDownloaded / this.downloadsTotalSize);
-                    // Raised without a null check, so a subscriber must be attached before any
-                    // download reports progress.
-                    DownloadProgressChanged(percent);
+                    // Raised only when a handler is subscribed.
+                    DownloadProgressChanged?.Invoke(percent);
                 }
             }
         }
@@ -329,7 +328,11 @@ public class FileDownloader : IFileDownloader
             error = GlobalDataKeys.IO.CANCELED;            
             if (File.Exists(dest))
             {
-                File.Delete(dest);
+                try {
+                    // A transfer that is still writing the file can keep it open, and deleting it
+                    // then fails; the remaining downloads are still cancelled.
+                    File.Delete(dest);
+                } catch (IOException) { }
             }
         }
 
@@ -349,16 +352,21 @@ public class FileDownloader : IFileDownloader
                         long tmp;
                         Int64.TryParse(headers["Content-Length"], out tmp);
                         // The total only grows, and a parse failure gives 0, which is ignored.
+                        // The previous total is passed so a size already counted from progress is
+                        // not added again.
+                        long lastTotal = totalAmount;
                         if (totalAmount < tmp)
                         {
                             totalAmount = tmp;
                         }
-                        requestUpdated(url, 0, totalAmount, 0, 0);
+                        requestUpdated(url, 0, totalAmount, 0, lastTotal);
                     }
                 });
             }
 
             Log("File Download: Downloading: " + url);
+            // A download cancelled before its client existed is not started.
+            if (IsCancelled) { return; }
 
             client = new CoreWebClient(downloadTimeoutMilliseconds, httpMethod, postData);
             client.Credentials = CredentialCache.DefaultNetworkCredentials;

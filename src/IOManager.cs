@@ -517,8 +517,9 @@ public class IOManager : MonoBehaviour
         }
 
         // The +1 also removes the separator after the streaming assets root. For example, with a
-        // root of "/sa" and a path of "/sa/img/a.png", this gives "img/a.png".
-        string root = streamingAssetPath.Remove(0, DeviceData.StreamingAssetsPath.Length + 1);
+        // root of "/sa" and a path of "/sa/img/a.png", this gives "img/a.png"; the root itself
+        // gives an empty string.
+        string root = streamingAssetPath.Remove(0, Math.Min(streamingAssetPath.Length, DeviceData.StreamingAssetsPath.Length + 1));
 
 
         if (string.IsNullOrEmpty(root))

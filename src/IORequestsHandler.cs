@@ -52,6 +52,12 @@ public class IORequestsHandler
         {
             action(requests[i], FileRequestComplete);
         }
+        // An empty batch has nothing to wait for, so it completes at once.
+        if (requests.Length == 0)
+        {
+            fired = true;
+            requestsComplete(mostRecentError);
+        }
     }
 
     /// <summary>
@@ -71,7 +77,12 @@ public class IORequestsHandler
     /// <param name="downloadCancel">Delegate to cancel the on going download.</param>
     public static void Create(string[] requests, IOManager.IORequestComplete callback, IOManager.PerformIORequest action, CancelDownload downloadCancel)
     {
-        requestsHandlers.Add(new IORequestsHandler(requests, callback, action, downloadCancel));
+        var handler = new IORequestsHandler(requests, callback, action, downloadCancel);
+        // A batch that completed while it was being made, such as an empty one, is not kept.
+        if (!handler.fired)
+        {
+            requestsHandlers.Add(handler);
+        }
     }
 
     /// <summary>

@@ -117,7 +117,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 		}
 
 		// we need to check again, incase the assignment never happened on a lookup
-		if (!string.IsNullOrEmpty(sanMatchName) && Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(sanMatchName).Replace("\\*\\.", "([^.]+\\.)?").Replace("\\?", ".") + "$"))
+		if (!string.IsNullOrEmpty(sanMatchName) && Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(sanMatchName).Replace("\\*\\.", "[^.]+\\.").Replace("\\?", ".") + "$"))
 		{
 			Log.Debug(String.Format("(Accepting '{0}' as match for '{1}' based on {2})", request.RequestUri.Host, sanMatchName, (known_trusted ? "explict trust" : "previous result")));
 			return true;
@@ -132,7 +132,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 			return false;
 		}
 
-		if (Accepted.TryGetValue(certificate.GetCertHashString(), out sanMatchName) && Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(sanMatchName).Replace("\\*\\.", "([^.]+\\.)?").Replace("\\?", ".") + "$"))
+		if (Accepted.TryGetValue(certificate.GetCertHashString(), out sanMatchName) && Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(sanMatchName).Replace("\\*\\.", "[^.]+\\.").Replace("\\?", ".") + "$"))
 		{
 			Log.Debug(String.Format("(Accepting '{0}' as match for '{1}' based on previous result)", request.RequestUri.Host, sanMatchName));
 			validationMutex.ReleaseMutex();
@@ -175,7 +175,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 		if (status == verifyStatus.PASSING)
 		{
 			// do Regex match on hostname before continuing
-			if (Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(ourCertSubject).Replace("\\*\\.", "([^.]+\\.)?").Replace("\\?", ".") + "$"))
+			if (Regex.IsMatch(request.RequestUri.Host, "^" + Regex.Escape(ourCertSubject).Replace("\\*\\.", "[^.]+\\.").Replace("\\?", ".") + "$"))
 			{
 				status = verifyStatus.PASSING;
 			}

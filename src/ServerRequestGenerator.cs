@@ -13,10 +13,10 @@ public class ServerRequestGenerator
 	public string GetTargetRequestURL( string targetID ) 
 	{
         string ret = GetBaseRequest(GlobalDataKeys.IO.ServerRequests.RequestTypes.TARGET_GET, targetID);
-		// Path.Combine joins with the platform separator, then the app id is added as a query
+		// The platform is joined with a URL separator, then the app id is added as a query
 		// string. For example, base/target/42 becomes
 		// base/target/42/<platform>?mobile_app_id=<id>.
-		ret = Path.Combine( ret, ConfigurationManager.CurrentIdentity.Platform );
+		ret = ret + "/" + ConfigurationManager.CurrentIdentity.Platform;
 		ret = ret + "?mobile_app_id=" + ConfigurationManager.CurrentIdentity.AppID;
 		return ret;
 	} 
@@ -110,7 +110,7 @@ public class ServerRequestGenerator
     /// <returns>The screenshot upload URL.</returns>
     public string GetScreenshotUploadURL()
     {
-        // Built with Path.Combine, not the request template.
-        return Path.Combine(ConfigurationManager.CurrentIdentity.BaseRequestURL, GlobalDataKeys.IO.ServerRequests.RequestTypes.SCREENSHOT_UPLOAD);
+        // Built with the POST request template: the base URL and the request type.
+        return GetBaseRequest(GlobalDataKeys.IO.ServerRequests.RequestTypes.SCREENSHOT_UPLOAD);
     }
 }

@@ -8,6 +8,8 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +44,7 @@ public class DownloadTests
       Assert.Null(Wait<string>(done => IOManager.Download(new[] { a, b }, e => done(e))));
       Assert.True(EngineHost.RunUntil(() => errors.Count == 2, 20f));
       Assert.Equal(new string[] { null, null }, errors);
+      Assert.Null(Wait<string>(done => IOManager.Download(new string[0], e => done(e)), 2f));
       Assert.Equal(1, Count(server, "GET", a));
       Assert.Equal(File.ReadAllText(Path.Combine(server.Root, "mobile/v1/about.html")), File.ReadAllText(IOManager.GetLocalPath(a)));
       Assert.Contains(b, File.ReadAllText(Path.Combine(Utilities.DeviceData.ApplicationCachePath, "manifest.json")));
@@ -141,6 +144,9 @@ public class DownloadTests
       Assert.Null(shot[2]);
       Assert.Equal(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "temp.png")), new WebClient().DownloadData(shot[1]));
       Assert.Contains("screenshots/", shot[0]);
+      string temp = Path.Combine(Application.persistentDataPath, "temp.png");
+      using (File.Open(temp, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        Assert.Equal("ERROR", Wait<string>(done => IOManager.UploadScreenShotAtPath((s, i, e) => done(e), temp)));
       server.Stop();
       Assert.Equal("ERROR", Wait<string>(done => IOManager.UploadScreenShotAtPath((s, i, e) => done(e), Path.Combine(Application.persistentDataPath, "temp.png"))));
     }
@@ -215,8 +221,83 @@ public class DownloadTests
         Assert.True(valid(Leaf(root, "content.test"), "content.test"));
         Assert.False(valid(Leaf(root, "content.test"), "evil.test"));
         Assert.False(valid(Leaf(other, "content.test"), "content.test"));
+        var wildcard = Leaf(root, "*.content.test");
+        Assert.True(valid(wildcard, "a.content.test"));
+        Assert.False(valid(wildcard, "content.test"));
+        Assert.False(valid(Leaf(root, "*.content.test"), "content.test"));
       }
     }
+  }
+
+  [Fact]
+  public void TheCacheKeepsAFlagOverARestartAndACheckThatCannotReachTheServerKeepsTheCachedPath()
+  {
+    using (var t = new TestApp())
+    {
+      var server = t.StartServer();
+      t.Boot();
+      string dir = t.Dir("files"), manifest = Path.Combine(t.Dir("manifest"), "manifest.json"), url = server.BaseUrl + "/a.txt", file = Path.Combine(dir, "a.txt");
+      var cache = new FileCacheManager(dir, manifest, new SerializationHandler());
+      cache.Load();
+      File.WriteAllText(file, "a");
+      cache.AddFile(url, new CacheData("e", 1, DateTime.UtcNow, DateTime.UtcNow, file));
+      cache.SetCacheFlag(url, "DECOMPRESSED", "True");
+      cache = new FileCacheManager(dir, manifest, new SerializationHandler());
+      cache.Load();
+      Assert.Equal("True", cache.GetCacheFlag(url, "DECOMPRESSED"));
+      server.Stop();
+      Assert.Equal(file, Wait<string>(done => cache.CheckCache(url, (inCache, path) => done(inCache ? path : null))));
+    }
+  }
+
+  [Fact]
+  public void ProgressNeedsNoListenerAndCountsAFileOnceWhenItsSizeArrivesAfterItsFirstBytes()
+  {
+    using (var t = new TestApp())
+    {
+      var server = t.StartServer();
+      t.Boot();
+      string folder = t.Dir("direct");
+      Assert.Null(Wait<string>(done => new FileDownloader(10000, 100).CreateDownload(server.BaseUrl + "/mobile/v1/about.html", Path.Combine(folder, "about.html"),
+        (u, d, e) => done(e), CoreWebClient.HTTPMethod.NONE, null)));
+
+      var downloader = new FileDownloader(10000, 100);
+      float percent = 0;
+      downloader.DownloadProgressChanged += p => percent = p;
+      var headSent = new ManualResetEventSlim();
+      var clients = new List<TcpClient>();
+      var listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      new Thread(() =>
+      {
+        try { for (;;) { var c = listener.AcceptTcpClient(); lock (clients) clients.Add(c); new Thread(() => Half(c, () => percent > 0, headSent)) { IsBackground = true }.Start(); } }
+        catch (SocketException) { }
+      }) { IsBackground = true }.Start();
+      downloader.CreateDownload("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/half", Path.Combine(folder, "half"), (u, d, e) => { }, CoreWebClient.HTTPMethod.NONE, null);
+      Assert.True(EngineHost.RunUntil(() => headSent.IsSet, 20f));
+      EngineHost.RunFor(1f);
+      Assert.Equal(0.5f, percent);
+      downloader.CancelDownloads();
+      listener.Stop();
+      lock (clients) clients.ForEach(c => c.Close());
+    }
+  }
+
+  /// <summary>Answers a GET with 500 of its 1000 bytes and then stays silent; a HEAD only once counted() holds.</summary>
+  static void Half(TcpClient client, Func<bool> counted, ManualResetEventSlim headSent)
+  {
+    try
+    {
+      var stream = client.GetStream();
+      var reader = new StreamReader(stream);
+      bool head = (reader.ReadLine() ?? "").StartsWith("HEAD");
+      while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+      if (head) SpinWait.SpinUntil(counted, 20000);
+      var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\n");
+      stream.Write(answer, 0, answer.Length);
+      if (head) headSent.Set(); else stream.Write(new byte[500], 0, 500);
+    }
+    catch (IOException) { } // closed at the test's end
   }
 
   class Counting : BehaviorBase

@@ -85,6 +85,7 @@ namespace Utilities
                         {
                             headerDictionary.Add(key, response.Headers[key]);
                         }
+                        response.Close();
 
                         responseAction(headerDictionary);
                     }
@@ -93,6 +94,7 @@ namespace Utilities
                         if (e.Response is HttpWebResponse response)
                         {
                             headerDictionary["statusCode"] = response.StatusCode.ToString();
+                            response.Close();
                         }
 
                         headerDictionary["error"] = e.Message;

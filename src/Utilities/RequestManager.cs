@@ -124,10 +124,7 @@ namespace Utilities
 
 		private void FinishUpdatingIP(IAsyncResult result)
 		{
-			if (this.finishedUpdateAction != null)
-			{
-				this.finishedUpdateAction(result);
-			}
+			this.finishedUpdateAction?.Invoke(result);
 		}
 
 		private void ProcessFinishedUpdatingIP(IAsyncResult result)
@@ -137,10 +134,8 @@ namespace Utilities
 				string webData = ReadResponseStream(result);
 				string address = ParseIpAddress(webData);
 
-				if (this.setIPAction != null)
-				{
-					this.setIPAction(address);
-				}
+				// Read once: Abort may clear the field from another thread.
+				this.setIPAction?.Invoke(address);
 			}
 		}
 	}
