@@ -273,13 +273,14 @@ public class DownloadTests
         try { for (;;) { var c = listener.AcceptTcpClient(); lock (clients) clients.Add(c); new Thread(() => Half(c, () => percent > 0, headSent)) { IsBackground = true }.Start(); } }
         catch (SocketException) { }
       }) { IsBackground = true }.Start();
-      downloader.CreateDownload("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/half", Path.Combine(folder, "half"), (u, d, e) => { }, CoreWebClient.HTTPMethod.NONE, null);
+      string failed = null;
+      downloader.CreateDownload("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/half", Path.Combine(folder, "half"), (u, d, e) => failed = e, CoreWebClient.HTTPMethod.NONE, null);
       Assert.True(EngineHost.RunUntil(() => headSent.IsSet, 20f));
       EngineHost.RunFor(1f);
       Assert.Equal(0.5f, percent);
-      downloader.CancelDownloads();
       listener.Stop();
       lock (clients) clients.ForEach(c => c.Close());
+      Assert.True(EngineHost.RunUntil(() => failed != null, 20f)); // its thread is done before the app goes
     }
   }
 
@@ -297,7 +298,7 @@ public class DownloadTests
       stream.Write(answer, 0, answer.Length);
       if (head) headSent.Set(); else stream.Write(new byte[500], 0, 500);
     }
-    catch (IOException) { } // closed at the test's end
+    catch (Exception) { } // closed at the test's end
   }
 
   class Counting : BehaviorBase
