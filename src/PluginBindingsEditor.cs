@@ -25,10 +25,9 @@ public class PluginBindingsEditor : NativePluginBindingsBase, IAlertViews, IAnal
     public static void SimulateAlert(string message, string url = null) {
         Application.runInBackground = false;
         
-        // The message goes into the query string, so it is escaped. EscapeUriString leaves
-        // reserved characters such as '&', '#' and '?' as they are. A message containing them can
-        // therefore cut the message short or add extra parameters when the page reads it.
-        string simulatedAlertPath = "file://" + Application.dataPath + "/core/coretools/Editor/SimulatedAlert.html" + "?message=" + System.Uri.EscapeUriString(message);
+        // The message goes into the query string, so it is escaped as a whole value, reserved
+        // characters such as '&', '#' and '?' included.
+        string simulatedAlertPath = "file://" + Application.dataPath + "/core/coretools/Editor/SimulatedAlert.html" + "?message=" + System.Uri.EscapeDataString(message);
         
         if(!String.IsNullOrEmpty(url))
             simulatedAlertPath += "&url=" + WWW.EscapeURL(url);

@@ -32,7 +32,7 @@ public class PlatformTests
       Assert.True(Opened("Share%20Hello%20Subject%20Subj"));
       Assert.True(Opened("Share%20Look%20Subject%20Subj2&url=http%3A%2F%2Fx%2Fcard"));
       string shot = Path.Combine(Application.temporaryCachePath, "screenshot.png");
-      Assert.True(Opened("Share%20Shot%20Subject%20Subj3%20imagePath%20" + shot));
+      Assert.True(Opened("Share%20Shot%20Subject%20Subj3%20imagePath%20" + Uri.EscapeDataString(shot)));
       Assert.True(File.Exists(shot));
       // Facebook alone is not offered: nothing is shown or tracked.
       SharePanels.ShowSharePanelForMessage("No", "FB", ShareType.FACEBOOK, null);
