@@ -168,7 +168,17 @@ public sealed class TestApp : IDisposable
 
   public void Dispose()
   {
+    // A thread of this app can outlive it (a download's late error is still logged): its reporter then reads the IP
+    // and position that it had here, not the Core that is cleared below.
+    var reporter = ApplicationManager.Instance?.GetAnalyticsWrapper();
     EngineHost.Quit();
+    if (reporter != null && (object)Utilities.Core.Instance != null)
+    {
+      var (ip, at) = (Utilities.Core.ipAddress, Utilities.Core.Coordinates);
+      const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+      typeof(AnalyticsReporter).GetField("ipAddressGetter", Own).SetValue(reporter, (Func<IPResult>)(() => ip));
+      typeof(AnalyticsReporter).GetField("coordinatesGetter", Own).SetValue(reporter, (Func<CoordinateResult>)(() => at));
+    }
     EngineHost.Reset();
     ClearProcessState();
     Server?.Dispose();
