@@ -165,10 +165,14 @@ public class CoreTests
     using (var t = new TestApp())
     {
       var server = t.StartServer();
+      string serverFile = Path.Combine(server.Root, "mobile/v1/localText.json");
+      Edit(serverFile, "Something went wrong.", "Something broke.");
       Application.systemLanguage = SystemLanguage.Afrikaans;
       try
       {
         var app = t.Boot();
+        // The boot's server text lands after the menu shows, and would replace the bundled file's edit below.
+        Assert.True(EngineHost.RunUntil(() => Localization.instance.Get("internalError") == "Something broke.", 10f));
         Assert.Equal("English", Localization.instance.currentLanguage);
         var go = new GameObject("label");
         var label = go.AddComponent<UILabel>();
@@ -180,7 +184,6 @@ public class CoreTests
         Assert.Equal("Afrikaans", Localization.instance.currentLanguage);
         Assert.Equal("The settings could not be loaded.", Localization.instance.Get("localConfigurationError"));
 
-        string serverFile = Path.Combine(server.Root, "mobile/v1/localText.json");
         Edit(serverFile, "No network connection.", "Offline.");
         File.SetLastWriteTimeUtc(serverFile, DateTime.UtcNow.AddMinutes(1));
         LocalizationConfig.Data.LoadLocalization(true);
