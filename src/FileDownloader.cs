@@ -382,7 +382,8 @@ public class FileDownloader : IFileDownloader
             {
                 client.Dispose();
             }
-            if (e.Cancelled)
+            // A cancel that comes as the transfer ends has already deleted the file.
+            if (e.Cancelled || IsCancelled)
             {
                 Log("File Download: Handle Client Download File Completed: Cancelled: "+url);
                 error = GlobalDataKeys.IO.CANCELED;
