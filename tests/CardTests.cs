@@ -464,7 +464,7 @@ public class CardTests
       Assert.True(UICamera.Click(Button(general, "2")));
       Assert.True(EngineHost.RunUntil(() => favourites.GetComponentInChildren<CardContentOffer>() != null && CardPrefabs.Settled(), 20f));
       var opened = Element(favourites, 2);
-      Assert.True(EngineHost.RunUntil(() => !opened.animation.isPlaying && ListRoot.guiCamera.transform.localPosition.x == 2000f, 20f));
+      Assert.True(EngineHost.RunUntil(() => !opened.animation.isPlaying && ListRoot.guiCamera.transform.localPosition.x == 2000f && opened.GetComponentInChildren<CardFlipButton>() != null, 20f));
       // The list the link came from shows all its cards again, clipped.
       Assert.True(EngineHost.RunUntil(() => CardPrefabs.Shown(discover).Length == 2, 20f));
       Assert.NotEqual(UIDrawCall.Clipping.None, discover.transform.parent.GetComponent<UIPanel>().clipping);
