@@ -175,9 +175,8 @@ public sealed class TestApp : IDisposable
     if (reporter != null && (object)Utilities.Core.Instance != null)
     {
       var (ip, at) = (Utilities.Core.ipAddress, Utilities.Core.Coordinates);
-      const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-      typeof(AnalyticsReporter).GetField("ipAddressGetter", Own).SetValue(reporter, (Func<IPResult>)(() => ip));
-      typeof(AnalyticsReporter).GetField("coordinatesGetter", Own).SetValue(reporter, (Func<CoordinateResult>)(() => at));
+      ARRun.Set(reporter, "ipAddressGetter", (Func<IPResult>)(() => ip));
+      ARRun.Set(reporter, "coordinatesGetter", (Func<CoordinateResult>)(() => at));
     }
     EngineHost.Reset();
     ClearProcessState();
