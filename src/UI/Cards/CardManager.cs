@@ -41,7 +41,7 @@ namespace UI.Cards {
 			this.dontAllowSharing = dontAllowSharing;
 			columnData.Clear();
 
-			for( var cardColumnType = CardColumnType.Discover ; (int)cardColumnType < 4 ; ++cardColumnType ) {
+			for( var cardColumnType = CardColumnType.Discover ; cardColumnType < CardColumnType.NUMBER_OF_CARD_COLUMNS ; ++cardColumnType ) {
 				// Bit n of columnTypeFlags enables column n. Worked example: flags 0b1001 enable
 				// Discover and Experience, the first and fourth of the four columns.
 				if( ( columnTypeFlags & ( 1 << (int)cardColumnType ) ) != ( 1 << (int)cardColumnType ) ) {

@@ -517,7 +517,7 @@ namespace UI.Cards.Lists
 
 				int startingIndex = 0;
 				int currentLoopIndex = 0;
-				for (CardColumnType cardType = CardColumnType.Discover; (int)cardType < 3; ++cardType)
+				for (CardColumnType cardType = CardColumnType.Discover; cardType < CardColumnType.Experience; ++cardType)
 				{
 					if (CardManager.HasCardColumn(cardType) == false)
 					{

@@ -94,7 +94,7 @@ namespace UI.Cards.Element.Buttons
         }
 
         [NonSerialized]
-        private List<UIButton>[] buttons = new List<UIButton>[15];
+        private List<UIButton>[] buttons = new List<UIButton>[(int)ButtonType.Total];
         private CardBase card;                                  // card the buttons are for
         private Transform transformCache;                       // transform of this GameObject
         private System.Action<bool> closeAction;                // Action to close the card
