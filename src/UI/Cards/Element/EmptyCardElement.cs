@@ -38,7 +38,7 @@ namespace UI.Cards.Element
 		{
 			get
 			{
-				return UI.Cards.Element.EmptyCardElement.emptyCardID;
+				return emptyCardID;
 			}
 		}
 

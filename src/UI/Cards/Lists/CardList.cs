@@ -84,10 +84,8 @@ namespace UI.Cards.Lists
 			{
 				if (this.listType != CardColumnType.Experience)
 				{
-					Action<int> shownCardCountChangedMethod = null;
 					this.emptyCardElement.Initialize(CardManager.GetCardColumn(this.listType).emptyColumnLocalizationKey,
-						this.UpdateTable, out shownCardCountChangedMethod);
-					this.shownCardCountChanged = shownCardCountChangedMethod;
+						this.UpdateTable, out this.shownCardCountChanged);
 				}
 				else
 				{

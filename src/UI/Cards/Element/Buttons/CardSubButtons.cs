@@ -50,11 +50,9 @@ namespace UI.Cards.Element.Buttons
 
                 for( int i = 0; i < (int)ButtonType.Total; ++i )
                 {
-                    _buttonNames[i] = string.Format( "{0} {1}", (char)((ushort)'a' + i), (ButtonType)i );
+                    _buttonNames[i] = string.Format( "{0} {1}", (char)('a' + i), (ButtonType)i );
                 }
-                // Returns through the property rather than the field; this does not recurse
-                // because the field was set just above.
-                return buttonNames;
+                return _buttonNames;
             }
         }
 
@@ -201,7 +199,7 @@ namespace UI.Cards.Element.Buttons
                                 // Mission cards use the two prefabs after CardButton: i + 1 for
                                 // locked and i + 2 for unlocked, so those must directly follow
                                 // CardButton in ButtonType.
-                                if( card is MissionCard ) prefab = buttonEnabled ? buttonPrefabs[i + 2] : prefab = buttonPrefabs[i + 1];
+                                if( card is MissionCard ) prefab = buttonEnabled ? buttonPrefabs[i + 2] : buttonPrefabs[i + 1];
                                 // Named by the card ID so ButtonClicked can parse the ID from the
                                 // name.
                                 AddButton( i, id.ToString(), j, prefab );
