@@ -19,9 +19,9 @@ namespace UI.Cards {
 		private bool dontAllowSharing = false;
 
 		/// <summary>
-		/// Called when [connectivity status changed].
+		/// Called when the connectivity status changed.
 		/// </summary>
-		/// <param name="connectivity">If set to <c>true</c> [connectivity status].</param>
+		/// <param name="connectivity">The new connectivity status.</param>
 		public void GotConnectionResponse( ConnectivityStatus connectivity ) {
 			if( connectivity == ConnectivityStatus.FullConnectivity ) {
 				// Unregisters before refreshing, so a later failed fetch can register again

@@ -133,14 +133,14 @@ namespace UI.Cards.Element
 				return;
 			}
 
-			Action<int,CardColumnType> removeButtons = null;
+			Action<int,CardColumnType> switchCard = null;
 
 			CardState state;
 			CardBase registeredCard;
 
 			// The slot index is parsed from the parent's name after the list prefix; any other
 			// parent name makes int.Parse throw.
-			cardList.Register(int.Parse(parentTransform.name.Remove(0, cardList.cardInListPrefix.Length)),out state, out registeredCard,out cardRemovedMethod, out closeMethod, out headerCanOpenCard, out removeButtons);
+			cardList.Register(int.Parse(parentTransform.name.Remove(0, cardList.cardInListPrefix.Length)),out state, out registeredCard,out cardRemovedMethod, out closeMethod, out headerCanOpenCard, out switchCard);
 			card = registeredCard;
 
 			if (card == null)
@@ -202,7 +202,7 @@ namespace UI.Cards.Element
 			if (cardButtons)
 			{
 				Action<CardState> componentsStateSwitch;
-				cardButtons.Initialize(card, Close, out componentsStateSwitch,removeButtons);
+				cardButtons.Initialize(card, Close, out componentsStateSwitch,switchCard);
 				stateSwitch -= componentsStateSwitch;
 				stateSwitch += componentsStateSwitch;
 			}
@@ -325,11 +325,11 @@ namespace UI.Cards.Element
 									(openFlipAnimationState.speed < 0 && openFlipAnimationState.time < time);// for reverse
 
 			// Setup our next pause time, it adds a millisecond
-			float tempTime = time + (openFlipAnimationState.speed > 0 ? .01f : -.01f);
+			float pauseTime = time + (openFlipAnimationState.speed > 0 ? .01f : -.01f);
 
 			// if we need to add a millisecond, fake the direction opposite of intent, setting the animation to proper state
 			if (addMillisecond) openFlipAnimationState.speed *= -1;
-			openFlipAnimationState.time = tempTime;
+			openFlipAnimationState.time = pauseTime;
 
 			gameObject.SampleAnimation(openFlipAnimationState.clip, time);
 
