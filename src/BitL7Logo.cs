@@ -73,12 +73,12 @@ public class BitL7Logo : MonoBehaviour
 		}
 		// A shuffle that never swaps an element with itself. Each particle flies to a different
 		// vertex than the one it burst towards.
-		for (int num = positions.Length - 1; num > 0; num--)
+		for (int i = positions.Length - 1; i > 0; i--)
 		{
-			int num2 = Random.Range(0, num);
-			Vector3 vector = positions[num];
-			positions[num] = positions[num2];
-			positions[num2] = vector;
+			int j = Random.Range(0, i);
+			Vector3 swapped = positions[i];
+			positions[i] = positions[j];
+			positions[j] = swapped;
 		}
 		GetComponent<ParticleSystem>().SetParticles(particles, particles.Length);
 	}
@@ -127,11 +127,11 @@ public class BitL7Logo : MonoBehaviour
 			duration -= Time.deltaTime;
 			if (duration > 0f)
 			{
-				bool num = value < target;
+				bool wasBelow = value < target;
 				// Covers the remaining gap evenly over the time left. If a step overshoots, the
 				// value is pinned to the target.
 				value += (target - value) / duration * Time.deltaTime;
-				if (num ^ (value < target))
+				if (wasBelow ^ (value < target))
 				{
 					value = target;
 				}
@@ -171,10 +171,10 @@ public class BitL7Logo : MonoBehaviour
 			GetComponent<AudioSource>().PlayOneShot(burstSound);
 		}
 		// Size grows over 0.5 seconds, and the state moves on after 1 second.
-		float num = (Time.time - state_start) / 0.5f;
+		float progress = (Time.time - state_start) / 0.5f;
 		for (int j = 0; j < particles.Length; j++)
 		{
-			particles[j].size = Mathf.Lerp(27.5f, sizes[j], num);
+			particles[j].size = Mathf.Lerp(27.5f, sizes[j], progress);
 		}
 		if (Time.time - state_start > 1f)
 		{
@@ -188,10 +188,10 @@ public class BitL7Logo : MonoBehaviour
 		{
 			GetComponent<AudioSource>().PlayOneShot(formSound);
 		}
-		float num = (Time.time - state_start) / 1.5f;
+		float progress = (Time.time - state_start) / 1.5f;
 		for (int i = 0; i < particles.Length; i++)
 		{
-			particles[i].position = Vector3.Lerp(particles[i].position, positions[i], num);
+			particles[i].position = Vector3.Lerp(particles[i].position, positions[i], progress);
 			particles[i].velocity *= 0.97f;
 		}
 		if (Time.time - state_start > 1.5f)
@@ -204,25 +204,25 @@ public class BitL7Logo : MonoBehaviour
 	{
 		for (int i = 0; i < particles.Length; i++)
 		{
-			Vector3 vector = particles[i].position - positions[i];
+			Vector3 offset = particles[i].position - positions[i];
 			// The speed is about 140 near home, 70 at a distance of 260 or more, and adds up to
 			// 600 more as the distance reaches 700.
-			float num = 70f + (1f - Mathf.Clamp01(vector.magnitude / 260f)) * 70f + Mathf.Clamp01(vector.magnitude / 700f) * 600f;
-			particles[i].position = Vector3.MoveTowards(particles[i].position, positions[i], num * Time.deltaTime);
+			float speed = 70f + (1f - Mathf.Clamp01(offset.magnitude / 260f)) * 70f + Mathf.Clamp01(offset.magnitude / 700f) * 600f;
+			particles[i].position = Vector3.MoveTowards(particles[i].position, positions[i], speed * Time.deltaTime);
 			particles[i].velocity *= 0.97f;
 		}
 		Vector3 rotationRateUnbiased = gyro.rotationRateUnbiased;
 		if (rotationRateUnbiased.magnitude > 0.2f)
 		{
-			int num2 = Random.Range(0, positions.Length);
+			int start = Random.Range(0, positions.Length);
 			// Kicks a wrapping run that starts at random and covers a quarter to three quarters of
 			// the particles.
-			for (int j = num2; j < num2 + Random.Range(positions.Length / 4, positions.Length * 3 / 4); j++)
+			for (int j = start; j < start + Random.Range(positions.Length / 4, positions.Length * 3 / 4); j++)
 			{
-				int num3 = j % positions.Length;
+				int index = j % positions.Length;
 				// Tilting pushes the particles opposite to the rotation and fades the outline. At
 				// rest the outline returns slowly.
-				particles[num3].velocity += new Vector3((0f - rotationRateUnbiased.y) * Random.value, (0f - rotationRateUnbiased.x) * Random.value) * 50f;
+				particles[index].velocity += new Vector3((0f - rotationRateUnbiased.y) * Random.value, (0f - rotationRateUnbiased.x) * Random.value) * 50f;
 			}
 			outline.alpha = Mathf.MoveTowards(outline.alpha, 0f, Time.deltaTime * 2f);
 		}
@@ -234,23 +234,23 @@ public class BitL7Logo : MonoBehaviour
 
 	private void UpdateImplode()
 	{
-		float num = (Time.time - state_start) / 2f;
+		float progress = (Time.time - state_start) / 2f;
 		// After 2 seconds the particles keep their last positions.
-		if (num > 1f)
+		if (progress > 1f)
 		{
 			return;
 		}
 		// Y collapses twice as fast as x, and size and alpha four times as fast.
-		float num2 = num * 2f;
-		float num3 = num * 4f;
+		float progressY = progress * 2f;
+		float progressFade = progress * 4f;
 		for (int i = 0; i < particles.Length; i++)
 		{
 			Vector3 position = particles[i].position;
-			position.x = Mathf.Lerp(position.x, 0f, num);
-			position.y = Mathf.Lerp(position.y, 0f, num2);
+			position.x = Mathf.Lerp(position.x, 0f, progress);
+			position.y = Mathf.Lerp(position.y, 0f, progressY);
 			particles[i].position = position;
-			particles[i].size = Mathf.Lerp(sizes[i], 0f, num3);
-			particles[i].color = new Color(1f, 1f, 1f, Mathf.Lerp(alphas[i].x, 0f, num3));
+			particles[i].size = Mathf.Lerp(sizes[i], 0f, progressFade);
+			particles[i].color = new Color(1f, 1f, 1f, Mathf.Lerp(alphas[i].x, 0f, progressFade));
 		}
 	}
 }
