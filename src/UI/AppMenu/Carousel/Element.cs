@@ -77,13 +77,13 @@ namespace UI.AppMenu.Carousel
 			// and the alpha and scale are full. At 0 or 180 degrees, the element is at the radius
 			// with zero alpha and zero scale.
 			float localAngle = parentAngle + this.localAngle;
-			float sin = Mathf.Cos(localAngle * Mathf.Deg2Rad);
+			float cos = Mathf.Cos(localAngle * Mathf.Deg2Rad);
 
 			Vector3 position = this.parentTransform.localPosition;
-			position.x = sin * radius;
+			position.x = cos * radius;
 			this.parentTransform.localPosition = position;
 
-			float percent = 1.0f - Mathf.Abs(sin);
+			float percent = 1.0f - Mathf.Abs(cos);
 			this.widget.alpha = percent > 0.0f ? percent : 0.0f;
 			this.transformCache.localScale = Vector3.one * percent;
 		}

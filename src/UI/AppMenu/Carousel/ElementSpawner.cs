@@ -24,7 +24,7 @@ namespace UI.AppMenu.Carousel
 				this.columnType = columnType;
 				// Only the values 0 to 2 are accepted, matching the three columns that Start
 				// iterates over; anything outside is logged but still stored.
-				if ((int)this.columnType <= -1 || (int)this.columnType >= 3)
+				if (this.columnType <= CardColumnType.Invalid || this.columnType >= CardColumnType.Experience)
 				{
 					Utilities.Log.Error("CarouselMenu: SpawnerData: SpawnerData_constructor: Invalid column type.");
 				}
@@ -69,7 +69,7 @@ namespace UI.AppMenu.Carousel
 			// The index counts only the columns that exist, so a skipped column leaves no gap. For
 			// example, Discover present, the second column missing and the third present gives
 			// indexes 0 and 1.
-			for (CardColumnType columnIt = CardColumnType.Discover; (int)columnIt < 3; columnIt = (CardColumnType)((int)columnIt + 1))
+			for (CardColumnType columnIt = CardColumnType.Discover; columnIt < CardColumnType.Experience; columnIt++)
 			{
 				if (CardManager.HasCardColumn(columnIt))
 				{
@@ -78,11 +78,7 @@ namespace UI.AppMenu.Carousel
 						startingIndex = index;
 					}
 					string rootName = string.Format("{0} Spawner {1}", index, columnIt.ToString());
-					List<SpawnerData> list = spawnersNeeded;
-					CardColumnType cardColumnType = columnIt;
-					int num;
-					index = (num = index) + 1;
-					list.Add(new SpawnerData(cardColumnType, num, rootName));
+					spawnersNeeded.Add(new SpawnerData(columnIt, index++, rootName));
 				}
 			}
 			int count = spawnersNeeded.Count;

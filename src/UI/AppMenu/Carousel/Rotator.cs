@@ -106,7 +106,7 @@ namespace UI.AppMenu.Carousel
 			{
 				StopCoroutine("ChaseAngle");
 				// Element n sits at -n × degreeStep. Index 2 with a 25° step targets -50.
-				StartCoroutine("ChaseAngle", newIndex * (0f - _degreeStep));
+				StartCoroutine("ChaseAngle", newIndex * -_degreeStep);
 			}
 		}
 
@@ -117,10 +117,10 @@ namespace UI.AppMenu.Carousel
 
 		private void Start()
 		{
-			UIWidget componentInChildren = transform.parent.gameObject.GetComponentInChildren<UIWidget>(true);
+			UIWidget widget = transform.parent.gameObject.GetComponentInChildren<UIWidget>(true);
 			// Converts pixels of drag into degrees. A widget 1280 wide with radius 640 gives 1
 			// degree per pixel.
-			widgetScale = (float)componentInChildren.width / (radius * 2f);
+			widgetScale = widget.width / (radius * 2f);
 		}
 
 		private void DoFindElements()
@@ -128,22 +128,21 @@ namespace UI.AppMenu.Carousel
 			rotateChildrenEvent = delegate
 			{
 			};
-			IRotatorElement[] interfacesInChildren = gameObject.GetInterfacesInChildren<IRotatorElement>();
+			IRotatorElement[] elements = gameObject.GetInterfacesInChildren<IRotatorElement>();
 			// Sorting by id keeps the order of elements stable whatever the hierarchy order is.
-			Array.Sort(interfacesInChildren, (IRotatorElement oa1, IRotatorElement oa2) => oa1.id.CompareTo(oa2.id));
-			maxAngle = (float)(interfacesInChildren.Length - 1) * (0f - _degreeStep);
+			Array.Sort(elements, (IRotatorElement a, IRotatorElement b) => a.id.CompareTo(b.id));
+			maxAngle = (elements.Length - 1) * -_degreeStep;
 			halfStep = _degreeStep * 0.5f;
-			for (int i = 0; i < interfacesInChildren.Length; i++)
+			for (int i = 0; i < elements.Length; i++)
 			{
-				Action<float> out_rotateChildAction;
+				Action<float> rotateChild;
 				// The -90 offset puts element 0 at -90° on the arc.
-				interfacesInChildren[i].Init(i, radius, (float)i * _degreeStep - 90f, SwitchToIndex, out out_rotateChildAction);
-				rotateChildrenEvent += out_rotateChildAction;
+				elements[i].Init(i, radius, i * _degreeStep - 90f, SwitchToIndex, out rotateChild);
+				rotateChildrenEvent += rotateChild;
 			}
 			rotateChildrenEvent(currentAngle);
 			gestureGos.Clear();
-			Collider[] componentsInChildren = transform.parent.GetComponentsInChildren<Collider>(true);
-			foreach (Collider collider in componentsInChildren)
+			foreach (Collider collider in transform.parent.GetComponentsInChildren<Collider>(true))
 			{
 				gestureGos.Add(collider.gameObject);
 			}
@@ -210,11 +209,11 @@ namespace UI.AppMenu.Carousel
 			// For a negative angle the remainder is negative or zero. At -30 with 25° steps, the
 			// remainder is -5, and the candidates are max(-25, maxAngle) and min(-50, 0). The
 			// nearer one is chosen.
-			float num = angle % _degreeStep;
-			float num2 = Mathf.Max(angle - num, maxAngle);
-			float num3 = Mathf.Min(angle - _degreeStep - num, 0f);
+			float remainder = angle % _degreeStep;
+			float upperStop = Mathf.Max(angle - remainder, maxAngle);
+			float lowerStop = Mathf.Min(angle - _degreeStep - remainder, 0f);
 			StopCoroutine("ChaseAngle");
-			StartCoroutine("ChaseAngle", (!(angle - num2 < num3 - angle)) ? num2 : num3);
+			StartCoroutine("ChaseAngle", (angle - upperStop < lowerStop - angle) ? lowerStop : upperStop);
 			fingerIndex = -1;
 			horizontal = null;
 		}
