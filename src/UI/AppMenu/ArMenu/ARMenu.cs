@@ -58,13 +58,13 @@ namespace UI.AppMenu.ArMenu {
                     }
                 }
 
-                ARMenuState newState = currentState;
+                ARMenuState oldState = currentState;
                 currentState = value;
 
                 if (currentState == ARMenuState.Card) {
                     UIManager.ChangeMenuState("ARMenuCard");
                 }
-                else if (newState == ARMenuState.Card && currentState != ARMenuState.Closed) {
+                else if (oldState == ARMenuState.Card && currentState != ARMenuState.Closed) {
                     UIManager.ChangeMenuState("AR");
                 }
 

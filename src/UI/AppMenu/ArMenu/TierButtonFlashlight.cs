@@ -49,7 +49,7 @@ namespace UI.AppMenu.ArMenu {
 			// Cycles Off to On, then back to Off once the value reaches Total (2).
 			var nextState = 1 + (int)state;
 			state = (FlashlightState)nextState;
-			if ( nextState == 2 ) {
+			if ( nextState == (int)FlashlightState.Total ) {
 				state = FlashlightState.Off;
 			}
 			CameraDevice.Instance.SetFlashTorchMode( state == FlashlightState.On );
