@@ -58,11 +58,11 @@ public class ReviewBehavior : MonoBehaviour
 	public static void ReturnToPreviousMenu()
 	{
 		// Cleared before use, so a second call logs an error instead of navigating twice.
-		string text = menuToReturnTo;
+		string menuState = menuToReturnTo;
 		menuToReturnTo = string.Empty;
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(menuState))
 		{
-			UIManager.ChangeMenuState(text);
+			UIManager.ChangeMenuState(menuState);
 		}
 		else
 		{

@@ -28,10 +28,10 @@ namespace UI.AppMenu.ImageReview
 
 		private void Start()
 		{
-			Transform transform = transformCache.parent.parent;
+			Transform slot = transformCache.parent.parent;
 			// The slots are 120 units apart and centred. With 3 buttons the x values are -120, 0
 			// and 120.
-			transform.localPosition = Vector3.right * (120f * (float)index - 120f * (float)(buttonCount - 1) * 0.5f);
+			slot.localPosition = Vector3.right * (120f * index - 120f * (buttonCount - 1) * 0.5f);
 			// Delayed to a later frame so every Start sees the full count before it goes back to
 			// 0.
 			Invoke("ResetCount", 0f);

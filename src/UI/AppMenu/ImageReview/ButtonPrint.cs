@@ -9,7 +9,7 @@ namespace UI.AppMenu.ImageReview
 			if (base.enabled && !UIManager.Transitioning)
 			{
 				ReviewBehavior reviewBehavior = Object.FindObjectOfType<ReviewBehavior>();
-				if ((bool)reviewBehavior)
+				if (reviewBehavior)
 				{
 					Utilities.Printing.PrintImage(reviewBehavior.PrintImageFile);
 				}

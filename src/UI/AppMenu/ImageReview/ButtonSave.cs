@@ -12,13 +12,12 @@ namespace UI.AppMenu.ImageReview
 		{
 			set
 			{
-				Button[] array = UnityEngine.Object.FindObjectsOfType<Button>();
-				foreach (Button button in array)
+				foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
 				{
-					UIButton component = button.GetComponent<UIButton>();
-					if ((bool)component)
+					UIButton uiButton = button.GetComponent<UIButton>();
+					if (uiButton)
 					{
-						component.isEnabled = value;
+						uiButton.isEnabled = value;
 					}
 				}
 			}

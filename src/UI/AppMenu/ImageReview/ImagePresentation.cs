@@ -35,16 +35,16 @@ namespace UI.AppMenu.ImageReview
 				// The image fills 75% of the panel along its longer side, and the other side
 				// follows the aspect ratio. For example, 1000×2000 on a panel 800 high gives
 				// 600×300.
-				float num = (float)reviewBehavior.texture.width / (float)reviewBehavior.texture.height;
+				float aspectRatio = (float)reviewBehavior.texture.width / reviewBehavior.texture.height;
 				if (reviewBehavior.texture.width < reviewBehavior.texture.height)
 				{
-					uiTexture.height = (int)((float)panel.height * 0.75f);
-					uiTexture.width = (int)((float)uiTexture.height * num);
+					uiTexture.height = (int)(panel.height * 0.75f);
+					uiTexture.width = (int)(uiTexture.height * aspectRatio);
 				}
 				else
 				{
-					uiTexture.width = (int)((float)panel.width * 0.75f);
-					uiTexture.height = (int)((float)uiTexture.width / num);
+					uiTexture.width = (int)(panel.width * 0.75f);
+					uiTexture.height = (int)(uiTexture.width / aspectRatio);
 				}
 			}
 		}
