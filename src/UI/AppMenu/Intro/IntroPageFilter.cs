@@ -18,17 +18,15 @@ namespace UI.AppMenu.Intro
 			// value of 0 keeps every page.
 			if (UIManager.introPageFilter != 0)
 			{
-				List<ViewQueueEntry> list = new List<ViewQueueEntry>();
-				int i = 0;
-				for (int num = draggableViewQueue.views.Length; i < num; i++)
+				List<ViewQueueEntry> shownPages = new List<ViewQueueEntry>();
+				for (int i = 0; i < draggableViewQueue.views.Length; i++)
 				{
-					int num2 = 1 << i;
-					if ((num2 & UIManager.introPageFilter) == 0)
+					if (((1 << i) & UIManager.introPageFilter) == 0)
 					{
-						list.Add(draggableViewQueue.views[i]);
+						shownPages.Add(draggableViewQueue.views[i]);
 					}
 				}
-				draggableViewQueue.views = list.ToArray();
+				draggableViewQueue.views = shownPages.ToArray();
 			}
 			// Enabled only after filtering, so the queue never shows hidden pages.
 			draggableViewQueue.enabled = true;
