@@ -418,10 +418,10 @@ public class UIManager : ConfigurationBase
 			foreach (var item in to_list) to_list_intoString += string.Format("\"{0}\";", item.name);
 			UnityEngine.Debug.LogWarning ("UIManager: UpdateView: Already transitioning to views " + to_list_intoString);
 			var from = activeUIRootTransition.GetType().GetField("to_outro", BindingFlags.NonPublic | BindingFlags.Instance);
-			var form_list = (List<ViewElement>)from.GetValue(activeUIRootTransition);
-			string form_list_outroString = string.Empty;
-			foreach (var item in form_list) form_list_outroString += string.Format("\"{0}\";", item.name);
-			UnityEngine.Debug.LogWarning ("UIManager: UpdateView: Already transitioning from views " + form_list_outroString);
+			var from_list = (List<ViewElement>)from.GetValue(activeUIRootTransition);
+			string from_list_outroString = string.Empty;
+			foreach (var item in from_list) from_list_outroString += string.Format("\"{0}\";", item.name);
+			UnityEngine.Debug.LogWarning ("UIManager: UpdateView: Already transitioning from views " + from_list_outroString);
 			ErrorSystem.RaiseSoftError(new Exception("UIManager: UpdateView: Was told to update the root view when an active root was transitioning."));
 			activeUIRootTransition.on_finished = null;
 			activeUIRootTransition.End();

@@ -149,11 +149,11 @@ public class ViewElement : MonoBehaviour
 		
 		// An outro that was played forwards leaves the screen, so its element is destroyed; a
 		// reversed outro keeps it.
-		bool previous_was_backwards = active_transition != null && !active_transition.anim_backwards;
+		bool played_forwards = active_transition != null && !active_transition.anim_backwards;
 		
 		EndTransition();
 		
-		if(previous_was_backwards) {
+		if(played_forwards) {
 			gameObject.name = string.Empty; // prevent further caching
 			Destroy(gameObject);
 		}

@@ -245,7 +245,6 @@ public class ViewElementBranch : MonoBehaviour {
                 currentTransition = null;
                 transition.End();
                 transition.on_finished = null;
-                transition = null;
             }
         }
 
@@ -285,11 +284,11 @@ public class ViewElementBranch : MonoBehaviour {
                 }
 
                 //if there is a close method associated with this branch, call it now that the transition has completed.
-                Action<string> temp = finishedMethod;
+                Action<string> finished = finishedMethod;
                 finishedMethod = null;
 
-                if (temp != null) {
-                    temp(name);
+                if (finished != null) {
+                    finished(name);
                 }
             }
 

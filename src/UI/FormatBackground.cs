@@ -101,7 +101,7 @@ public class FormatToScreenFitAtTextureAspect : FormatTexture
         // The side where the texture is relatively wider matches the panel, so the texture covers
         // the screen, e.g. 2:1 on a 16:9 screen with panel width 1920 gives scale 1920/w.
         float scale = textureAspect > screenAspect ?
-            (float)metrics.width / textureSize.x : (float)metrics.height / textureSize.y;
+            metrics.width / textureSize.x : metrics.height / textureSize.y;
         
         // Rounding up keeps the edges covered despite fractional sizes.
         uiTexture.width = (int)Mathf.Ceil(textureSize.x * scale);

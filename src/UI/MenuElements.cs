@@ -333,7 +333,7 @@ public struct ElementGroupData
 		GenerateOutro(elementAnim, anchor, elementName, currentElementPosition);
 		
 		// E.g. position -50 and widget height 80 leave the next element at -130.
-		currentElementPosition = currentElementPosition - (float)elementWidget.height;
+		currentElementPosition = currentElementPosition - elementWidget.height;
 	}
 	
 	private static void GenerateOutro(Animation animation, UIWidget menuAnchor, string path, float currentElementPosition)
@@ -348,7 +348,7 @@ public struct ElementGroupData
 		animationKeyFrames.Add(keyFrame);
 		
 		animationTime += timeToBounceStart;
-		keyFrame = new Keyframe(animationTime, -(float)menuAnchor.height);
+		keyFrame = new Keyframe(animationTime, -menuAnchor.height);
 		animationKeyFrames.Add(keyFrame);
 		
 		AnimationCurve anim = new AnimationCurve(animationKeyFrames.ToArray());
@@ -371,12 +371,12 @@ public struct ElementGroupData
 		List<Keyframe> animationKeyFrames = new List<Keyframe>();
 		float animationTime = 0.0f;
 		
-		Keyframe keyFrame = new Keyframe(animationTime, -(float)menuAnchor.height);
+		Keyframe keyFrame = new Keyframe(animationTime, -menuAnchor.height);
 		keyFrame.inTangent = keyFrame.outTangent = 0.0f;
 		animationKeyFrames.Add(keyFrame);
 		
 		animationTime += currentDelay;
-		keyFrame = new Keyframe(animationTime, -(float)menuAnchor.height);
+		keyFrame = new Keyframe(animationTime, -menuAnchor.height);
 		keyFrame.inTangent = keyFrame.outTangent = 0.0f;
 		animationKeyFrames.Add(keyFrame);
 		// Each element's intro starts introDelay after the previous one, e.g. header 0 s, first
