@@ -41,7 +41,7 @@ namespace UI.AppMenu.ArMenu {
 		/// Only the first four button types have a localisation key. GetButtonLocalizationKey
 		/// guards the index with &lt; 4.
 		/// </summary>
-		static readonly string[] staticButtonLocaliztionKeys = new string[] {
+		static readonly string[] staticButtonLocalizationKeys = new string[] {
 			"photo",
 			"share",
 			"flame",
@@ -234,7 +234,7 @@ namespace UI.AppMenu.ArMenu {
 		}
 
 		void GetButtonLocalizationKey( TierButtonData.ButtonType buttonType, CardBase cardBase, out string key, out string text ) {
-			key = (int)buttonType < 4 ? staticButtonLocaliztionKeys[ (int)buttonType ] : string.Empty;
+			key = (int)buttonType < 4 ? staticButtonLocalizationKeys[ (int)buttonType ] : string.Empty;
 			text = buttonType == TierButtonData.ButtonType.Experience && cardBase != null ? cardBase.Title : string.Empty;
 		}
 
