@@ -48,18 +48,13 @@ public class FileDownloader : IFileDownloader
     /// </summary>
     public void CreateDownload(string url, string dest, DownloadCompleted callback, CoreWebClient.HTTPMethod httpMethod, byte[] postData)
     {
-        var localUrl = url;
-        var localDest = dest;
-        var localCallback = callback;
-        var localMethod = httpMethod;
-        var localPostData = postData;
         lock (modifyingDownloadsLock)
         {
-            if (!downloads.ContainsKey(localUrl))
+            if (!downloads.ContainsKey(url))
             {
-                Debug.Log("FILE_DOWNLOAD: ADD: " + localUrl);
+                Debug.Log("FILE_DOWNLOAD: ADD: " + url);
                 downloads.Add(url,
-                    new FileDownload(localUrl, localDest, localCallback, GetTotalDownloadedPercent, HandleFinishedDownloads, downloadTimeout, localMethod, localPostData));
+                    new FileDownload(url, dest, callback, UpdateTotalDownloaded, HandleFinishedDownloads, downloadTimeout, httpMethod, postData));
                 Count = downloads.Count;
             }
         }
@@ -67,17 +62,16 @@ public class FileDownloader : IFileDownloader
 
     public void CancelDownload(string url)
     {
-        var localUrl = url;
         lock (modifyingDownloadsLock)
         {
-            if (downloads.ContainsKey(localUrl))
+            if (downloads.ContainsKey(url))
             {
-                downloads[localUrl].CancelDownload();
+                downloads[url].CancelDownload();
                 HandleFinishedDownloads();
             }
             else
             {
-                RaiseSoftError(new IOException("File Download: Cancel Download: Not Downloading File: " + localUrl));
+                RaiseSoftError(new IOException("File Download: Cancel Download: Not Downloading File: " + url));
             }
         }
     }
@@ -86,10 +80,10 @@ public class FileDownloader : IFileDownloader
     {
         lock (modifyingDownloadsLock)
         {
-            String[] localUrl = downloads.Keys.ToArray();
-            for (int i = 0; i < localUrl.Length; ++i)
+            String[] urls = downloads.Keys.ToArray();
+            for (int i = 0; i < urls.Length; ++i)
             {
-                downloads[localUrl[i]].CancelDownload();
+                downloads[urls[i]].CancelDownload();
             }
             HandleFinishedDownloads();
         }
@@ -157,14 +151,13 @@ public class FileDownloader : IFileDownloader
     /// received, totalDownloaded grows by 200. A count that goes down triggers a full resum on the
     /// next update.
     /// </summary>
-    void GetTotalDownloadedPercent(string url, long bytesReceived, long bytesTotal, long lastBytesRecieved, long lastBytesTotal)
+    void UpdateTotalDownloaded(string url, long bytesReceived, long bytesTotal, long lastBytesRecieved, long lastBytesTotal)
     {
-        var localUrl = url;
         lock (calculatingDownloadLock)
         {
             lock (modifyingDownloadsLock)
             {
-                if (!downloads.ContainsKey(localUrl))
+                if (!downloads.ContainsKey(url))
                 {
                     return;//already removed
                 }
@@ -338,7 +331,7 @@ public class FileDownloader : IFileDownloader
 
         void Download(int downloadTimeoutMilliseconds, CoreWebClient.HTTPMethod httpMethod, byte[] postData)
         {
-            var localUrl = new Uri(url);
+            var uri = new Uri(url);
             // For requests other than POST, the size is read from a header request ahead of time,
             // so overall progress has a total before the body arrives.
             if(httpMethod != CoreWebClient.HTTPMethod.POST)
@@ -349,15 +342,15 @@ public class FileDownloader : IFileDownloader
                     string contentLength;
                     if (headers.TryGetValue("Content-Length", out contentLength))
                     {
-                        long tmp;
-                        Int64.TryParse(headers["Content-Length"], out tmp);
+                        long length;
+                        Int64.TryParse(headers["Content-Length"], out length);
                         // The total only grows, and a parse failure gives 0, which is ignored.
                         // The previous total is passed so a size already counted from progress is
                         // not added again.
                         long lastTotal = totalAmount;
-                        if (totalAmount < tmp)
+                        if (totalAmount < length)
                         {
-                            totalAmount = tmp;
+                            totalAmount = length;
                         }
                         requestUpdated(url, 0, totalAmount, 0, lastTotal);
                     }
@@ -373,7 +366,7 @@ public class FileDownloader : IFileDownloader
             //Attach to completed to check status of requests
             client.DownloadFileCompleted += HandleClientDownloadFileCompleted;
             client.DownloadProgressChanged += HandleClientDownloadProgressChanged;
-            client.DownloadFileAsync(localUrl, dest);
+            client.DownloadFileAsync(uri, dest);
         }
 
         void HandleClientDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
