@@ -127,50 +127,44 @@ public class DownloadManager : IConnectivityResponder
     /// </summary>
     public void Download(string url, IOManager.IORequestComplete callback, CoreWebClient.HTTPMethod httpMethod = CoreWebClient.HTTPMethod.NONE, byte[] postData = null)
     {
-        var localUrl = url;
-
-        if (string.IsNullOrEmpty(localUrl))
+        if (string.IsNullOrEmpty(url))
         {
-            Utilities.Log.Error(string.Concat("DownloadManager: Download: url cannot be null."));
+            Utilities.Log.Error("DownloadManager: Download: url cannot be null.");
             return;
         }
 
-        var localCallback = callback;
-        var localHttpMethod = httpMethod;
-        var localPostData = postData;
-
-        if (downloadCallbacks.ContainsKey(localUrl))
+        if (downloadCallbacks.ContainsKey(url))
         {
             // Remove before add so a callback that is already queued for this URL is registered
             // only once and is never invoked twice.
-            downloadCallbacks[localUrl] -= localCallback;
-            downloadCallbacks[localUrl] += localCallback;
+            downloadCallbacks[url] -= callback;
+            downloadCallbacks[url] += callback;
         }
         else
         {
             // The cache check may run its callback later, so a second request for the same URL can
             // arrive in between; the key is checked again inside the callback.
-            fileCacheManager.CheckCache(localUrl, (inCache, localPath) =>
+            fileCacheManager.CheckCache(url, (inCache, localPath) =>
                                                   {
                                                       if (inCache)
                                                       {
                                                           // A cached file is reported as success with a null
                                                           // error, with no download and no entry in
                                                           // downloadCallbacks.
-                                                          localCallback(null);
+                                                          callback(null);
                                                       }
-                                                      else if (!downloadCallbacks.ContainsKey(localUrl))
+                                                      else if (!downloadCallbacks.ContainsKey(url))
                                                       {
                                                           // The first caller for a URL owns the download;
                                                           // later callers for that URL only join the multicast
                                                           // delegate until DownloadComplete removes the entry.
-                                                          downloadCallbacks.Add(localUrl, localCallback);
-                                                          fileDownloader.CreateDownload(localUrl, localPath, DownloadComplete, localHttpMethod, localPostData);
+                                                          downloadCallbacks.Add(url, callback);
+                                                          fileDownloader.CreateDownload(url, localPath, DownloadComplete, httpMethod, postData);
                                                       }
                                                       else
                                                       {
-                                                          downloadCallbacks[localUrl] -= localCallback;
-                                                          downloadCallbacks[localUrl] += localCallback;
+                                                          downloadCallbacks[url] -= callback;
+                                                          downloadCallbacks[url] += callback;
                                                       }
                                                   });
         }
@@ -202,10 +196,9 @@ public class DownloadManager : IConnectivityResponder
 
     private void DownloadComplete(string url, CacheData data, string error)
     {
-        var localError = error;
         IOManager.IORequestComplete methodToCall = null;
 
-        if (string.IsNullOrEmpty(localError))
+        if (string.IsNullOrEmpty(error))
         {
             Log("Download Manager: Processing finished file: " + url);
             // The file is registered in the cache only on success. On failure the waiting
@@ -228,7 +221,7 @@ public class DownloadManager : IConnectivityResponder
             {
                 // DownloadComplete may run off the main thread; the delegate is captured once and
                 // run on the main thread through Loom.
-                Loom.QueueOnMainThread(() => { methodToCall(localError); });
+                Loom.QueueOnMainThread(() => { methodToCall(error); });
             }
         }
     }
@@ -273,12 +266,11 @@ public class DownloadManager : IConnectivityResponder
         }
         catch (WebException e)
         {
-            var localE = e;
             // The request stream could not be opened, so nothing has been sent. The error is
             // raised and callback gets null on the main thread.
             Loom.QueueOnMainThread(() =>
                                     {
-                                        ErrorSystem.RaiseHardError(localE, GlobalDataKeys.ErrorKeys.UPLOAD_ERROR);
+                                        ErrorSystem.RaiseHardError(e, GlobalDataKeys.ErrorKeys.UPLOAD_ERROR);
                                         callback(null);
                                     });
             return;
@@ -332,7 +324,6 @@ public class DownloadManager : IConnectivityResponder
         }
         catch(Exception ex)
         {
-            var localEx = ex;
             if (wresp != null)
             {
                 wresp.Close();
@@ -341,7 +332,7 @@ public class DownloadManager : IConnectivityResponder
             
             Loom.QueueOnMainThread(() =>
             {
-                ErrorSystem.RaiseHardError(localEx, GlobalDataKeys.ErrorKeys.UPLOAD_ERROR);
+                ErrorSystem.RaiseHardError(ex, GlobalDataKeys.ErrorKeys.UPLOAD_ERROR);
                 callback(null);
             });
         }
@@ -521,8 +512,7 @@ public class DownloadManager : IConnectivityResponder
         {
             local = GlobalDataKeys.IO.Protocols.FILE + local;
         }
-        WWW www = new WWW(local);
-        return www;
+        return new WWW(local);
     }
 
     /// <summary>
@@ -981,18 +971,18 @@ public class DownloadManager : IConnectivityResponder
 
     public ScreenshotResponse ProcessScreenshotResponse(string response)
     {
-        ScreenshotResponse target = null;
+        ScreenshotResponse screenshotResponse = null;
 
         try
         {
-            target = serializationHandler.Deserialize<ScreenshotResponse>(response);
+            screenshotResponse = serializationHandler.Deserialize<ScreenshotResponse>(response);
         }
         catch (Exception e)
         {
             ErrorSystem.RaiseHardError(e, GlobalDataKeys.ErrorKeys.INTERNAL_ERROR);
         }
 
-        return target == null ? null : target;
+        return screenshotResponse;
     }
 
     #endregion
@@ -1044,8 +1034,7 @@ public class DownloadManager : IConnectivityResponder
             string data = PlayerPrefs.GetString(key);
             try
             {
-                T objectData = serializationHandler.Deserialize<T>(data);
-                return objectData;
+                return serializationHandler.Deserialize<T>(data);
             }
             catch (Exception e)
             {
