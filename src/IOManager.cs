@@ -423,15 +423,15 @@ public class IOManager : MonoBehaviour
     public static string GetLocalPath(string path, bool removeFromCache = false)
     {
         // The path is returned unchanged, even when empty.
-        string re = instance.downloadManager.GetLocalPath(path);
+        string localPath = instance.downloadManager.GetLocalPath(path);
 
-        if ( string.IsNullOrEmpty(re) )
+        if ( string.IsNullOrEmpty(localPath) )
         {
             // A miss is reported as a soft error, not thrown. Callers must still check for an
             // empty string.
             ErrorSystem.RaiseSoftError( new FileNotFoundException( "IO Manager: Get Local Path: File Not Found in Cache" ) );
         }
-        return re;
+        return localPath;
     }
 
     /// <summary>
@@ -721,14 +721,13 @@ public class IOManager : MonoBehaviour
     /// Requests a target using the POST request type. Gets back a low of information, but needs access to the server.
     /// </summary>
     /// <param name="targetID">The target ID.</param>
-    /// <param name="finishedCallback">The callback for when the work is completed.</param>
-    private static void PostTarget(string targetID, AssetReturned<Target> finishedCallback)
+    /// <param name="callback">The callback for when the work is completed.</param>
+    private static void PostTarget(string targetID, AssetReturned<Target> callback)
     {
         string url = instance.reqGen.GetTargetPostURL(targetID);
 
         //build the post data...
         string postData = String.Empty;
-        var callback = finishedCallback;
 
         // The values are joined as form fields, and the whole body is sent as ASCII below.
         postData += "type=vws_target";
@@ -992,15 +991,13 @@ public class IOManager : MonoBehaviour
     /// <param name="data">Raw string data.</param>
     public static Target ProcessTarget(string data)
     {
-        Target re = instance.downloadManager.ProcessTarget(data);
-        return re;
+        return instance.downloadManager.ProcessTarget(data);
     }
     // Preparation for Analytics
 
     public static string ProcessAnalyticProperties(object data)
     {
-        string json = instance.downloadManager.ProcessAnalyticProperties(data);
-        return json;
+        return instance.downloadManager.ProcessAnalyticProperties(data);
     }
 
     /// <summary>
@@ -1021,7 +1018,6 @@ public class IOManager : MonoBehaviour
     /// <param name="key">Key.</param>
     public static T ReadFromKey<T>(string key)
     {
-        T data = instance.downloadManager.ReadFromKey<T>(key);
-        return data;
+        return instance.downloadManager.ReadFromKey<T>(key);
     }
 }

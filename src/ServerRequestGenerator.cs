@@ -75,10 +75,8 @@ public class ServerRequestGenerator
     private string GetBaseRequest(string requestType, string requestID)
     {
         // The template takes the base URL, the request type and the id as {0}, {1} and {2}.
-        var re = string.Format(GlobalDataKeys.IO.ServerRequests.Templates.SERVER_BASE_REQUEST_TEMPLATE, 
+        return string.Format(GlobalDataKeys.IO.ServerRequests.Templates.SERVER_BASE_REQUEST_TEMPLATE, 
             ConfigurationManager.CurrentIdentity.BaseRequestURL, requestType, requestID);
-
-        return re;
     }
 
     /// <summary>
@@ -89,10 +87,8 @@ public class ServerRequestGenerator
     private string GetBaseRequest(string requestType)
     {
         // The POST template takes only the base URL and the request type.
-        var re = string.Format(GlobalDataKeys.IO.ServerRequests.Templates.SERVER_BASE_REQUEST_TEMPLATE_POST, 
+        return string.Format(GlobalDataKeys.IO.ServerRequests.Templates.SERVER_BASE_REQUEST_TEMPLATE_POST, 
             ConfigurationManager.CurrentIdentity.BaseRequestURL, requestType);
-
-        return re;
     }
 
 	/// <summary>
