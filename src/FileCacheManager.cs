@@ -165,34 +165,32 @@ public class FileCacheManager : IFileCacheManager
     /// </summary>
     public void CheckCache(string url, Action<bool, string> callback)
     {
-        var localUrl = url;
-        var localCallback = callback;
-        if (localUrl.StartsWith(ApplicationCachePath) || localUrl.StartsWith(StreamingAssetsPath))
+        if (url.StartsWith(ApplicationCachePath) || url.StartsWith(StreamingAssetsPath))
         {
-            localCallback(true, localUrl.Contains(GlobalDataKeys.IO.Protocols.FILE) ? localUrl : GlobalDataKeys.IO.Protocols.FILE + localUrl);
+            callback(true, url.Contains(GlobalDataKeys.IO.Protocols.FILE) ? url : GlobalDataKeys.IO.Protocols.FILE + url);
             return;
         }
 
         lock (cacheLock)
         {
-            if (cache.ContainsKey(localUrl))
+            if (cache.ContainsKey(url))
             {
-                CacheData cacheData = cache[localUrl];
+                CacheData cacheData = cache[url];
 
                 if (!File.Exists(cacheData.localPath))
                 {
                     // The manifest listed a file that is gone from disk, so the entry is dropped.
                     // The manifest is not rewritten here.
-                    cache.Remove(localUrl);
+                    cache.Remove(url);
                     Debug.Log("In Cache, Not On Disk");
 
-                    localCallback(false, GenerateLocalPath(localUrl));
+                    callback(false, GenerateLocalPath(url));
                     return;
                 }
 
                 // This callback may run after the cache lock is released and on another thread,
                 // so it takes the lock again before it touches the cache.
-                getHeaders(localUrl, headers =>
+                getHeaders(url, headers =>
                 {
                     lock (cacheLock)
                     {
@@ -202,8 +200,8 @@ public class FileCacheManager : IFileCacheManager
                             // Last-Modified date decides.
                             if (headers.ContainsKey("ETag") && cacheData.etag == headers["ETag"])
                             {
-                                Log("File Cache Manager: ETags Match" + localUrl);
-                                localCallback(true, cacheData.localPath);
+                                Log("File Cache Manager: ETags Match" + url);
+                                callback(true, cacheData.localPath);
                                 return;
                             }
 
@@ -217,28 +215,28 @@ public class FileCacheManager : IFileCacheManager
                                 DateTime.TryParse(headers["Last-Modified"], out serverLastModified);
                                 if (cacheData.serverLastAccess == serverLastModified)
                                 {
-                                    Log("File Cache Manager: Last Modified Dates Match " + localUrl);
-                                    localCallback(true, cacheData.localPath);
+                                    Log("File Cache Manager: Last Modified Dates Match " + url);
+                                    callback(true, cacheData.localPath);
                                     return;
                                 }
                                 else
                                 {   
-                                    Utilities.Log.Warning(String.Format("File Cache Manager: Last Modified Mismatch: url=\"{0}\", header string value=\"{1}\", header dateTime value=\"{2}\", cacheData compared={3}", localUrl, headers["Last-Modified"], serverLastModified.ToString(), cacheData.ToString()));
+                                    Utilities.Log.Warning(String.Format("File Cache Manager: Last Modified Mismatch: url=\"{0}\", header string value=\"{1}\", header dateTime value=\"{2}\", cacheData compared={3}", url, headers["Last-Modified"], serverLastModified.ToString(), cacheData.ToString()));
                                 }
                             }
 
-                            Log("File Cache Manager: File in Cache, In Cache, Not Up to Date: " + localUrl);
+                            Log("File Cache Manager: File in Cache, In Cache, Not Up to Date: " + url);
 
                             // The entry is stale, so its file and entry are removed before a new path
                             // is issued.
-                            RemoveFile(localUrl, cacheData, true);
-                            localCallback(false, GenerateLocalPath(localUrl));
+                            RemoveFile(url, cacheData, true);
+                            callback(false, GenerateLocalPath(url));
                         }
                         else
                         {
                             // If the header request failed, for example while offline, the existing
                             // copy is still reported as usable, with its cached path.
-                            localCallback(true, cacheData.localPath);
+                            callback(true, cacheData.localPath);
                         }
                     }
                 });
@@ -246,7 +244,7 @@ public class FileCacheManager : IFileCacheManager
             else
             {
                 Log("Not In Cache");
-                localCallback(false, GenerateLocalPath(localUrl));
+                callback(false, GenerateLocalPath(url));
             }
         }
     }

@@ -24,12 +24,9 @@ namespace Utilities
         /// <param name="handler">Handler.</param>
         public static void AsyncGetHeaders(string url, Action<Dictionary<string, string>> handler)
         {
-            var targetURL = url;
-            var localHandler = handler;
-
             // Only HTTP(S) URLs produce an HttpWebRequest; for any other scheme the handler is
             // never called.
-            if (WebRequest.Create(targetURL) is HttpWebRequest request)
+            if (WebRequest.Create(url) is HttpWebRequest request)
             {
                 request.Credentials = CredentialCache.DefaultCredentials;
                 // A HEAD request fetches the headers only, without downloading the body.
@@ -42,7 +39,7 @@ namespace Utilities
                     // Unity's main thread.
                     Loom.QueueOnMainThread(() =>
                     {
-                        localHandler(headerDictionary);
+                        handler(headerDictionary);
                     });
                 });
             }
