@@ -160,7 +160,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 			status = verifyStatus.OTHER_REJECT;
 		}
 		X509Certificate2 cert2 = new X509Certificate2(certificate);
-		if ((object)cert2 == null)
+		if (cert2 == null)
 		{
 			report += string.Format("Failed to create X509Certificate2 from certificate");
 			status = verifyStatus.OTHER_REJECT;
@@ -197,7 +197,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 				chain.ChainPolicy.ExtraStore.AddRange(Roots);
 
 				report += string.Format("Chain verification flags: {0}", chain.ChainPolicy.VerificationFlags) + System.Environment.NewLine;
-				report += string.Format("Chain verification time: {0}", (DateTime)chain.ChainPolicy.VerificationTime) + System.Environment.NewLine;
+				report += string.Format("Chain verification time: {0}", chain.ChainPolicy.VerificationTime) + System.Environment.NewLine;
 
 				// May throw ArgumentException if certificate data is corrupt, leaving in place for now.
 				try
