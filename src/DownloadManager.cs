@@ -315,9 +315,9 @@ public class DownloadManager : IConnectivityResponder
             rs.Close();
 
             wresp = wr.GetResponse();
-            var stream2 = wresp.GetResponseStream();
-            var reader2 = new StreamReader(stream2);
-            var responseString =reader2.ReadToEnd();
+            var responseStream = wresp.GetResponseStream();
+            var reader = new StreamReader(responseStream);
+            var responseString =reader.ReadToEnd();
             wresp.Close();
             Debug.Log(string.Format("File uploaded, server response is: {0}", responseString));
             Loom.QueueOnMainThread(() => callback(responseString));
@@ -434,8 +434,7 @@ public class DownloadManager : IConnectivityResponder
         using (var www = SetUpWWW(url, removeFromCache))
         {
             yield return www;
-            AudioClip response = www.audioClip;
-            callback(response, url, www.error);
+            callback(www.audioClip, url, www.error);
 
             if (removeFromCache)
             {
