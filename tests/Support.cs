@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>A fresh engine scene for each test: own folders, own StreamingAssets copy, own content server.</summary>
@@ -75,9 +77,12 @@ public sealed class TestApp : IDisposable
   public ApplicationManager Boot(ApplicationManager.ApplicationState until = ApplicationManager.ApplicationState.Menu, bool useLocalConfig = true)
   {
     var app = Program.BuildScene(useLocalConfig);
+    booted.Add(app);
     Assert(EngineHost.RunUntil(() => app.State == until, 60f), "app reached " + until + ", is " + app.State);
     return app;
   }
+
+  readonly List<ApplicationManager> booted = new List<ApplicationManager>();
 
   static void Assert(bool ok, string what) { if (!ok) throw new Exception("expected: " + what); }
 
@@ -168,15 +173,18 @@ public sealed class TestApp : IDisposable
 
   public void Dispose()
   {
-    // A thread of this app can outlive it (a download's late error is still logged): its reporter then reads the IP
-    // and position that it had here, not the Core that is cleared below.
-    var reporter = ApplicationManager.Instance?.GetAnalyticsWrapper();
+    // A thread of this test's apps can outlive them (a download's late error is still logged): their reporters then
+    // read the IP and position that they had here, not the Core that is cleared below.
+    if (ApplicationManager.Instance != null) booted.Add(ApplicationManager.Instance);
     EngineHost.Quit();
-    if (reporter != null && (object)Utilities.Core.Instance != null)
+    if ((object)Utilities.Core.Instance != null)
     {
       var (ip, at) = (Utilities.Core.ipAddress, Utilities.Core.Coordinates);
-      ARRun.Set(reporter, "ipAddressGetter", (Func<IPResult>)(() => ip));
-      ARRun.Set(reporter, "coordinatesGetter", (Func<CoordinateResult>)(() => at));
+      foreach (var reporter in booted.Select(app => app.GetAnalyticsWrapper()).Where(r => r != null))
+      {
+        ARRun.Set(reporter, "ipAddressGetter", (Func<IPResult>)(() => ip));
+        ARRun.Set(reporter, "coordinatesGetter", (Func<CoordinateResult>)(() => at));
+      }
     }
     EngineHost.Reset();
     ClearProcessState();
