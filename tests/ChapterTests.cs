@@ -455,7 +455,7 @@ public class ChapterTests
       Box("wide", target.transform, new Vector3(-1, -0.5f, -0.5f), new Vector3(1, 0.5f, 0.5f));
       target.transform.localRotation = Quaternion.AngleAxis(90, Vector3.forward);
       UnityEngine.Object.DestroyImmediate(content);
-      Targets.Chapters.Transitions.TransitionUtilitiy.GetRenereringBounds(target, target, out Bounds? bounds, Space.Self);
+      Targets.Chapters.Transitions.TransitionUtility.GetRenderingBounds(target, target, out Bounds? bounds, Space.Self);
       Assert.True((bounds.Value.size - new Vector3(2, 1, 1)).magnitude < 1e-4f, "in the target's own axes: " + bounds.Value.size);
     }
   }

@@ -34,7 +34,7 @@ namespace Targets.Chapters.Transitions.Animations {
 
 			// Create the minimum and maximum normalized renering bounds.
 			Bounds? bounds = null;
-			TransitionUtilitiy.GetRenereringBounds(behaviorGameObject, targetGameObject, out bounds, Space.Self);
+			TransitionUtility.GetRenderingBounds(behaviorGameObject, targetGameObject, out bounds, Space.Self);
 
 			// Grab only the maximum normalized height.
 			if (bounds != null)

@@ -26,7 +26,7 @@ namespace Targets.Chapters.Transitions.Animations {
             // startPosition keeps its zero initial value, so Reset moves the object to its
             // parent's origin.
             Quaternion endRotation = startRotation = transitionGameObject.transform.localRotation;
-            TransitionUtilitiy.GetRenereringBounds(transitionGameObject, targetGameObject, out bounds, Space.Self);
+            TransitionUtility.GetRenderingBounds(transitionGameObject, targetGameObject, out bounds, Space.Self);
             if (bounds != null) {
                 pivot = GetPivot((Bounds)bounds);
                 

@@ -129,7 +129,7 @@ namespace Targets.Chapters.Transitions.Animations {
             }
             furthestLeft = furthestRight = behaviorGameObject.transform.position;
             Bounds? bounds = null;
-            TransitionUtilitiy.GetRenereringBounds(behaviorGameObject, targetGameObject, out bounds, Space.World);
+            TransitionUtility.GetRenderingBounds(behaviorGameObject, targetGameObject, out bounds, Space.World);
             if (bounds == null)
                 return;
 

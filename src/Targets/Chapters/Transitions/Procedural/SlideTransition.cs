@@ -34,7 +34,7 @@ namespace Targets.Chapters.Transitions.Procedural {
             
             Vector3 planeCenter = Vector3.zero;
             Bounds? bounds = null;
-            TransitionUtilitiy.GetRenereringBounds(behaviorGameObject, targetGameObject, out bounds, Space.World);
+            TransitionUtility.GetRenderingBounds(behaviorGameObject, targetGameObject, out bounds, Space.World);
             float maxBoundSize = 0.0f;
             if (bounds != null) {
                 maxBoundSize = Mathf.Max(((Bounds)bounds).size.x, ((Bounds)bounds).size.y, ((Bounds)bounds).size.z);

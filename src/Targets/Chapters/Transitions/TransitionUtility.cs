@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Targets.Chapters.Transitions {
 
-	public static class TransitionUtilitiy {
+	public static class TransitionUtility {
 
 		/// <summary>
 		/// Utilizing MeshRenderers, this method goes through the experience and attempts to
@@ -16,7 +16,7 @@ namespace Targets.Chapters.Transitions {
 		/// <param name="targetGameObject">Target game object.</param>
 		/// <param name="bounds">Null if no mesh renderers are found, otherwise, the bounds.</param>
 		/// <param name="space">Space.</param>
-		public static void GetRenereringBounds( GameObject behaviorGameObject, 
+		public static void GetRenderingBounds( GameObject behaviorGameObject, 
 		                                       GameObject targetGameObject,
 		                                       out Bounds? bounds, 
 		                                       Space space)
@@ -25,14 +25,14 @@ namespace Targets.Chapters.Transitions {
 			
 			if (behaviorGameObject == null)
 			{
-				Log.Error("Targets.Chapters.Transitions.Animations.AnimatedTransition: GetRenereringBounds: " +
+				Log.Error("Targets.Chapters.Transitions.Animations.AnimatedTransition: GetRenderingBounds: " +
 					"Supplied behaviorGameObject was invalid.");
 				return;
 			}
 			
 			if (targetGameObject == null)
 			{
-				Log.Error("Targets.Chapters.Transitions.Animations.AnimatedTransition: GetRenereringBounds: " +
+				Log.Error("Targets.Chapters.Transitions.Animations.AnimatedTransition: GetRenderingBounds: " +
 					"Supplied targetGameObject was invalid.");
 				return;
 			}
@@ -114,5 +114,5 @@ namespace Targets.Chapters.Transitions {
 			}
 		}
 
-	} // End TransitionUtilitiy
+	} // End TransitionUtility
 }
