@@ -33,8 +33,7 @@ namespace Targets.Chapters.Transitions.Animations {
                 // The flip axis is perpendicular to both the parent's forward and the object's
                 // down direction. If those two are parallel, the cross product is zero and so is
                 // the axis.
-                Vector3 normal = Vector3.Cross(this.goParent.forward, -transitionGameObject.transform.up).normalized;
-                angles = normal;
+                angles = Vector3.Cross(this.goParent.forward, -transitionGameObject.transform.up).normalized;
                 endRotation = Quaternion.AngleAxis(90, angles) * startRotation;
 
                 #region DEBUG
@@ -54,7 +53,7 @@ namespace Targets.Chapters.Transitions.Animations {
 
             // With 20 steps of 0.1 and a length of 2, position keys run from time 0.1 to 2.0, so
             // progress reaches 1. The name check turns on per-key logging for one specific clone.
-            BuildPrositionCurve(ref clip, startPosition, pivot, 2f, 20, angles, 0f, 90f, direction, goParent, transitionGameObject.name == "Chapter 1(Clone)");
+            BuildPositionCurve(ref clip, startPosition, pivot, 2f, 20, angles, 0f, 90f, direction, goParent, transitionGameObject.name == "Chapter 1(Clone)");
             // Rotation keys start at time 0 and step by 0.05 until 2, giving about 40 keys, ending
             // just before progress 1.
             BuildRotationCurve(ref clip, startRotation, endRotation, 2f, 20, direction);
@@ -74,7 +73,7 @@ namespace Targets.Chapters.Transitions.Animations {
         /// Samples a position for each step. The start position is un-rotated by a slerped quarter
         /// turn, then turned about the pivot by a lerp between start and end degrees.
         /// </summary>
-        private static void BuildPrositionCurve(ref AnimationClip clip, Vector3 startValue, Vector3 pivotPoint, float curveLength, int steps, Vector3 angles, float start, float end, Direction direction, Transform goParent, bool debug) {
+        private static void BuildPositionCurve(ref AnimationClip clip, Vector3 startValue, Vector3 pivotPoint, float curveLength, int steps, Vector3 angles, float start, float end, Direction direction, Transform goParent, bool debug) {
             List<Keyframe>[] curveSteps = new List<Keyframe>[] { new List<Keyframe>(), new List<Keyframe>(), new List<Keyframe>() };
 
             float stepLength = curveLength / steps;
@@ -83,7 +82,7 @@ namespace Targets.Chapters.Transitions.Animations {
                 stepProgress = Mathf.Min(stepProgress + stepLength, curveLength);
                 float progressAmount = stepProgress / curveLength;
                 // Out reverses progress, so the same path is sampled from the other end.
-                if ((int)direction == (int)Direction.Out) {
+                if (direction == Direction.Out) {
                     progressAmount = 1.0f - progressAmount;
                 }
                 Quaternion forward = Quaternion.Slerp(Quaternion.identity, Quaternion.AngleAxis(90, angles), 1.0f - progressAmount);
@@ -119,7 +118,7 @@ namespace Targets.Chapters.Transitions.Animations {
             float stepProgress = 0.0f;
             while (stepProgress < curveLength) {
                 float progressAmount = stepProgress / curveLength;
-                if ((int)direction == (int)Direction.Out) {
+                if (direction == Direction.Out) {
                     progressAmount = 1.0f - progressAmount;
                 }
                 Quaternion curRot = Quaternion.Slerp(startRot, endRot, progressAmount);

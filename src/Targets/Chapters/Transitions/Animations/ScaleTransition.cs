@@ -11,7 +11,7 @@ namespace Targets.Chapters.Transitions.Animations {
             clip.wrapMode = WrapMode.Default;
 
             // Time in seconds of the second key, which is the clip's length.
-            const float MagicNumber = 0.38196602f;
+            const float TRANSITION_TIME = 0.38196602f;
 
             for (int axis = 0; axis < 3; ++axis) {
                 float localValue = transitionGameObject.transform.localScale[axis];
@@ -19,10 +19,10 @@ namespace Targets.Chapters.Transitions.Animations {
                 List<Keyframe> curveSteps = new List<Keyframe>();
                 // In starts at zero and ends at the current scale; Out goes the other way. Only
                 // the first key has flat tangents.
-                Keyframe frame = new Keyframe(0, (int)direction == (int)Direction.In ? 0 : localValue);
+                Keyframe frame = new Keyframe(0, direction == Direction.In ? 0 : localValue);
                 frame.outTangent = frame.inTangent = 0;
                 curveSteps.Add(frame);
-                frame = new Keyframe(MagicNumber, (int)direction == (int)Direction.In ? localValue : 0);
+                frame = new Keyframe(TRANSITION_TIME, direction == Direction.In ? localValue : 0);
                 curveSteps.Add(frame);
 
 

@@ -18,10 +18,10 @@ namespace Targets.Chapters.Transitions.Animations {
 
                 List<Keyframe> curveSteps = new List<Keyframe>();
                 // Out runs from the off-screen point to the current position; In runs the reverse.
-                Keyframe frame = new Keyframe(0, (int)direction == (int)Direction.Out ? (offscreenPos[axis]) : localValue);
+                Keyframe frame = new Keyframe(0, direction == Direction.Out ? (offscreenPos[axis]) : localValue);
                 frame.outTangent = frame.inTangent = 0;
                 curveSteps.Add(frame);
-                frame = new Keyframe(0.38196602f, (int)direction == (int)Direction.Out ? localValue : (offscreenPos[axis]));
+                frame = new Keyframe(0.38196602f, direction == Direction.Out ? localValue : (offscreenPos[axis]));
                 curveSteps.Add(frame);
 
                 clip.SetCurve(string.Empty, typeof(Transform), string.Format("{0}.{1}", "localPosition", (char)('x' + axis)), new AnimationCurve(curveSteps.ToArray()));
@@ -66,20 +66,20 @@ namespace Targets.Chapters.Transitions.Animations {
             GetFurthestPointOnObjectInDirections(behaviorGameObject, targetGameObject, directionLeft, directionRight, out furthestLeft, out furthestRight);
 
             float? distFromPlaneLeft, distFromPlaneRight;
-            Vector3? planeIntersection;
+            Vector3? planeIntersectionRight;
             // Each ray starts at the trailing edge, so when that point reaches the plane, the
             // whole object has cleared it; the object's position keeps its offset from that edge.
-            FindIntersect(furthestLeft, directionRight, out distFromPlaneRight, out planeIntersection);
-            Vector3? planeIntersection2;
-            FindIntersect(furthestRight, directionLeft, out distFromPlaneLeft, out planeIntersection2);
+            FindIntersect(furthestLeft, directionRight, out distFromPlaneRight, out planeIntersectionRight);
+            Vector3? planeIntersectionLeft;
+            FindIntersect(furthestRight, directionLeft, out distFromPlaneLeft, out planeIntersectionLeft);
 
             if ((distFromPlaneLeft != null) && (distFromPlaneRight != null)) {
                 // The shorter of the two travels wins.
-                offscreenPos += (distFromPlaneRight < distFromPlaneLeft) ? (Vector3)planeIntersection - furthestLeft : (Vector3)planeIntersection2 - furthestRight;
+                offscreenPos += (distFromPlaneRight < distFromPlaneLeft) ? (Vector3)planeIntersectionRight - furthestLeft : (Vector3)planeIntersectionLeft - furthestRight;
             } else if (distFromPlaneRight != null) {
-                offscreenPos += (Vector3)planeIntersection - furthestLeft;
+                offscreenPos += (Vector3)planeIntersectionRight - furthestLeft;
             } else if (distFromPlaneLeft != null) {
-                offscreenPos += (Vector3)(planeIntersection2) - furthestRight;
+                offscreenPos += (Vector3)planeIntersectionLeft - furthestRight;
             }
 
             return offscreenPos;
@@ -97,28 +97,28 @@ namespace Targets.Chapters.Transitions.Animations {
             Plane[] frustumPlanes = GeometryUtility.CalculateFrustumPlanes(ApplicationManager.ObjectCamera);
             direction = direction.normalized;
 
-            Plane? closesPlane = null;
+            Plane? closestPlane = null;
             float? dot = null;
             foreach (Plane frustumPlane in frustumPlanes) {
                 float tempDot = Vector3.Dot(-direction, frustumPlane.normal);
                 if (dot == null || tempDot > dot) {
                     dot = tempDot;
-                    closesPlane = frustumPlane;
+                    closestPlane = frustumPlane;
                 }
             }
             //This should be impossible, as we should have at least one plane.
             if (dot == null)
                 return false;
 
-            float MAX_DIST;
+            float distance;
             Ray ray = new Ray(position, direction);
-            if (!((Plane)closesPlane).Raycast(ray, out MAX_DIST)) {
+            if (!((Plane)closestPlane).Raycast(ray, out distance)) {
                 Utilities.Log.Warning("Targets.Chapters.Transitions.Animations.SlideTransition: FindIntersect: Raycast failed, this should not happen, check math!");
                 return false;
             }
-            distFromPlane = MAX_DIST;
-            planeIntersection = ray.GetPoint(MAX_DIST);
-            return true; ;
+            distFromPlane = distance;
+            planeIntersection = ray.GetPoint(distance);
+            return true;
         }
 
         private static void GetFurthestPointOnObjectInDirections(GameObject behaviorGameObject, GameObject targetGameObject, Vector3 directionLeft, Vector3 directionRight, out Vector3 furthestLeft, out Vector3 furthestRight) {
