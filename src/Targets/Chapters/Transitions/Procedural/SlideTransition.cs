@@ -49,19 +49,19 @@ namespace Targets.Chapters.Transitions.Procedural {
             Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(objectCamera);
             Vector3[] directionToCheck = new Vector3[2] { transitionGameObject.transform.right, -transitionGameObject.transform.right };
             Plane? wallHit = null;
-            Vector3 directionRight = directionToCheck[0];
+            Vector3 slideDirection = directionToCheck[0];
             float closestMagnitude = float.PositiveInfinity;
             Vector3 pointAtPlane = Vector3.zero;
-            Ray ray = new Ray(transitionGameObject.transform.position + planeCenter, directionRight);
-            bool prevSearch = true;
+            Ray ray = new Ray(transitionGameObject.transform.position + planeCenter, slideDirection);
+            bool firstPass = true;
             // Only the left, right, bottom and top planes are tested.
             for (int i = 0, l = 4; i < l; ++i) {
                 Plane cameraPlane = cameraPlanes[i];
-                foreach (Vector3 direction2 in directionToCheck) {
-                    ray.direction = direction2;
+                foreach (Vector3 candidateDirection in directionToCheck) {
+                    ray.direction = candidateDirection;
                     // The first pass accepts a plane only when the direction points toward it with
                     // a dot above 0.45. The second pass accepts any plane.
-                    if (Vector3.Dot(ray.direction.normalized, -cameraPlane.normal.normalized) > 0.45f || !prevSearch) {
+                    if (Vector3.Dot(ray.direction.normalized, -cameraPlane.normal.normalized) > 0.45f || !firstPass) {
                         ray.direction *= 1000;
                         float magnitude;
                         if (cameraPlane.Raycast(ray, out magnitude)) {
@@ -70,7 +70,7 @@ namespace Targets.Chapters.Transitions.Procedural {
                             magnitude += maxBoundSize * 0.5f;
                             if (magnitude < closestMagnitude) {
                                 wallHit = cameraPlane;
-                                directionRight = direction2;
+                                slideDirection = candidateDirection;
                                 closestMagnitude = magnitude;
                                 // Stored relative to the camera, because the camera is the moving
                                 // end of the slide.
@@ -79,11 +79,11 @@ namespace Targets.Chapters.Transitions.Procedural {
                         }
                     }
                 }
-                // Setting i to -1 restarts the loop at 0 for one unfiltered pass. prevSearch stops
+                // Setting i to -1 restarts the loop at 0 for one unfiltered pass. firstPass stops
                 // a third pass.
-                if (i == 3 && wallHit == null && prevSearch) {
+                if (i == 3 && wallHit == null && firstPass) {
                     Utilities.Log.Warning("Targets.Chapters.Transitions.Procedural.SlideTransition: Build: Could not locate a plane facing the transitionables left or right, check all sides.");
-                    prevSearch = false;
+                    firstPass = false;
                     i = -1;
                 }
 
