@@ -125,7 +125,7 @@ namespace Targets.Chapters.Transitions
 				return;
 			}
 
-			TransitionConstant leveConstant = new TransitionConstant
+			TransitionConstant leavingConstant = new TransitionConstant
 				(Direction.Out,
 				 null,
 				 deactivationReason,
@@ -141,7 +141,7 @@ namespace Targets.Chapters.Transitions
 
 			foreach (ITransitionable trans in transitionablesLeaving.ToArray())
 			{
-				Transition transition = Transition.Load(leveConstant, trans, GetTransitionFromType(transitionOut));
+				Transition transition = Transition.Load(leavingConstant, trans, GetTransitionFromType(transitionOut));
 
 				if (transition != null)
 				{
@@ -285,7 +285,7 @@ namespace Targets.Chapters.Transitions
 
 			// When the last leaving item finishes, the entering animations start, or the
 			// transition ends when nothing enters.
-			RemoveTranstion(transitionable, transitionablesLeaving, transitionablesEntering.Count > 0 ? playEntering : finishedTransitionAction);
+			RemoveTransition(transitionable, transitionablesLeaving, transitionablesEntering.Count > 0 ? playEntering : finishedTransitionAction);
 		}
 
 		/// <summary>
@@ -301,10 +301,10 @@ namespace Targets.Chapters.Transitions
 				return;
 			}
 
-			RemoveTranstion(transitionable, transitionablesEntering, finishedTransitionAction);
+			RemoveTransition(transitionable, transitionablesEntering, finishedTransitionAction);
 		}
 
-		private static void RemoveTranstion(ITransitionable transitionable, List<ITransitionable> experienceList, System.Action finishedAction)
+		private static void RemoveTransition(ITransitionable transitionable, List<ITransitionable> experienceList, System.Action finishedAction)
 		{
 			experienceList.Remove(transitionable);
 
@@ -327,7 +327,7 @@ namespace Targets.Chapters.Transitions
 			/// <summary>
 			/// Time in milliseconds to wait before the callback runs, unless Cancel comes first.
 			/// </summary>
-			private readonly int MiliSecondDelay;
+			private readonly int milliSecondDelay;
 			private System.Action callback;
 
 			/// <summary>
@@ -358,11 +358,11 @@ namespace Targets.Chapters.Transitions
 			/// Initializes a new instance of the
 			/// <see cref="Targets.Chapters.Transitions.TransitionController+DelayedCall"/> class.
 			/// </summary>
-			/// <param name="miliSecondDelay">Miletime before calling the callback.</param>
+			/// <param name="milliSecondDelay">Milliseconds to wait before calling the callback.</param>
 			/// <param name="callback">The callback that will be invoked.</param>
-			public DelayedCall(int miliSecondDelay, System.Action callback)
+			public DelayedCall(int milliSecondDelay, System.Action callback)
 			{
-				this.MiliSecondDelay = miliSecondDelay;
+				this.milliSecondDelay = milliSecondDelay;
 				this.callback = callback;
 
 				// Create the thread retaining queue.
@@ -408,7 +408,7 @@ namespace Targets.Chapters.Transitions
 				// This lets us end the delayed call without the change indicator
 				// actually happening... if we end it beforehand, the callback
 				// has already been cleared and does nothing.
-				call.resetThreadEvent.WaitOne(call.MiliSecondDelay);
+				call.resetThreadEvent.WaitOne(call.milliSecondDelay);
 				call.resetThreadEvent.Reset();
 
 				lock (call.callbackLock)
