@@ -124,7 +124,7 @@ namespace Targets.Chapters
                         // are transitioned out.
                         transitionOuts = from experiencePair in chapterData.Experiences
                                          where chapterKeys.Contains(experiencePair.Key) && chapterData.Experiences[experiencePair.Key].TargetValuesHaveBeenSet
-                                         select (ITransitionable)experiencePair.Value;
+                                         select experiencePair.Value;
 
                         break;
 
@@ -244,10 +244,7 @@ namespace Targets.Chapters
 
         private void DownloadChapter(int indexToDownload)
         {
-            // Copied so the lambda keeps this call's index.
-            int localIndex = indexToDownload;
-
-			ProfileReport.Report(ProfileReport.ProfileType.DownloadChapter, ProfileReport.ProfileFlag.Begin, localIndex.ToString());
+			ProfileReport.Report(ProfileReport.ProfileType.DownloadChapter, ProfileReport.ProfileFlag.Begin, indexToDownload.ToString());
 
             string[] downloadUrls = chapterData.GetDownloadsNeededForChapter(indexToDownload);
 
@@ -261,14 +258,14 @@ namespace Targets.Chapters
             {
                 // Completes synchronously, so the chain can recurse through every chapter that
                 // needs no downloads.
-                ChapterDownloadsFinished(localIndex, null);
+                ChapterDownloadsFinished(indexToDownload, null);
             }
             else
             {
                 IOManager.Download (downloadUrls, 
                     (error) =>
                     {
-                        ChapterDownloadsFinished (localIndex, error);
+                        ChapterDownloadsFinished (indexToDownload, error);
                     });
             }
         }
@@ -279,8 +276,7 @@ namespace Targets.Chapters
         private void SetChapter(int chapter)
         {
             // Checked before enqueueing, so the queue only ever holds valid indexes.
-            int chaptersCount = chapterData.Chapters.Length;
-			if (chapter < 0 || chapter >= chaptersCount)
+			if (chapter < 0 || chapter >= chapterData.Chapters.Length)
             {
                 Log.Error("ChapterController: SetChapter: Chapter requested " + chapter + " is out of range of chapter index within total chapter count of " + (chapterData != null ? (chapterData.Chapters != null ? chapterData.Chapters.Length.ToString() : "(chapterData.Chapters is null)") : "chapterData is null") + ".");
                 return;
@@ -568,9 +564,9 @@ namespace Targets.Chapters
             string[] newExperiencesToAdd = newKeys != null ? newKeys.Where(newKey => oldKeys == null || !oldKeys.Contains(newKey)).ToArray() : new string[0];
 
             // Evaluated lazily, so lookups happen when the transition reads the list.
-            deactivate = from key in oldExperiencesToRemove where experiences.ContainsKey(key) select (ITransitionable)experiences[key];
+            deactivate = from key in oldExperiencesToRemove where experiences.ContainsKey(key) select experiences[key];
 
-            activate = from key in newExperiencesToAdd where experiences.ContainsKey(key) select (ITransitionable)experiences[key];
+            activate = from key in newExperiencesToAdd where experiences.ContainsKey(key) select experiences[key];
         }
     }
 }
