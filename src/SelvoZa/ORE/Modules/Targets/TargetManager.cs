@@ -305,9 +305,9 @@ namespace SelvoZa.ORE.Modules.Targets
 
             while (overlap > 0 && inactiveTargets.Count > 0)
             {
-                IARTarget experience = inactiveTargets[0];
+                IARTarget target = inactiveTargets[0];
                 inactiveTargets.RemoveAt(0);
-                experience.Dispose();
+                target.Dispose();
                 overlap = inactiveTargets.Count() + activeTargets.Count() - targetCache;
             }
         }

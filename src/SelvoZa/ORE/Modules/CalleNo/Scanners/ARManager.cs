@@ -137,7 +137,7 @@ namespace SelvoZa.ORE.Modules.CalleNo.Scanners
         /// will-pause and checks for reactivation on resume. A null targetManager gets a default
         /// one with all limits disabled.
         /// </summary>
-        public void Init (ScannerData[] childTypes, ApplicationManager.ChangedApplicationStateRegister register, IAnalyticsTarget analyticsTarget, IAnalyticsExperience analyticsExperience, IAnalyticsVideo analyticsVideo, IAnalyticsAudio analyticsAudio, Targets.TargetManager targetManager = null)
+        public void Init (ScannerData[] scannersData, ApplicationManager.ChangedApplicationStateRegister register, IAnalyticsTarget analyticsTarget, IAnalyticsExperience analyticsExperience, IAnalyticsVideo analyticsVideo, IAnalyticsAudio analyticsAudio, Targets.TargetManager targetManager = null)
         {
             ApplicationManager.DoOnApplicationQuit += IfActiveDeactivate;
             ApplicationManager.DoOnApplicationWillPause += IfActiveDeactivate;
@@ -156,9 +156,9 @@ namespace SelvoZa.ORE.Modules.CalleNo.Scanners
             }
 
             // create the scanners
-            for (var i = 0; i < childTypes.Length; i++)
+            for (var i = 0; i < scannersData.Length; i++)
             {
-                var scanner = childTypes[i].Create(this);
+                var scanner = scannersData[i].Create(this);
                 scanners.Add(scanner);
             }
                         
