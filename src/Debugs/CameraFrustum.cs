@@ -139,18 +139,18 @@ namespace Debugs {
             planePos.Clear();
 
             Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(ApplicationManager.ObjectCamera);
-            int i2 = 0;
-            foreach (var planeRay in cameraPlanes) {
+            int planeIndex = 0;
+            foreach (var plane in cameraPlanes) {
                 GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                sphere.name = string.Format("Plane {0}", i2);
+                sphere.name = string.Format("Plane {0}", planeIndex);
                 // For a Unity plane, dot(n, p) + d = 0, so -n*d is the point on the plane closest
                 // to the origin.
-                sphere.transform.position = -planeRay.normal * planeRay.distance;
-                sphere.transform.rotation = Quaternion.FromToRotation(Vector3.up, planeRay.normal);
+                sphere.transform.position = -plane.normal * plane.distance;
+                sphere.transform.rotation = Quaternion.FromToRotation(Vector3.up, plane.normal);
                 // Parenting after placement keeps the world position.
                 sphere.transform.parent = this.transform;
                 planePos.Add(sphere);
-                i2++;
+                planeIndex++;
             }
         }
     }

@@ -5,42 +5,42 @@ namespace TrackingEffects.EffectBehaviors {
 
     public class ParticleEffect : EffectBehavior<EffectBehaviorData> {
 
-        private ParticleSystem emmiter;
+        private ParticleSystem emitter;
         [SerializeField]
         private float startFadingTime = 1.0f;
         [SerializeField]
         private float fadeLength = 1.0f;
 
         public float size {
-            get { return emmiter.startSize;  }
+            get { return emitter.startSize;  }
 
             set {
-                if (emmiter.startSize != value) {
-                    emmiter.startSize = value;
+                if (emitter.startSize != value) {
+                    emitter.startSize = value;
 
                     //update existing particles
-                    ParticleSystem.Particle[] particles = new ParticleSystem.Particle[emmiter.particleCount];
+                    ParticleSystem.Particle[] particles = new ParticleSystem.Particle[emitter.particleCount];
                     // Updated particles are written back using the count GetParticles returns, not
                     // the array length.
-                    int particleCount = emmiter.GetParticles(particles);
+                    int particleCount = emitter.GetParticles(particles);
                     for (int i = 0; i < particles.Length; i++) {
                         particles[i].size = value;
                     }
-                    emmiter.SetParticles(particles, particleCount);
+                    emitter.SetParticles(particles, particleCount);
                 }
             }
         }
 
         protected override bool DoActivate() {
             StartCoroutine("UpdateParticle");            
-            emmiter.Play();
+            emitter.Play();
             return true;
         }
 
         protected override void DoDeActivate() {
             StopAllCoroutines();
-            emmiter.Stop();
-            emmiter.Clear();
+            emitter.Stop();
+            emitter.Clear();
         }
 
         /// <summary>
@@ -51,27 +51,27 @@ namespace TrackingEffects.EffectBehaviors {
         protected virtual IEnumerator UpdateParticle() {
             // Reading renderer.material gives this renderer its own material instance, so the fade
             // does not touch other emitters.
-            Material particalMat = emmiter.renderer.material;
+            Material particleMaterial = emitter.renderer.material;
 
             yield return new WaitForSeconds(startFadingTime);
-            emmiter.Stop();
+            emitter.Stop();
 
             TimedDelay fadeTime = new TimedDelay(fadeLength);
             while (!fadeTime.finished) {
                 fadeTime.Update();
                 float delta = fadeTime.delta;
 
-                particalMat.SetFloat("_Alpha", 1.0f - delta);
+                particleMaterial.SetFloat("_Alpha", 1.0f - delta);
 
                 yield return new WaitForEndOfFrame();
             }
 
-            emmiter.Clear();
+            emitter.Clear();
             Destroy(this.gameObject);
         }
 
         private void Awake() {
-            emmiter = this.GetComponent<ParticleSystem>();
+            emitter = this.GetComponent<ParticleSystem>();
         }
     }
 }
