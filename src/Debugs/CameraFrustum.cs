@@ -16,7 +16,7 @@ namespace Debugs {
         [SerializeField]
         private float alpha;
 
-        private readonly List<GameObject> planePos = new List<GameObject>();
+        private readonly List<GameObject> planeMarkers = new List<GameObject>();
 
         /// <summary>
         /// Six faces of four corners each, indexing the eight corners. Corners 0–3 are on the near
@@ -133,10 +133,10 @@ namespace Debugs {
             this.meshRenderer.sharedMaterial = material;
 
             //Debugging of plane creation
-            foreach (GameObject go in planePos) {
+            foreach (GameObject go in planeMarkers) {
                 Destroy(go);
             } 
-            planePos.Clear();
+            planeMarkers.Clear();
 
             Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(ApplicationManager.ObjectCamera);
             int planeIndex = 0;
@@ -149,7 +149,7 @@ namespace Debugs {
                 sphere.transform.rotation = Quaternion.FromToRotation(Vector3.up, plane.normal);
                 // Parenting after placement keeps the world position.
                 sphere.transform.parent = this.transform;
-                planePos.Add(sphere);
+                planeMarkers.Add(sphere);
                 planeIndex++;
             }
         }
