@@ -16,7 +16,7 @@ namespace Debugs {
         [SerializeField]
         private float alpha;
 
-        private readonly List<GameObject> planePos = new List<GameObject>();
+        private readonly List<GameObject> planeMarkers = new List<GameObject>();
 
         /// <summary>
         /// Six faces of four corners each, indexing the eight corners. Corners 0–3 are on the near
@@ -133,24 +133,24 @@ namespace Debugs {
             this.meshRenderer.sharedMaterial = material;
 
             //Debugging of plane creation
-            foreach (GameObject go in planePos) {
+            foreach (GameObject go in planeMarkers) {
                 Destroy(go);
             } 
-            planePos.Clear();
+            planeMarkers.Clear();
 
             Plane[] cameraPlanes = GeometryUtility.CalculateFrustumPlanes(ApplicationManager.ObjectCamera);
-            int i2 = 0;
-            foreach (var planeRay in cameraPlanes) {
+            int planeIndex = 0;
+            foreach (var plane in cameraPlanes) {
                 GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                sphere.name = string.Format("Plane {0}", i2);
+                sphere.name = string.Format("Plane {0}", planeIndex);
                 // For a Unity plane, dot(n, p) + d = 0, so -n*d is the point on the plane closest
                 // to the origin.
-                sphere.transform.position = -planeRay.normal * planeRay.distance;
-                sphere.transform.rotation = Quaternion.FromToRotation(Vector3.up, planeRay.normal);
+                sphere.transform.position = -plane.normal * plane.distance;
+                sphere.transform.rotation = Quaternion.FromToRotation(Vector3.up, plane.normal);
                 // Parenting after placement keeps the world position.
                 sphere.transform.parent = this.transform;
-                planePos.Add(sphere);
-                i2++;
+                planeMarkers.Add(sphere);
+                planeIndex++;
             }
         }
     }
