@@ -112,27 +112,27 @@ public class ExperienceHandler : MonoBehaviour, IExperienceServicer
 	/// </summary>
 	public string GetVideoUrlByIndex(VideoPlayerBehaviorImpl.VideoIdentifier identifier)
 	{
-		ARExperience ARExperience = experienceData as ARExperience;
+		ARExperience arExperience = experienceData as ARExperience;
 		
-		if(ARExperience == null)
+		if(arExperience == null)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: Experience data was not an AR Experience.");
 			return null;
 		}
 		
-		if(ARExperience.videoURLs == null)
+		if(arExperience.videoURLs == null)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: ar Experience's videoURLs array was not set.");
 			return null;
 		}
 		
-		if((int)identifier >= ARExperience.videoURLs.Length || (int)identifier < 0)
+		if((int)identifier >= arExperience.videoURLs.Length || (int)identifier < 0)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: Video Identifier is not within the bounds of the ar Experience's videoURLs array.");
 			return null;
 		}
 		
-		return IOManager.GetLocalPath(ARExperience.videoURLs[((int)identifier)].URL, false);
+		return IOManager.GetLocalPath(arExperience.videoURLs[((int)identifier)].URL, false);
 	}
 	
 	/// <summary>
@@ -140,27 +140,27 @@ public class ExperienceHandler : MonoBehaviour, IExperienceServicer
 	/// </summary>
 	public string GetVideoRemoteUrlByIndex(VideoPlayerBehaviorImpl.VideoIdentifier identifier)
 	{
-		ARExperience ARExperience = experienceData as ARExperience;
+		ARExperience arExperience = experienceData as ARExperience;
 		
-		if(ARExperience == null)
+		if(arExperience == null)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: Experience data was not an AR Experience.");
 			return null;
 		}
 		
-		if(ARExperience.videoURLs == null)
+		if(arExperience.videoURLs == null)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: ar Experience's videoURLs array was not set.");
 			return null;
 		}
 		
-		if((int)identifier >= ARExperience.videoURLs.Length || (int)identifier < 0)
+		if((int)identifier >= arExperience.videoURLs.Length || (int)identifier < 0)
 		{
 			Log.Error("Experience Handler: Get Video Url By Index: Video Identifier is not within the bounds of the ar Experience's streamingVideoURLs array.");
 			return null;
 		}
 		
-		return ARExperience.videoURLs[(int)identifier].URL;
+		return arExperience.videoURLs[(int)identifier].URL;
 	}
 	#endregion
 	

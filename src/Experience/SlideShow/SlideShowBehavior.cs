@@ -25,7 +25,7 @@ namespace Experience.SlideShow
         private float transitionInterval;
         private AnimationController animationController;
 
-        private float xOffset = 0.002f;
+        private float clipNudge = 0.002f;
 
         /// <summary>
         /// Seconds left before the next slide moves; null means a transition is running or a swipe
@@ -109,7 +109,7 @@ namespace Experience.SlideShow
                     this.intervalDelta = null;
                     // A positive delta (dragging right) plays backward and a negative one plays
                     // forward.
-                    var forward = (float)this.dragDelta > 0 ? false : true;
+                    var forward = this.dragDelta > 0 ? false : true;
                     this.performedASwipe = true;
                     this.dragDelta = null;
                     this.animationController.QuickPlay(forward);
@@ -163,10 +163,10 @@ namespace Experience.SlideShow
             // put.
             if(animation != null)
             {
-                var clipStuff = scrollRoot.GetComponent<UIPanel>().clipOffset;
-                clipStuff.y += this.xOffset;
-                this.xOffset *= -1;
-                scrollRoot.GetComponent<UIPanel>().clipOffset = clipStuff;
+                var clipOffset = scrollRoot.GetComponent<UIPanel>().clipOffset;
+                clipOffset.y += this.clipNudge;
+                this.clipNudge *= -1;
+                scrollRoot.GetComponent<UIPanel>().clipOffset = clipOffset;
             }
         }
 
