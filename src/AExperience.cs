@@ -383,7 +383,7 @@ public abstract class AExperience : ITransitionable
 	protected virtual void DoBeginPersist()
 	{
 		prepersistObjectState = new GameObjectState(gameObject);
-		gameObject.transform.parent = ((Component)ApplicationManager.ARCamera).transform;
+		gameObject.transform.parent = ApplicationManager.ARCamera.transform;
 		gameObject.transform.localPosition = new Vector3(0.0f, 0.0f, gameObject.transform.localPosition.z);
 		gameObject.BroadcastMessage("BeginPersist", SendMessageOptions.DontRequireReceiver);
 	}

@@ -20,7 +20,7 @@ public class LaunchButtonExperienceFactory : ExperienceFactory
 	{
 		Vector3 size = new Vector3( (region.z*targetSize.x), (region.w*targetSize.y), 0.0f );
 		
-		var lbef = new LaunchButtonExperienceFactory(parent,
+		new LaunchButtonExperienceFactory(parent,
 		                                             GeneratePositionFromRegion(targetSize, region, parent.lossyScale),
 		                                             targetSize,
 		                                             imageURL,
@@ -74,7 +74,7 @@ public class LaunchButtonExperienceFactory : ExperienceFactory
 	
 	private void CreateGameObject(Texture2D keyFrameTexture)
 	{
-		GameObject launchButton = new GameObject( string.Format("Launch Button") );
+		GameObject launchButton = new GameObject("Launch Button");
 		MeshFilter meshFilter = launchButton.AddComponent<MeshFilter>();
 		MeshRenderer renderer = launchButton.AddComponent<MeshRenderer>();
 		

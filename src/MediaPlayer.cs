@@ -241,8 +241,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
 
             currentState = videoPlayerHelper.UpdateVideoData();
 
-            bool playingState = (currentState == AVideoPlayerHelper.MediaState.PLAYING);
-            if (playingState == true)
+            if (currentState == AVideoPlayerHelper.MediaState.PLAYING)
                 videoLastPlayedTime = Time.time;
 
             return currentState;
@@ -464,8 +463,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
 
         StopCoroutine("WaitForMediaToLoad");
 
-        bool success = cachedMedia.Stop();
-        return success;
+        return cachedMedia.Stop();
     }
 
     public virtual bool Pause()
@@ -477,8 +475,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
         if (sendAnalytics == true)
             pauseCount++;
 
-        bool success = cachedMedia.Pause();
-        return success;
+        return cachedMedia.Pause();
     }
 
     public virtual void Init(string mediaPath, bool autoStart, float fadeInSeconds, float fadeOutSeconds, MediaPlayerDoneLoading doneLoadingMethod, Material materialVideo = null, Material materialKeyFrame = null, Material materialBorder = null)
@@ -704,7 +701,7 @@ public abstract class MediaPlayer : MonoBehaviour, IDisposable, iExperienceHandl
     {
         if (cachedMedia == null)
         {
-            ErrorSystem.RaiseSoftError(new FormatException(string.Format("Media Player: Play: cachedMedia is invalid.")));
+            ErrorSystem.RaiseSoftError(new FormatException("Media Player: Play: cachedMedia is invalid."));
             return false;
         }
 

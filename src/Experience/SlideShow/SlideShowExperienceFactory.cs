@@ -300,7 +300,7 @@ namespace Experience.SlideShow
 			int slideCount = data.imageURLs.Length + (data.endOptions.option == SlideshowExperience.EndOptions.Option.Redirect ? 1 : 0);
 			for (int i = 0; i < slideCount; i++)
 			{
-				GameObject newSlide = (GameObject)UnityEngine.MonoBehaviour.Instantiate(slideTexture.gameObject);
+				GameObject newSlide = UnityEngine.MonoBehaviour.Instantiate(slideTexture.gameObject);
 				newSlide.transform.parent = slideContainer;
 				newSlide.transform.localScale = Vector3.one;
 				newSlide.transform.localRotation = Quaternion.identity;

@@ -40,7 +40,7 @@ namespace Targets.Chapters.Assets
                 return;
             }
 
-            GameObject experience = (GameObject)UnityEngine.Object.Instantiate(content);
+            GameObject experience = UnityEngine.Object.Instantiate(content);
             experience.SetActive(false);
             // The content keeps its own pose, now relative to the target, unless overridden.
             experience.transform.parent = parent;
