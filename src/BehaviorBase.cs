@@ -109,7 +109,7 @@ public abstract class BehaviorBase : MonoBehaviour
 
     protected static void LogWarning(object message, Object context = null)
     {
-        if(IOManager.LoggingLevel < 1)
+        if(IOManager.LoggingLevel < IOManager.LogLevel.ERRORS)
         {
             return;
         }

@@ -207,7 +207,7 @@ namespace Experience.SlideShow
                 {
                     this.index = incrementAndPlay ? this.index + 1 : 0;
                     this.velocity = newVelocity;
-                    // The new clip starts at its beginning going forward, or at its end (850)
+                    // The new clip starts at its beginning going forward, or at its end
                     // going backward.
                     this.states[this.index].normalizedTime = 0f;
                     this.states[this.index].normalizedSpeed = this.velocity;
