@@ -1,4 +1,4 @@
-// GlobalDataKeys.cs
+// AnalyticErrorAndMessageKeys.cs
 // All string key/value data (including the Analytics) should be located in the GlobalDataKeys namespace.
 //
 // These constants should not be localized. These are special purpose constants that make the application ready
