@@ -475,10 +475,10 @@ public class PluginBindingsEditor : NativePluginBindingsBase, IAlertViews, IAnal
             // SystemInfo is normally read from the main thread. On any other thread, "Unknown" is
             // returned until a main-thread call has cached a value. The cache is static, so it is
             // shared by all instances.
-            if(_vendorID == null && System.Threading.Thread.CurrentThread.Name == "Galdarix Main Thread")
+            if(_vendorID == null && System.Threading.Thread.CurrentThread.Name == Utilities.Core.MAIN_THREAD_NAME)
                 _vendorID = SystemInfo.deviceName;
             
-            return _vendorID == null ? "Unknown" : _vendorID;;
+            return _vendorID == null ? "Unknown" : _vendorID;
         }
     }
         

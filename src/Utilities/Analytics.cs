@@ -9,21 +9,17 @@ namespace Utilities {
 		//Log any event by passing a event name and a string, string Dictionary of key-value.
 		public static void FlurryLog (string eventName, Dictionary<string, string> paramsData) {
 
-            // Locals are captured by the queued closure.
-            string localEventName = eventName;
-            Dictionary<string, string> localParamsData = paramsData;
-
             // The plugin is called directly only on the thread with this exact name; any other
             // thread queues the call through Loom for the main thread.
-            if (System.Threading.Thread.CurrentThread.Name == "Galdarix Main Thread")
+            if (System.Threading.Thread.CurrentThread.Name == Core.MAIN_THREAD_NAME)
             {
-                plugins.FlurryLog(localEventName, localParamsData);
+                plugins.FlurryLog(eventName, paramsData);
             }
             else
             {
                 Loom.QueueOnMainThread(() => 
                 {
-                    plugins.FlurryLog(localEventName, localParamsData);
+                    plugins.FlurryLog(eventName, paramsData);
                 });
             }
 				
