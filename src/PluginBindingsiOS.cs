@@ -457,13 +457,13 @@ public class PluginBindingsiOS : NativePluginBindingsBase, IAlertViews, IAnalyti
 			// This exact text is treated as missing photo-library permission, so the alert points
 			// the user to the privacy settings.
 			if(errorString == "Data unavailable"){
-				PluginFactory.CreateAlertView("Photo Error", "Please go to iOS Settings > Privacy > Photos to allow this app to save images to the Camera Roll", (System.Action)(() => {
+				PluginFactory.CreateAlertView("Photo Error", "Please go to iOS Settings > Privacy > Photos to allow this app to save images to the Camera Roll", () => {
 					//No-op AlertView delegate
-				}));
+				});
 			}else{
-				PluginFactory.CreateAlertView("Photo Error", "There was an error saving the image.", (System.Action)(() => {
+				PluginFactory.CreateAlertView("Photo Error", "There was an error saving the image.", () => {
 					//No-op AlertView delegate
-				}));
+				});
 			}
 		}
 		bool success;
@@ -508,7 +508,7 @@ public class PluginBindingsiOS : NativePluginBindingsBase, IAlertViews, IAnalyti
 	{
 		if(stackTrace != null){
 			_galdarixLog( (int)level, message, stackTrace );
-		}else if((int)level >= (int)GlobalDataKeys.LogLevel.Error){
+		}else if(level >= GlobalDataKeys.LogLevel.Error){
 			// The captured trace includes this method's own frame.
 			_galdarixLog( (int)level, message, StackTraceUtility.ExtractStackTrace () );
 		}else{
