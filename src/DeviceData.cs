@@ -24,22 +24,22 @@ public class DeviceData : Utilities.DeviceData
         get
         {
             AndroidJavaClass clazz = new AndroidJavaClass("android.os.Build");
-            string manu = clazz.GetStatic<string>("MANUFACTURER");
+            string deviceManufacturer = clazz.GetStatic<string>("MANUFACTURER");
 
-            if (!string.IsNullOrEmpty(manufacturer) && string.Compare(manufacturer, manu, StringComparison.OrdinalIgnoreCase) != 0)
+            if (!string.IsNullOrEmpty(manufacturer) && string.Compare(manufacturer, deviceManufacturer, StringComparison.OrdinalIgnoreCase) != 0)
             {
                 return false;
             }
 
-            string mode = clazz.GetStatic<string>("MODEL");
+            string deviceModel = clazz.GetStatic<string>("MODEL");
 
             // An exact model match wins before the pattern is tried.
-            if (!string.IsNullOrEmpty(model) && string.Compare(model, mode, StringComparison.OrdinalIgnoreCase) == 0)
+            if (!string.IsNullOrEmpty(model) && string.Compare(model, deviceModel, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return true;
             }
 
-            if(!string.IsNullOrEmpty(modelRegex) && Regex.IsMatch(mode, modelRegex, RegexOptions.IgnoreCase))
+            if(!string.IsNullOrEmpty(modelRegex) && Regex.IsMatch(deviceModel, modelRegex, RegexOptions.IgnoreCase))
             {
                 return true;
             }
