@@ -667,7 +667,7 @@ public class ApplicationManager : MonoBehaviour
       PlayerPrefs.SetInt(GlobalDataKeys.PlayerPrefKeys.FIRST_RUN_KEY, 0);
     }
     
-    if(configurationManager.UserSystemSleepTimeout())
+    if(configurationManager.UseSystemSleepTimeout())
     {
       Screen.sleepTimeout = SleepTimeout.SystemSetting;
     }

@@ -30,9 +30,8 @@ public class ConfigurationManager
 				return _localConfigurationPath;
 			}
 
-			string path = System.IO.Path.Combine(Utilities.DeviceData.StreamingAssetsPath, GlobalDataKeys.IO.FileNames.JSON_APP_CONFIG_FILE_NAME);
-			_localConfigurationPath = path;
-			return path;
+			_localConfigurationPath = System.IO.Path.Combine(Utilities.DeviceData.StreamingAssetsPath, GlobalDataKeys.IO.FileNames.JSON_APP_CONFIG_FILE_NAME);
+			return _localConfigurationPath;
 		}
 	}
 
@@ -43,7 +42,7 @@ public class ConfigurationManager
 	/// Configuration, analytics and localization are set up only after the identity arrives, in
 	/// that order; if the identity fails, none of the three callbacks runs.
 	/// </summary>
-	public ConfigurationManager(Action analyticsInit, Action localizaionInit, Action notifyConfigurationUpdated, bool useLocalPath)
+	public ConfigurationManager(Action analyticsInit, Action localizationInit, Action notifyConfigurationUpdated, bool useLocalPath)
 	{
 		ApplicationManager.DoOnApplicationQuit += DeInit;
 		ApplicationManager.DoOnApplicationPause += DoOnApplicationPause;
@@ -60,7 +59,7 @@ public class ConfigurationManager
 					SetConfiguration();
 
 					analyticsInit.Invoke();
-					localizaionInit.Invoke();
+					localizationInit.Invoke();
 				}
 				else
 				{
@@ -134,7 +133,7 @@ public class ConfigurationManager
     /// <summary>
     /// With no configuration loaded yet this returns false.
     /// </summary>
-    public bool UserSystemSleepTimeout()
+    public bool UseSystemSleepTimeout()
     {
         return (this.configuration != null) ? this.configuration.UseSystemSleepTimeout() : false;
     }
