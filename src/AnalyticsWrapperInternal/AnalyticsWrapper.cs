@@ -580,20 +580,20 @@ public class AnalyticsReporter : IAnalyticsApp, IAnalyticsAudio, IAnalyticsError
 		}
 	}
 	
-	private void ElementLoaded( ViewElement elemenet )
+	private void ElementLoaded( ViewElement element )
 	{
-		if ( elemenet == null )
+		if ( element == null )
 		{ 
 			Utilities.Log.Error( "Analytics Wrapper: Element Loaded: Element was null." );
 			return;
 		}
-		if ( elemenet.gameObject == null )
+		if ( element.gameObject == null )
 		{ 
 			Utilities.Log.Error( "Analytics Wrapper: Element Loaded: Element's gameobject was null." );
 			return;
 		}
-		AddInputLoggers<UIButton, AnalyticsMenuButtonLogger>( elemenet.gameObject );
-		AddInputLoggers<UISlider, AnalyticsMenuSliderLogger>( elemenet.gameObject );
+		AddInputLoggers<UIButton, AnalyticsMenuButtonLogger>( element.gameObject );
+		AddInputLoggers<UISlider, AnalyticsMenuSliderLogger>( element.gameObject );
 	}
 	private void AddAnalyticLoggingOnAllPresentViewElements()
 	{
@@ -617,26 +617,26 @@ public class AnalyticsReporter : IAnalyticsApp, IAnalyticsAudio, IAnalyticsError
 	private void AddInputLoggers<GuiType, LoggerType>( GameObject go ) where GuiType : UIWidgetContainer where LoggerType : AnalyticsMenuInputLogger
 	{
 		// Passing true also finds inactive children, so hidden menus get loggers too.
-		GuiType[] types = go.GetComponentsInChildren<GuiType>( true );
+		GuiType[] widgets = go.GetComponentsInChildren<GuiType>( true );
 		
-		for ( int i = 0; i < types.Length; ++i )
-			AddInputLogger<GuiType, LoggerType>( types[ i ] );
+		for ( int i = 0; i < widgets.Length; ++i )
+			AddInputLogger<GuiType, LoggerType>( widgets[ i ] );
 	}
-	private void AddInputLogger<GuiType, LoggerType>( GuiType type ) where GuiType : UIWidgetContainer where LoggerType : AnalyticsMenuInputLogger
+	private void AddInputLogger<GuiType, LoggerType>( GuiType widget ) where GuiType : UIWidgetContainer where LoggerType : AnalyticsMenuInputLogger
 	{		
 		// A logger already on the widget is reused and pointed at this reporter, so a widget never
 		// gets two loggers.
-		LoggerType logger = type.GetComponent<LoggerType>();
+		LoggerType logger = widget.GetComponent<LoggerType>();
 		
 		if ( logger != null )
 			logger.analytics = this;
 		else
 		{ 
-			logger = type.gameObject.AddComponent<LoggerType>();
+			logger = widget.gameObject.AddComponent<LoggerType>();
 			if ( logger != null )
 				logger.analytics = this;
 			else
-				Utilities.Log.Error( string.Format( "Analytics Wrapper: Add Input Logger: Failed to add a {0} logger onto \"{1}\"", typeof( LoggerType ).ToString(), type.gameObject.name ) );
+				Utilities.Log.Error( string.Format( "Analytics Wrapper: Add Input Logger: Failed to add a {0} logger onto \"{1}\"", typeof( LoggerType ).ToString(), widget.gameObject.name ) );
 		}
 	}
 	

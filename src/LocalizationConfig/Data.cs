@@ -95,11 +95,11 @@ namespace LocalizationConfig
 			Set(language);
 		}
 
-		private static void ProcessData(Data localiztion, string url, string error)
+		private static void ProcessData(Data localization, string url, string error)
 		{
 			if(string.IsNullOrEmpty(error))
 			{
-				localiztion.Init();
+				localization.Init();
 			}
 			else
 			{

@@ -487,16 +487,16 @@ namespace Utilities
 
             if (Application.isEditor && File.Exists(path))
             {
-                string desinationPath = Path.Combine(Application.persistentDataPath, filename);
+                string destinationPath = Path.Combine(Application.persistentDataPath, filename);
 
-                if (File.Exists(desinationPath))
+                if (File.Exists(destinationPath))
                 {
-                    File.Delete(desinationPath);
+                    File.Delete(destinationPath);
                 }
 
                 // In the editor the file is moved so callers find it in persistentDataPath, the
                 // same place as on a device.
-                File.Move(path, desinationPath);
+                File.Move(path, destinationPath);
             }
 
             if (callback != null)
