@@ -23,10 +23,9 @@ namespace Utilities
 			}
 
             int sharingEventId;
-			var cardType = ShareCardType.app;
 			// The share event is started before the panel opens, and its id travels to the native
 			// side so the close or cancel callbacks can end it.
-			Core.StartTrackingShareEvent(cardType, experience, out sharingEventId, -1);
+			Core.StartTrackingShareEvent(ShareCardType.app, experience, out sharingEventId, -1);
 
 			plugins.ShowSharePanelForMessage(shareMessage, subject, shareMethods, sharingEventId);
 		}
@@ -34,16 +33,14 @@ namespace Utilities
         public static void ShowSharePanelForURL(string shareURL, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience = null, int cardId = -1, string mediaURL = null)
 		{
             int sharingEventId;
-            var cardType = ShareCardType.app;
-            Core.StartTrackingShareEvent(cardType, experience, out sharingEventId, cardId);
+            Core.StartTrackingShareEvent(ShareCardType.app, experience, out sharingEventId, cardId);
             plugins.ShowSharePanelForURL(shareURL, shareMessage, subject, mediaURL, shareMethods, sharingEventId);
 		}
 
 		public static void ShowSharePanelForImage(string imagePath, string shareMessage, string subject, GlobalDataKeys.ShareType shareMethods, AExperience experience = null, int cardId = -1, string mediaURL = null)
 		{
             int sharingEventId;
-            var cardType = ShareCardType.app;
-            Core.StartTrackingShareEvent(cardType, experience, out sharingEventId, cardId);
+            Core.StartTrackingShareEvent(ShareCardType.app, experience, out sharingEventId, cardId);
             plugins.ShowSharePanelForImage(imagePath, mediaURL, shareMessage, subject, shareMethods, sharingEventId);
 		}
 
