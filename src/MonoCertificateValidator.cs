@@ -88,7 +88,7 @@ public partial class MonoCertificateValidator : ICertificateValidation
 
 		// Only a zero-wait check: blocking the named main thread before roots are loaded would
 		// deadlock if the loader needs that thread, so this throws instead.
-		if (!rootCertsReadyEvent.WaitOne(0) && Thread.CurrentThread.Name == "Galdarix Main Thread")
+		if (!rootCertsReadyEvent.WaitOne(0) && Thread.CurrentThread.Name == Utilities.Core.MAIN_THREAD_NAME)
 		{
 			throw new System.IO.IOException("Trying SSL download on main thread before certificates are loaded will result in deadlock :(");
 		}

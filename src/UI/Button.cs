@@ -104,7 +104,7 @@ public class Button : NetworkTester
         {
             // The load callback may arrive off the main thread, so presentation is passed to Loom
             // unless the thread's name matches the main thread.
-            if (System.Threading.Thread.CurrentThread.Name == "Galdarix Main Thread")
+            if (System.Threading.Thread.CurrentThread.Name == Utilities.Core.MAIN_THREAD_NAME)
             {
                 Utilities.Presentations.PresentWebPage(openPath, string.Empty, GlobalDataKeys.ShareType.NONE, false, string.Empty, string.Empty, string.Empty, string.Empty);
             }
