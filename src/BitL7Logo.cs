@@ -222,7 +222,7 @@ public class BitL7Logo : MonoBehaviour
 				int index = j % positions.Length;
 				// Tilting pushes the particles opposite to the rotation and fades the outline. At
 				// rest the outline returns slowly.
-				particles[index].velocity += new Vector3((0f - rotationRateUnbiased.y) * Random.value, (0f - rotationRateUnbiased.x) * Random.value) * 50f;
+				particles[index].velocity += new Vector3(-rotationRateUnbiased.y * Random.value, -rotationRateUnbiased.x * Random.value) * 50f;
 			}
 			outline.alpha = Mathf.MoveTowards(outline.alpha, 0f, Time.deltaTime * 2f);
 		}
