@@ -93,7 +93,7 @@ public abstract class BehaviorBase : MonoBehaviour
     /// </summary>
     protected static void Log(object message, Object context = null)
     {
-        if(IOManager.LoggingLevel < 2)
+        if(IOManager.LoggingLevel <= IOManager.LogLevel.ERRORS)
         {
             return;
         }
