@@ -82,7 +82,7 @@ public sealed class TestApp : IDisposable
     return app;
   }
 
-  readonly List<ApplicationManager> booted = new List<ApplicationManager>();
+  readonly HashSet<ApplicationManager> booted = new HashSet<ApplicationManager>();
 
   static void Assert(bool ok, string what) { if (!ok) throw new Exception("expected: " + what); }
 
@@ -175,7 +175,7 @@ public sealed class TestApp : IDisposable
   {
     // A thread of this test's apps can outlive them (a download's late error is still logged): their reporters then
     // read the IP and position that they had here, not the Core that is cleared below.
-    if (ApplicationManager.Instance != null) booted.Add(ApplicationManager.Instance);
+    if (ApplicationManager.Instance != null) booted.Add(ApplicationManager.Instance);  // a set: Boot has added it already
     EngineHost.Quit();
     if ((object)Utilities.Core.Instance != null)
     {
